@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Game
+{
+	public class ResourceList : MonoBehaviour
+	{
+		public List<string> PathList = new List<string>();
+	}
+}

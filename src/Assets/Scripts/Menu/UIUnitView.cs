@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class UIUnitView : MonoBehaviour
+{
+    public UIUnitGrid UnitGrid;
+
+    public void Activate()
+    {
+    }
+}

@@ -1,0 +1,34 @@
+using UnityEngine;
+
+namespace Game
+{
+	public class BornBuffFireAdd : BuffBase
+	{
+		public BornBuffFireAdd(UnitController uc, BuffData data, UnitController sender)
+			: base(uc, data, sender)
+		{
+
+		}
+
+		public override void ApplyAttribute(UnitAttribute attr)
+		{
+		}
+
+		public override void Initialize()
+		{
+		}
+
+		public override void Reset()
+		{
+		}
+
+		public override bool Update()
+		{
+			return false;
+		}
+
+		public override void Exit()
+		{
+		}
+	}
+}
