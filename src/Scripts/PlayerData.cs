@@ -409,6 +409,35 @@ namespace Game
             _ChallengeCompleteTime = LastChallengeTime.Add(ChallengeCD);
 		}
 
+		// true when the battery can be called again; timeLeft: the cool-down still to wait (zero when ready)
+		public bool CheckBatteryAvailable(out System.TimeSpan timeLeft)
+		{
+			return CheckCompleted(_batteryCompleteTime, out timeLeft);
+		}
+
+		// true when a challenge can be played again; timeLeft: the cool-down still to wait (zero when ready)
+		public bool CheckChallengeAvailable(out System.TimeSpan timeLeft)
+		{
+			return CheckCompleted(_ChallengeCompleteTime, out timeLeft);
+		}
+
+		// true while the bought EXP x2 bonus runs; timeLeft: how long it still runs (zero when it doesn't)
+		public bool CheckExp2xAvailable(out System.TimeSpan timeLeft)
+		{
+			return !CheckCompleted(_ExpCompleteTime, out timeLeft);
+		}
+
+		private bool CheckCompleted(System.DateTime completeTime, out System.TimeSpan timeLeft)
+		{
+			timeLeft = completeTime - System.DateTime.Now;
+			if (timeLeft > System.TimeSpan.Zero)
+			{
+				return false;
+			}
+			timeLeft = System.TimeSpan.Zero;
+			return true;
+		}
+
 		public void SetPracticeUnit(UnitData unit)
 		{
 			for(int i = 0; i < Units.Count; i++)

@@ -1,4 +1,5 @@
 using UnityEngine;
+using PP;
 
 namespace Game
 {
@@ -38,7 +39,7 @@ namespace Game
             _transEffect.BuffLevel = Data.Level;
             _transEffect.Activate();
 
-            if(mC.ControlType == EControlType.Player && !IsAutoAction)
+            if(mC.ControlType == UnitController.EType.Player && !IsAutoAction)
             {
                 BattleUIManager.Instance.UISkillIdentifier.ActivateCircle(TRIGGER_TIME, t, RANGE);
             }
@@ -79,7 +80,7 @@ namespace Game
         public override string SStateUpdate(StateProcess owner)
         {
 
-            if (_isWarmingup && mC.ControlType == EControlType.Player && !IsAutoAction)
+            if (_isWarmingup && mC.ControlType == UnitController.EType.Player && !IsAutoAction)
             {
                 GameTouch touch = BattleInputManager.CurTouch();
                 if (touch.TouchPhase == ETouchPhase.Ended)

@@ -97,7 +97,7 @@ namespace PP
             float percentage = (float)index / (float)(_data.RopeElementCount - 1);
 
             Vector3 offset = Vector3.zero;
-            if (_data.RopeType == PPRendererData.ERopeType.Wave)
+            if (_data.RopeType == PPRendererData.ERopeType.Swing)
             {
                 offset = nomalVec.normalized * _data.RopeSwing.Evaluate((percentage - _waveSpeed * _node.ElapsedTime), _node) * _data.RopeAmplitude.GetValue(_node);
             }

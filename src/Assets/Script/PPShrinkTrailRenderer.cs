@@ -94,7 +94,7 @@ namespace PP
 
             Vector3 startPos = _node.GetScaledPos(_node.Position);
 
-            if (_node.Layer.SimulationSpace == ESimulationSpace.World)
+            if (_node.Layer.SimulationSpace == ESimulationSpace.Local)
             {
                 startPos = _node.GetScaledPos(_node.Position + _node.Emitter.ClientPos);
             }

@@ -315,7 +315,7 @@ namespace PP
             float widthOrHeight = 0;
 
             // to iterpolate x
-            if (_data.SpriteUVStretch == PPRendererData.EUVStretch.Width)
+            if (_data.SpriteUVStretch == PPRendererData.EUVStretch.Horizontal)
             {
                 finalC = (v1 + v4) / 2f;
                 finalV = (v2 + v3) / 2f;
@@ -344,7 +344,7 @@ namespace PP
             offOriNor2.Normalize();
             offOriNor2 *= (widthOrHeight * 0.5f);
 
-            if (_data.SpriteUVStretch == PPRendererData.EUVStretch.Width)
+            if (_data.SpriteUVStretch == PPRendererData.EUVStretch.Horizontal)
             {
                 v1 = finalC - offsetNor;
                 v4 = finalC + offsetNor;

@@ -152,7 +152,7 @@ namespace Game
             //伤害计算 (攻击力+加成%)*（1-减免%）
             int damage = (int)(power * (1 + _controller.Data.DamageAddition) * (1 - target.Data.DamageCut));
             damage = Mathf.RoundToInt(damage * GameDef.DAMAGE_FIX);
-            if (Application.isEditor && _controller.ControlType == EControlType.Player)
+            if (Application.isEditor && _controller.ControlType == UnitController.EType.Player)
                 damage += damage * GameManager.BattleMgr.PlayerDamageDebug;
             return damage;
         }
@@ -261,7 +261,7 @@ namespace Game
                 {
                     if(!SkillList[i].Locked && SkillList[i].Available())
                     {
-                        if (_controller.ControlType == EControlType.Player)
+                        if (_controller.ControlType == UnitController.EType.Player)
                         {
                             BattleUIManager.Instance.UISkillBar.ShowAvailable(i);
                         }

@@ -87,7 +87,7 @@ namespace PP {
         public Vector3 CheckedPos {
             get {
                 Vector3 returnPos = Position;
-                if(Layer.SimulationSpace == PPLayer.ESimulationSpace.World) {
+                if(Layer.SimulationSpace == PPLayer.ESimulationSpace.Local) {
                     returnPos += ClientPos;
                 }
                 return returnPos;
@@ -523,7 +523,7 @@ namespace PP {
             }
 
             Position += Velocity * deltaTime;
-            if(Layer.SimulationSpace == PPLayer.ESimulationSpace.World) {
+            if(Layer.SimulationSpace == PPLayer.ESimulationSpace.Local) {
                 Position += ClientPos;
             }
 
@@ -574,7 +574,7 @@ namespace PP {
             }
 
             Position = currentPos;
-            if(_layer.SimulationSpace == PPLayer.ESimulationSpace.World) {
+            if(_layer.SimulationSpace == PPLayer.ESimulationSpace.Local) {
                 Position -= ClientPos;
             }
 

@@ -86,7 +86,7 @@ namespace Game
 				{
 					for (int i = 0; i < party.Count; i ++)
 					{
-						if (party[i].Mode == EMode.MeleeMode && !party[i].IsDead)
+						if (party[i].Mode == UnitController.EMode.Player && !party[i].IsDead)
 						{
 							_followUnit = party[i];
 							return "SFollowToUnit";

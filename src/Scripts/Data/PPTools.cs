@@ -13,7 +13,7 @@ namespace PP
         {
             int myVerts = 0;
 
-            if (layer.RendererData.Type == PPRendererData.EType.Billboard)
+            if (layer.RendererData.Type == PPRendererData.EType.Sprite)
                 myVerts += 4 * layer.EmitterData.MaxParticles;
             else if (layer.RendererData.Type == PPRendererData.EType.Cone)
                 myVerts += (layer.RendererData.ConeSegment + 1) * 2 * layer.EmitterData.MaxParticles;

@@ -78,7 +78,7 @@ namespace Game
                 Shine.DoBrightShine();
                 SetState();
                 SoundManager.Play("audio_ui_buy|Common");
-            }, () => { }, EXP2_COST, showNoGems:true);
+            }, () => { }, EXP2_COST, isGem:true);
         }
 
         private void Update()

@@ -3,7 +3,7 @@ using ES2Internal;
 using Game;
 public class ES2_BuffManager : ES2Type
 {
-    public ES2_BuffManager() : base(typeof(ItemManager))
+    public ES2_BuffManager() : base(typeof(BuffManager))
     {
        
     }

@@ -25,7 +25,8 @@ namespace PP
 			Circle,
 			Line,
 			Texture,
-			SkinnedMeshRenderer
+			SkinnedMeshRenderer,
+			Cone
 		}
 
 		public EEmitType EmitType;

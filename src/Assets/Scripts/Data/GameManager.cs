@@ -45,7 +45,7 @@ namespace Game
 
         public string GetBattleBGM()
         {
-            if (mBattleMgr.BattleMode != BattleManager.EMode.Game || mBattleMgr.InTutorial)
+            if (mBattleMgr.BattleMode != EBattleMode.Normal || mBattleMgr.InTutorial)
             {
                 return mBattleMgr.BGM;
             }

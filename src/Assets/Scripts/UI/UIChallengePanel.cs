@@ -47,7 +47,7 @@ namespace Game
 
                 var reward = GameManager.Instance.ChallengeData.GetReward();
 
-                if (reward.Type == ChallengeData.ERewardType.Exp)
+                if (reward.Type == ChallengeData.EReward.Exp)
                 {
                     Exp.gameObject.SetActive(true);
                     Gem.gameObject.SetActive(false);

@@ -25,7 +25,7 @@ namespace Game
             }
         }
 
-        public static void ShowSkipableAds(System.Action adcb)
+        public static void ShowSkipableAds(System.Action adcb = null)
         {
             _adcb = adcb;
             if (Advertisement.isShowing)

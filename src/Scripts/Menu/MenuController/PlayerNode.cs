@@ -217,7 +217,7 @@ namespace Game
 		{
 			_menuType = menuType;
 			
-			if (_menuType == EnvMenuController.EType.Summon)
+			if (_menuType == EnvMenuController.EType.Normal)
 			{
 				_stateProcess.Reset("SSummoning");
 			}
@@ -331,7 +331,7 @@ namespace Game
 
 			if (GameManager.Instance.PlayerData.AidUnit >= 0 &&
 				GameManager.Instance.PlayerData.CurLevelData.NeedAid &&
-				_menuType == EnvMenuController.EType.Summon)
+				_menuType == EnvMenuController.EType.Normal)
 			{
 				UnitVisual visualA = PutVisual(0, GameManager.Instance.PlayerData.BattleUnit);
 				visualA.gameObject.SetActive(false);
@@ -342,7 +342,7 @@ namespace Game
 				_showVisuals.Add(visualA);
 			}
 			else if (_menuType == EnvMenuController.EType.Dead ||
-					_menuType == EnvMenuController.EType.Summon)
+					_menuType == EnvMenuController.EType.Normal)
 			{
 				UnitVisual visualA = PutVisual(0, GameManager.Instance.PlayerData.BattleUnit);
 				visualA.gameObject.SetActive(false);

@@ -22,7 +22,7 @@ namespace PP
             Vector3 checkPos = node.CheckedPos;				                // grab the node to emitter relative location
 
             Vector3 delta = checkPos - node.ClientPos;        
-            if(node.Layer.EmitterData.Shape == EmitterData.EShape.Mesh)
+            if(node.Layer.EmitterData.Shape == PPEmitterData.EEmitShape.SkinnedMeshRenderer)
             {
                 delta.x = Random.Range(-1.0f, 1.0f);
                 delta.y = Random.Range(-1.0f, 1.0f);

@@ -37,7 +37,7 @@ namespace Game
             mC.Visual.Animator.SetBool("BreathAttack", true);
             mC.LookAtPos(mC.GoalPos);
             _warmEffect = GameTool.ReleaseEffectAt("eft_laser_warmup_green|Skill23", mC.Visual.WeaponSlot.transform.position);
-            if(mC.ControlType == EControlType.Player)
+            if(mC.ControlType == UnitController.EType.Player)
             {
                 BattleUIManager.Instance.UISkillIdentifier.ActivateRect(TRIGGER_TIME/FixedAnimTime, mC.GoalPos, 12, 80, mC);
             }
@@ -61,13 +61,13 @@ namespace Game
 
         public override string SStateUpdate(StateProcess owner)
         {
-            if (_isWarmingup && mC.ControlType == EControlType.Player)
+            if (_isWarmingup && mC.ControlType == UnitController.EType.Player)
             {
                 GameTouch touch = BattleInputManager.CurTouch();
                 if(ETouchPhase.Ended == touch.TouchPhase)
                 {
                     _warmEffect.StopSmoothly(0.3f);
-                    if (mC.ControlType == EControlType.Player)
+                    if (mC.ControlType == UnitController.EType.Player)
                     {
                         BattleUIManager.Instance.UISkillIdentifier.Deactivate();
                     }

@@ -10,11 +10,11 @@ namespace Game
         public Camera MyCamera;
         public Transform CameraParent;
 
-        [Range(0f, 1f)]
+        [UnityEngine.Range(0f, 1f)]
         public float OffsetW = 0.5f;
-        [Range(0f, 1f)]
+        [UnityEngine.Range(0f, 1f)]
         public float OffsetTop = 0.5f;
-        [Range(0f, 1f)]
+        [UnityEngine.Range(0f, 1f)]
         public float OffsetDown = 0.5f;
 
         protected Vector3 mGoalPos = Vector3.zero;

@@ -364,7 +364,7 @@ namespace Game
                 mCurTouch.IsBigTouched = true;
                 if (mCurTouch.TouchedObject.tag == GameDef.Party1Tag)
                 {
-                    mCurTouch.TouchType = ETouchType.Party1;
+                    mCurTouch.TouchType = mCurTouch.TouchedUnit == GameManager.BattleMgr.Player ? ETouchType.Player : ETouchType.Party1;
                     if (mCurTouch.TouchedUnit.IsDead)
                     {
                         mCurTouch.TouchType = ETouchType.Dead;
@@ -431,7 +431,7 @@ namespace Game
                 mCurTouch.IsSmallTouched = true;
                 if (mCurTouch.TouchedObject.tag == GameDef.Party1Tag)
                 {
-                    mCurTouch.TouchType = ETouchType.Party1;
+                    mCurTouch.TouchType = mCurTouch.TouchedUnit == GameManager.BattleMgr.Player ? ETouchType.Player : ETouchType.Party1;
                     if (mCurTouch.TouchedUnit.IsDead)
                     {
                         mCurTouch.TouchType = ETouchType.Dead;

@@ -137,7 +137,7 @@ namespace Game
 
         public void Init()
         {
-            if (EnvMenuController.Instance.Type == EnvMenuController.EType.Home && !GameManager.Instance.PlayerData.Player.AllStageFinished)
+            if (EnvMenuController.Instance.Type == EnvMenuController.EType.Normal && !GameManager.Instance.PlayerData.Player.AllStageFinished)
             {
                 Thankyou.SetActive(false);
                 StageIconC.SetActive(true);
@@ -210,7 +210,7 @@ namespace Game
         {
             StartIdentifier.gameObject.SetActive(false);
             
-            if (EnvMenuController.Instance.Type == EnvMenuController.EType.Home)
+            if (EnvMenuController.Instance.Type == EnvMenuController.EType.Normal)
             {
                 if (GameManager.Instance.PlayerData.CurLevelData.NeedAid && GameManager.Instance.PlayerData.AidUnit < 0)
                 {

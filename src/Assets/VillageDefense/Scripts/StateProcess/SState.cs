@@ -4,6 +4,11 @@ namespace Game
 {
 	public class SState
 	{
+        // names of the common unit states (UnitController registers them)
+        public const string CIdle = "SIdle";
+        public const string CMove = "SMove";
+        public const string SName_Idle = CIdle;
+
         protected bool _useAgi = false;
         protected UnitController mC;
         protected string mStateName;

@@ -38,7 +38,7 @@ namespace Game
             _isWarmingup = true;
             _isFinished = false;
             
-            if (mC.ControlType == EControlType.Player && !IsAutoAction)
+            if (mC.ControlType == UnitController.EType.Player && !IsAutoAction)
             {
                 BattleUIManager.Instance.UISkillIdentifier.ActivateCircle(TRIGGER_TIME / FixedAnimTime, mC.GoalPos, RANGE);
             }
@@ -73,7 +73,7 @@ namespace Game
 
         public override string SStateUpdate(StateProcess owner)
         {
-            if (_isWarmingup && mC.ControlType == EControlType.Player && !IsAutoAction)
+            if (_isWarmingup && mC.ControlType == UnitController.EType.Player && !IsAutoAction)
             {
                 GameTouch touch = BattleInputManager.CurTouch();
                 if (touch.TouchPhase == ETouchPhase.Ended)

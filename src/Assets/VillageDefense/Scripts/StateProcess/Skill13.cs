@@ -36,7 +36,7 @@ namespace Game
             _warmEffect.PlaybackTime_RunMode = FixedAnimTime;
             mC.Visual.DoShineLoop(1f, TRIGGER_TIME, 0.2f);
             _playerWarmEft = GameTool.ReleaseEffectAt("eft_warmup_ice_explode|Skill13", mC.VisualPos);
-            if (mC.ControlType == EControlType.Player && !IsAutoAction)
+            if (mC.ControlType == UnitController.EType.Player && !IsAutoAction)
             {
                 BattleUIManager.Instance.UISkillIdentifier.ActivateCircle(TRIGGER_TIME / FixedAnimTime, _goalPos, RANGE);
             }
@@ -63,7 +63,7 @@ namespace Game
 
         public override string SStateUpdate(StateProcess owner)
         {
-            if (_isWarmingup && mC.ControlType == EControlType.Player && !IsAutoAction)
+            if (_isWarmingup && mC.ControlType == UnitController.EType.Player && !IsAutoAction)
             {
                 GameTouch touch = BattleInputManager.CurTouch();
                 if (touch.TouchPhase == ETouchPhase.Ended)

@@ -1347,7 +1347,7 @@ namespace Game
             return null;
         }
 
-        public UnitController AddUnitToPos(string unitName,int level,string tag,Vector3 pos,int reborn)
+        public UnitController AddUnitToPos(string unitName,int level,string tag,Vector3 pos,int reborn = 0)
         {
             UnitController controller = ResourceCache.Pool.GetObject(unitName, true).GetComponent<UnitController>();
             controller.gameObject.SetActive(true);

@@ -2899,7 +2899,7 @@ namespace Game {
             Data.Update();
             mStateProcess.Update();
 
-            if (GameManager.BattleMgr.BattleMode != EBattleMode.BattleNormal) {
+            if (GameManager.BattleMgr.BattleMode != EBattleMode.Normal) {
                 bool flag = true;
                 for (int i = 0; i < Data.SkillMgr.SkillList.Count; i++) {
                     var skill = Data.SkillMgr.SkillList[i];

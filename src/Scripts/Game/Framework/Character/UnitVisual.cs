@@ -43,7 +43,7 @@ namespace Game
         // RVO stuff, how big is the group of the entity
         public float RVORadius = 2f;
         // Determines how large an impact the RVO has on the agents
-        [Range(0.0f, 1.0f)]
+        [UnityEngine.Range(0.0f, 1.0f)]
         public float RVOPriority = 0.5f;
         // attack range
         public float AtkRadius = 12f;
@@ -322,7 +322,7 @@ namespace Game
                 }
                 var currScene = SceneManager.GetActiveScene();
                 if (currScene.name == "Home" ||
-                    (SceneManager.GetActiveScene().name == "Space" && GameManager.Instance.LastBattleResult == RESULT_TYPE.Win))
+                    (SceneManager.GetActiveScene().name == "Space" && GameManager.Instance.LastBattleResult == GameManager.EBattleResult.Win))
                 {
                     this.WingSlot.transform.localRotation = Quaternion.Euler(0, 0, 90f);
                     this.WingSlot.transform.localPosition = Vector3.zero;

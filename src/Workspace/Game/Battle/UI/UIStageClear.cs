@@ -90,7 +90,7 @@ namespace Game
 
         void SetUI()
         {
-            if (GameManager.BattleMgr.BattleMode == EBattleMode.Stage)
+            if (GameManager.BattleMgr.BattleMode == EBattleMode.Normal)
             {
                 var s = GameManager.Instance.PlayerData.GetStageDataByIndex(GameManager.Instance.CurBattleStage);
                 Stage.text = GameManager.Instance.CurBattleStage.ToString();
@@ -118,7 +118,7 @@ namespace Game
 
         void UpdateData()
         {
-            if (GameManager.BattleMgr.BattleMode == EBattleMode.Stage)
+            if (GameManager.BattleMgr.BattleMode == EBattleMode.Normal)
             {
                 var sData = GameManager.Instance.PlayerData.GetStageDataByIndex(GameManager.Instance.CurBattleStage);
 

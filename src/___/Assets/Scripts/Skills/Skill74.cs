@@ -81,7 +81,7 @@ namespace Game
                 newUnit.Data.FixData.FixData.DamageCut = mC.Data.FixData.FixData.DamageCut;
                 if (mC.Data.BuffMgr.HasBuff("BornBuffAutoBlock"))
                 {
-                    newUnit.Data.BuffMgr.AddBuff("BornBuffAutoBlock", 3);
+                    newUnit.Data.BuffMgr.AddBuff("BornBuffAutoBlock", 3, newUnit);
                 }
 
                 mC.Data.SkillMgr.ConsumeSkill(mStateName);

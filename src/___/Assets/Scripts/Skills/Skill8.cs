@@ -54,7 +54,7 @@ namespace Game
                 _effectLightning.StopSmoothly(0.5f);
             }
 
-            if (_isWarmingup && mC.ControlType == EControlType.User && !IsAutoAction)
+            if (_isWarmingup && mC.ControlType == UnitController.EType.Player && !IsAutoAction)
             {
                 BattleUIManager.Instance.UISkillIdentifier.Deactivate();
             }
@@ -73,7 +73,7 @@ namespace Game
             mC.Visual.PauseAnimation(true);
             mC.Visual.DoShineLoop(1f, 1.1f, 0.2f);
 
-            if (mC.ControlType == EControlType.User && !IsAutoAction)
+            if (mC.ControlType == UnitController.EType.Player && !IsAutoAction)
             {
                 BattleUIManager.Instance.UISkillIdentifier.ActivateRect(WARMUP_TIME / FixedAnimTime, _startGoalPos, 12f, DASH_LEN, mC);
             }
@@ -84,13 +84,13 @@ namespace Game
 
         public override string SStateUpdate(StateProcess owner)
         {
-            if (_isWarmingup && mC.ControlType == EControlType.User && !IsAutoAction)
+            if (_isWarmingup && mC.ControlType == UnitController.EType.Player && !IsAutoAction)
             {
                 // 玩家在蓄力过程中取消技能
                 GameTouch curTouch = BattleInputManager.CurTouch();
                 if (curTouch.TouchPhase == ETouchPhase.Ended)
                 {
-                    if (mC.ControlType == EControlType.User)
+                    if (mC.ControlType == UnitController.EType.Player)
                     {
                         BattleUIManager.Instance.UISkillIdentifier.Deactivate();
                     }

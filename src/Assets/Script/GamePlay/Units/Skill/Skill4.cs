@@ -21,7 +21,7 @@ namespace Game
 			mC.Visual.Animator.Play(ANIM, 0, 0);
 			mC.LookAtPos(mC.GoalPos);
 			_warmEffect = GameTool.ReleaseEffectAt("eft_laser_warmup|Skill4", mC.Visual.WeaponSlot.transform.position);
-			if (mC.ControlType == Unit.EControlType.Player && !IsAutoAction)
+			if (mC.ControlType == UnitController.EType.Player && !IsAutoAction)
 			{
 				BattleUIManager.Instance.UISkillIdentifier.ActivateRect(TRIGGER_TIME / FixedAnimTime, mC.GoalPos, 12, 80, mC);
 			}
@@ -41,14 +41,14 @@ namespace Game
 		{
 			if (_isWarmingup)
 			{
-				if (mC.ControlType == Unit.EControlType.Player && !IsAutoAction)
+				if (mC.ControlType == UnitController.EType.Player && !IsAutoAction)
 				{
 					var touch = BattleInputManager.CurTouch();
 					if (touch.TouchPhase == ETouchPhase.Ended)
 					{
 						_warmEffect.StopSmoothly(0.3f);
 						mC.Visual.PauseAnimation(false);
-						if (mC.ControlType == Unit.EControlType.Player)
+						if (mC.ControlType == UnitController.EType.Player)
 						{
 							BattleUIManager.Instance.UISkillIdentifier.Deactivate();
 						}

@@ -22,7 +22,7 @@ namespace Game
 			mC.Visual.Animator.SetBool("BreathAttack", true);
 			mC.LookAtPos(mC.GoalPos);
 			_warmEffect = GameTool.ReleaseEffectAt("eft_laser_warmup_yellow|Skill46", mC.Visual.WeaponSlot.transform.position);
-			if (mC.ControlType == Unit.EControlType.Player)
+			if (mC.ControlType == UnitController.EType.Player)
 			{
 				BattleUIManager.Instance.UISkillIdentifier.ActivateRect(TRIGGER_TIME / FixedAnimTime, mC.GoalPos, 12, 80, mC);
 			}
@@ -41,13 +41,13 @@ namespace Game
 		{
 			if (_isWarmingup)
 			{
-				if (mC.ControlType == Unit.EControlType.Player)
+				if (mC.ControlType == UnitController.EType.Player)
 				{
 					var touch = BattleInputManager.CurTouch();
 					if (touch.TouchPhase == ETouchPhase.Ended)
 					{
 						_warmEffect.StopSmoothly(0.3f);
-						if (mC.ControlType == Unit.EControlType.Player)
+						if (mC.ControlType == UnitController.EType.Player)
 						{
 							BattleUIManager.Instance.UISkillIdentifier.Deactivate();
 						}

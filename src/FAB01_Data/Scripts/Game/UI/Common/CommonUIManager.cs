@@ -150,7 +150,7 @@ namespace Game
       Bkg.gameObject.SetActive(true);
     }
     
-    public void AskBuyNoLocKey(string info, System.Action yescb, System.Action nocb, int num, bool isGem )
+    public void AskBuyNoLocKey(string info, System.Action yescb, System.Action nocb, int num, bool isGem = true)
     {
       ClickAnim.gameObject.SetActive(false);
       BuyAskC.Activate(info, yescb, nocb, this, num, isGem);

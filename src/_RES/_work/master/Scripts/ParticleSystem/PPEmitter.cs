@@ -424,12 +424,12 @@ namespace PP {
 				num6 = Mathf.Clamp(num6, 0, this._deadParticles.Count);
 				this.RebirthParticles(num6);
 			} else if (this._data.EmitType == PPEmitterData.EEmitType.Script) {
-				this._data.EmitFunction(deltaTime, this);
+				this._data.EmitFunction.Invoke(deltaTime, this);
 			}
 		}
 
 		private void UpdateParticles(float deltaTime) {
-			for (int i = 0; i < this._activeParticles.Count; i++) {
+			for (int i = this._activeParticles.Count - 1; i >= 0; i--) {
 				this._activeParticles[i].Update(deltaTime);
 			}
 		}

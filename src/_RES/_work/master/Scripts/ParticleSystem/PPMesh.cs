@@ -70,7 +70,7 @@ namespace PP {
 			this._vertCountChanged = false;
 			this._material = GameObject.Instantiate<Material>(material);
 			this._meshLayer = meshLayer;
-			if (pp.UseEnv == PPEnv.EEnv.DevMobile || PPCONST.ForceUseMeshObject) {
+			if (PPEnv.Env == PPEnv.EEnv.DevMobile || PPCONST.ForceUseMeshObject) {
 				this.CreateMeshObj(pp, material);
 			} else {
 				this._mesh = new Mesh();
@@ -91,7 +91,7 @@ namespace PP {
 
 		public Mesh MyMesh {
 			get {
-				if(this._pp.UseEnv == PPEnv.EEnv.DevMobile || PPCONST.ForceUseMeshObject) {
+				if(PPEnv.Env == PPEnv.EEnv.DevMobile || PPCONST.ForceUseMeshObject) {
 					if(this._meshFilter == null || this._meshFilter.gameObject == null) {
 						return null;
 					}
@@ -103,7 +103,7 @@ namespace PP {
 		}
 
 		public void Destroy() {
-			if(this._pp.UseEnv == PPEnv.EEnv.DevMobile || PPCONST.ForceUseMeshObject) {
+			if(PPEnv.Env == PPEnv.EEnv.DevMobile || PPCONST.ForceUseMeshObject) {
 				if(this._meshFilter == null || this._meshFilter.gameObject == null) {
 					return;
 				}
@@ -252,7 +252,7 @@ namespace PP {
 			this.TangentsChanged = false;
 			this.NormalChanged = false;
 
-			if(this._pp.UseEnv != PPEnv.EEnv.DevMobile && PPCONST.ForceUseMeshObject == false) {
+			if(PPEnv.Env != PPEnv.EEnv.DevMobile && PPCONST.ForceUseMeshObject == false) {
 				Matrix4x4 mat = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one * this._pp.Scale);
 				Graphics.DrawMesh(this._mesh, mat, this._material, this._meshLayer, null, 0, null, false, false);
 			}

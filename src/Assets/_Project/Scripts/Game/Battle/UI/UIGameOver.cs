@@ -87,7 +87,7 @@ namespace Game
             _fadeIn = fadeIn;
             _fadeOut = fadeOut;
             if (GameManager.Instance.PlayerData.CurStage == GameManager.Instance.CurBattleStage &&
-                GameManager.BattleMgr.BattleMode == EBattleMode.Stage)
+                GameManager.BattleMgr.BattleMode == EBattleMode.Normal)
             {
                 GameManager.Instance.PlayerData.Player.CurStageFailed = true;
                 GameManager.Instance.PlayerData.SaveCurrentPlayer();

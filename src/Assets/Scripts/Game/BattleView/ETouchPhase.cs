@@ -1,0 +1,10 @@
+namespace Game
+{
+    public enum ETouchPhase
+    {
+        None,
+        Began,
+        Touching,
+        Ended
+    }
+}

@@ -1,0 +1,10 @@
+namespace Game
+{
+	// something that changes a unit's attributes while it is equipped (BuffContainer, SkillData)
+	public interface IAttributeModify
+	{
+		void ApplyAttribute();
+		void OnEquip();
+		void OnRemove();
+	}
+}

@@ -1,0 +1,109 @@
+// Stand-in for the Unity services the game calls: UnityEngine.Analytics (CustomEvent, recorded), RemoteSettings
+// (values with defaults, an Updated event), UnityEngine.Advertisements (no ad is ever ready or shown; a Show gets
+// ShowResult.Failed), UnityEngine.Purchasing (IAPButton, Product, PurchaseFailureReason: nothing is ever bought; only
+// a caller invoking onPurchaseComplete raises a completion) and the UnityEngine.AI namespace (NavMeshAgent, unused).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Analytics
+{
+    public enum AnalyticsResult { Ok = 0 }
+
+    public static class Analytics
+    {
+        public static readonly List<KeyValuePair<string, IDictionary<string, object>>> Events = new List<KeyValuePair<string, IDictionary<string, object>>>();
+
+        public static AnalyticsResult CustomEvent(string customEventName)
+        {
+            return CustomEvent(customEventName, null);
+        }
+
+        public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
+        {
+            Events.Add(new KeyValuePair<string, IDictionary<string, object>>(customEventName, eventData));
+            return AnalyticsResult.Ok;
+        }
+    }
+}
+
+namespace UnityEngine
+{
+    public static class RemoteSettings
+    {
+        static readonly Dictionary<string, object> s_Values = new Dictionary<string, object>();
+
+        public static event Action Updated;
+
+        public static float GetFloat(string key, float defaultValue = 0f) { object v; return s_Values.TryGetValue(key, out v) ? Convert.ToSingle(v) : defaultValue; }
+        public static int GetInt(string key, int defaultValue = 0) { object v; return s_Values.TryGetValue(key, out v) ? Convert.ToInt32(v) : defaultValue; }
+        public static string GetString(string key, string defaultValue = "") { object v; return s_Values.TryGetValue(key, out v) ? Convert.ToString(v) : defaultValue; }
+
+        // Feeding: a value as the remote service would send it; ForceUpdate raises Updated.
+        public static void SetValue(string key, object value) { s_Values[key] = value; }
+        public static void ForceUpdate() { if (Updated != null) Updated(); }
+    }
+}
+
+namespace UnityEngine.Advertisements
+{
+    public enum ShowResult { Failed = 0, Skipped = 1, Finished = 2 }
+
+    public class ShowOptions
+    {
+        public Action<ShowResult> resultCallback;
+    }
+
+    public static class Advertisement
+    {
+        public static readonly List<string> ShowRequests = new List<string>();
+
+        public static bool isShowing { get { return false; } }
+        public static bool IsReady(string placementId) { return false; }
+
+        public static void Show(string placementId, ShowOptions options)
+        {
+            ShowRequests.Add(placementId);
+            if (options != null && options.resultCallback != null) options.resultCallback(ShowResult.Failed);
+        }
+    }
+}
+
+namespace UnityEngine.Purchasing
+{
+    public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
+
+    public class ProductDefinition
+    {
+        public string id;
+    }
+
+    public class ProductMetadata
+    {
+        public string localizedTitle;
+    }
+
+    public class Product
+    {
+        public ProductDefinition definition = new ProductDefinition();
+        public ProductMetadata metadata = new ProductMetadata();
+
+        public Product(string id, string localizedTitle) { definition.id = id; metadata.localizedTitle = localizedTitle; }
+    }
+
+    public class IAPButton : MonoBehaviour
+    {
+        [Serializable] public class OnPurchaseCompletedEvent : UnityEngine.Events.UnityEvent<Product> { }
+        [Serializable] public class OnPurchaseFailedEvent : UnityEngine.Events.UnityEvent<Product, PurchaseFailureReason> { }
+
+        public string productId;
+        public OnPurchaseCompletedEvent onPurchaseComplete = new OnPurchaseCompletedEvent();
+        public OnPurchaseFailedEvent onPurchaseFailed = new OnPurchaseFailedEvent();
+    }
+}
+
+namespace UnityEngine.AI
+{
+    public class NavMeshAgent : Behaviour
+    {
+    }
+}
