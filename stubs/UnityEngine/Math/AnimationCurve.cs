@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.AnimationCurve, Keyframe and WrapMode (Unity engine math): keyframed curve, cubic Hermite segments.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -44,24 +43,9 @@ namespace UnityEngine
         [NonSerialized] Keyframe[] sortedCurve;
 
         public AnimationCurve() { }
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+        public AnimationCurve(params Keyframe[] keys) { m_Curve = keys == null ? new Keyframe[0] : (Keyframe[])keys.Clone(); }
 
-        public Keyframe[] keys
-        {
-            get => (Keyframe[])Sorted().Clone();
-            set
-            {
-                m_Curve = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
-                sortedCurve = null;
-            }
-        }
-
-        public int length => m_Curve == null ? 0 : m_Curve.Length;
-        public Keyframe this[int index] => Sorted()[index];
-        public WrapMode preWrapMode { get => m_PreInfinity; set => m_PreInfinity = value; }
-        public WrapMode postWrapMode { get => m_PostInfinity; set => m_PostInfinity = value; }
-
-        // The key array sorted by time (data loaded by reflection may come in any order).
+        // The key array sorted by time, in place, once per array (data loaded by reflection may come in any order).
         Keyframe[] Sorted()
         {
             if (m_Curve == null) m_Curve = new Keyframe[0];
@@ -71,29 +55,6 @@ namespace UnityEngine
                 sortedCurve = m_Curve;
             }
             return m_Curve;
-        }
-
-        public int AddKey(Keyframe key)
-        {
-            Keyframe[] k = Sorted();
-            for (int i = 0; i < k.Length; i++)
-                if (k[i].time == key.time) return -1;
-            var list = new List<Keyframe>(k) { key };
-            keys = list.ToArray();
-            return Array.FindIndex(Sorted(), p => p.time == key.time);
-        }
-
-        // The new key gets a smooth tangent: the slope of the curve through its neighbours (or the flat slope at an end).
-        public int AddKey(float time, float value)
-        {
-            int index = AddKey(new Keyframe(time, value));
-            if (index < 0) return index;
-            Keyframe[] k = m_Curve;
-            float tangent = 0f;
-            if (index > 0 && index < k.Length - 1) tangent = (k[index + 1].value - k[index - 1].value) / (k[index + 1].time - k[index - 1].time);
-            else if (k.Length > 1) tangent = index == 0 ? (k[1].value - k[0].value) / (k[1].time - k[0].time) : (k[index].value - k[index - 1].value) / (k[index].time - k[index - 1].time);
-            k[index].inTangent = k[index].outTangent = tangent;
-            return index;
         }
 
         public float Evaluate(float time)

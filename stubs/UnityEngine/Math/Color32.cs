@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Color32 (Unity engine math): RGBA in bytes, implicit Color32 <-> Color.
+// Stand-in for UnityEngine.Color32 (Unity engine math): RGBA color in bytes.
 using System;
 using System.Globalization;
 
@@ -13,11 +13,6 @@ namespace UnityEngine
         public byte a;
 
         public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-
-        static byte ToByte(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
-
-        public static implicit operator Color32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-        public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
 
         public bool Equals(Color32 other) => r == other.r && g == other.g && b == other.b && a == other.a;
         public override bool Equals(object other) => other is Color32 c && Equals(c);

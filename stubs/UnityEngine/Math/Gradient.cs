@@ -38,16 +38,6 @@ namespace UnityEngine
         [NonSerialized] GradientColorKey[] sortedColorKeys;
         [NonSerialized] GradientAlphaKey[] sortedAlphaKeys;
 
-        public GradientColorKey[] colorKeys
-        {
-            get
-            {
-                SortKeys();
-                return (GradientColorKey[])m_ColorKeys.Clone();
-            }
-            set => m_ColorKeys = value == null ? new GradientColorKey[0] : (GradientColorKey[])value.Clone();
-        }
-
         public GradientAlphaKey[] alphaKeys
         {
             get
@@ -56,14 +46,6 @@ namespace UnityEngine
                 return (GradientAlphaKey[])m_AlphaKeys.Clone();
             }
             set => m_AlphaKeys = value == null ? new GradientAlphaKey[0] : (GradientAlphaKey[])value.Clone();
-        }
-
-        public GradientMode mode { get => m_Mode; set => m_Mode = value; }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
         }
 
         public Color Evaluate(float time)
@@ -101,7 +83,7 @@ namespace UnityEngine
                 if (t > time(keys[i])) continue;
                 if (m_Mode == GradientMode.Fixed) return value(keys[i]);
                 float span = time(keys[i]) - time(keys[i - 1]);
-                return Color.LerpUnclamped(value(keys[i - 1]), value(keys[i]), span > 0f ? (t - time(keys[i - 1])) / span : 1f);
+                return Color.Lerp(value(keys[i - 1]), value(keys[i]), span > 0f ? (t - time(keys[i - 1])) / span : 1f);
             }
             return value(keys[keys.Length - 1]);
         }

@@ -7,8 +7,8 @@ namespace UnityEngine
     [Serializable]
     public struct Vector3 : IEquatable<Vector3>
     {
-        public const float kEpsilon = 1E-05f;
-        public const float kEpsilonNormalSqrt = 1E-15f;
+        internal const float kEpsilon = 1E-05f;
+        internal const float kEpsilonNormalSqrt = 1E-15f;
 
         public float x;
         public float y;
@@ -29,16 +29,6 @@ namespace UnityEngine
                     default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
                 }
             }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
-                }
-            }
         }
 
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
@@ -52,43 +42,29 @@ namespace UnityEngine
 
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
-        public Vector3 normalized => Normalize(this);
 
-        public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
-        public void Normalize() { this = Normalize(this); }
-        public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
-
-        public static Vector3 Normalize(Vector3 value)
+        public Vector3 normalized
         {
-            float mag = value.magnitude;
-            return mag > kEpsilon ? value / mag : zero;
+            get
+            {
+                float mag = magnitude;
+                return mag > kEpsilon ? this / mag : zero;
+            }
         }
+
+        public void Normalize() { this = normalized; }
 
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-        public static float SqrMagnitude(Vector3 v) => v.sqrMagnitude;
-        public static float Magnitude(Vector3 v) => v.magnitude;
         public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
         public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
 
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
         {
-            Vector3 d = target - current;
-            float dist = d.magnitude;
-            if (dist == 0f || (maxDistanceDelta >= 0f && dist <= maxDistanceDelta)) return target;
-            return current + d / dist * maxDistanceDelta;
-        }
-
-        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
-        {
-            float sqr = vector.sqrMagnitude;
-            if (sqr <= maxLength * maxLength) return vector;
-            return vector * (maxLength / (float)Math.Sqrt(sqr));
+            t = Mathf.Clamp01(t);
+            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         }
 
         public static Vector3 Project(Vector3 vector, Vector3 onNormal)
@@ -97,7 +73,6 @@ namespace UnityEngine
             return sqr < Mathf.Epsilon ? zero : onNormal * (Dot(vector, onNormal) / sqr);
         }
 
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal) => vector - Project(vector, planeNormal);
         public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal) => -2f * Dot(inNormal, inDirection) * inNormal + inDirection;
 
         public static float Angle(Vector3 from, Vector3 to)
@@ -107,14 +82,8 @@ namespace UnityEngine
             return (float)Math.Acos(Mathf.Clamp(Dot(from, to) / denom, -1f, 1f)) * Mathf.Rad2Deg;
         }
 
-        public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-        {
-            float angle = Angle(from, to);
-            return Dot(axis, Cross(from, to)) < 0f ? -angle : angle;
-        }
-
         // Turns the direction of a towards b by fraction of the angle between them; the result has the given length.
-        static Vector3 RotateDirection(Vector3 a, Vector3 b, float fraction, float length)
+        static Vector3 TurnDirection(Vector3 a, Vector3 b, float fraction, float length)
         {
             Vector3 na = a.normalized, nb = b.normalized;
             float dot = Mathf.Clamp(Dot(na, nb), -1f, 1f);
@@ -129,22 +98,27 @@ namespace UnityEngine
             return (na * (float)Math.Cos(theta) + rel * (float)Math.Sin(theta)) * length;
         }
 
-        public static Vector3 Slerp(Vector3 a, Vector3 b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Vector3 SlerpUnclamped(Vector3 a, Vector3 b, float t)
+        // Direction turns spherically, length changes linearly.
+        public static Vector3 Slerp(Vector3 a, Vector3 b, float t)
         {
+            t = Mathf.Clamp01(t);
             float la = a.magnitude, lb = b.magnitude;
-            if (la < kEpsilon || lb < kEpsilon) return LerpUnclamped(a, b, t);
-            return RotateDirection(a, b, t, la + (lb - la) * t);
+            if (la < kEpsilon || lb < kEpsilon) return Lerp(a, b, t);
+            return TurnDirection(a, b, t, la + (lb - la) * t);
         }
 
         public static Vector3 RotateTowards(Vector3 current, Vector3 target, float maxRadiansDelta, float maxMagnitudeDelta)
         {
             float lc = current.magnitude, lt = target.magnitude;
-            if (lc < kEpsilon || lt < kEpsilon) return MoveTowards(current, target, maxMagnitudeDelta);
+            if (lc < kEpsilon || lt < kEpsilon)
+            {
+                Vector3 d = target - current;
+                float dist = d.magnitude;
+                return dist == 0f || (maxMagnitudeDelta >= 0f && dist <= maxMagnitudeDelta) ? target : current + d / dist * maxMagnitudeDelta;
+            }
             float angle = Angle(current, target) * Mathf.Deg2Rad;
             float fraction = angle > 0f ? Math.Min(1f, maxRadiansDelta / angle) : 1f;
-            return RotateDirection(current, target, fraction, Mathf.MoveTowards(lc, lt, maxMagnitudeDelta));
+            return TurnDirection(current, target, fraction, Mathf.MoveTowards(lc, lt, maxMagnitudeDelta));
         }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
@@ -159,8 +133,6 @@ namespace UnityEngine
         public bool Equals(Vector3 other) => x == other.x && y == other.y && z == other.z;
         public override bool Equals(object other) => other is Vector3 v && Equals(v);
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
-        public override string ToString() => ToString("F1");
-        public string ToString(string format) => string.Format(CultureInfo.InvariantCulture, "({0}, {1}, {2})",
-            x.ToString(format, CultureInfo.InvariantCulture), y.ToString(format, CultureInfo.InvariantCulture), z.ToString(format, CultureInfo.InvariantCulture));
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
     }
 }
