@@ -325,10 +325,32 @@ namespace UnityEngine
             if (type == typeof(Transform)) return go.m_Transform;
             if (type == typeof(RectTransform)) return MakeRect(go);
             var c = (Component)NewInstance(type);
+            FillSerialized(c, 0);
             c.m_GameObject = go;
             go.m_Components.Add(c);
             if (!go.m_IsAsset && c is Behaviour b) s_Behaviours.Add(b);
             return c;
+        }
+        // Unity's serializer leaves no serialized field of a game type null: a string is "", an array or List is empty, a [Serializable]
+        // class (game class, UnityEvent, AnimationCurve...) a new instance; nested game classes likewise, down to 7 levels.
+        internal static void FillSerialized(object o, int depth)
+        {
+            if (Cloner.IsStub(o.GetType())) return;
+            static Type Item(Type x) { return x.IsArray ? x.GetElementType() : x.IsGenericType && x.GetGenericTypeDefinition() == typeof(List<>) ? x.GetGenericArguments()[0] : null; }
+            foreach (FieldInfo f in Cloner.CopyFields(o.GetType()))
+            {
+                Type t = f.FieldType, e = Item(t);
+                object v = f.GetValue(o);
+                if (t == typeof(string) && v == null && !Cloner.IsStub(f.DeclaringType)) f.SetValue(o, "");
+                if (Cloner.IsStub(f.DeclaringType) || t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) continue;
+                if (v == null)
+                {
+                    if (e != null ? Item(e) != null : t.IsAbstract || typeof(IDictionary).IsAssignableFrom(t) || depth >= 7 ||
+                        !(Cloner.Marked(t) || typeof(Events.UnityEventBase).IsAssignableFrom(t))) continue;
+                    f.SetValue(o, v = t.IsArray ? Array.CreateInstance(e, 0) : NewInstance(t));
+                }
+                if (e == null && depth < 7) FillSerialized(v, depth + 1);
+            }
         }
         internal static Component AddComponent(GameObject go, Type type)
         {
