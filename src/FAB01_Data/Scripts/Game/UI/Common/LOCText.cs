@@ -31,8 +31,9 @@ namespace Game
 			}
 		}
 
-		private void Start()
+		private System.Collections.IEnumerator Start()
     {
+      while (LOCTABLE.Instance == null) yield return null; // the table comes with GameManager, which a scene's Start may create
       RefreshFont();
     }
 
