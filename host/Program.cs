@@ -1,0 +1,271 @@
+// The start: stands in for the Unity player. It holds the scene table, loads "Scenes/Home", runs frames at a fixed
+// step and reads typed commands (see README "Run"). The game's own code does the rest.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Host
+{
+	public static class Program
+	{
+		public const float Step = 1f / 30f;
+		public const string FirstScene = "Scenes/Home";
+
+		// Each scene name the code loads -> the prefabs under Resources whose instances the scene holds.
+		// A name missing here (a menu or battle level named by the level data) builds its own "Scenes/..." prefab.
+		public static readonly Dictionary<string, string[]> Scenes = new Dictionary<string, string[]>
+		{
+			{ "Scenes/Home", new[] { "Scenes/Home" } },
+			{ "Scenes/Menu/City", new[] { "Scenes/Menu/City" } },
+			{ "Scenes/Menu/Desert", new[] { "Scenes/Menu/Desert" } },
+			{ "Scenes/Menu/Space", new[] { "Scenes/Menu/Space" } },
+			{ "Scenes/Menu/Final", new[] { "Scenes/Menu/Final" } },
+			{ "Scenes/Battle/City", new[] { "Scenes/Battle/City" } },
+			{ "Scenes/Battle/Desert", new[] { "Scenes/Battle/Desert" } },
+			{ "Scenes/Battle/Practice", new[] { "Scenes/Battle/Practice" } },
+			{ "Scenes/Battle/Tutorial_Skill", new[] { "Scenes/Battle/Tutorial_Skill" } },
+			{ "Scenes/Battle/Challenge", new[] { "Scenes/Battle/Challenge" } },
+			{ "Scenes/Logo_Connect", new[] { "Scenes/Logo_Connect" } },
+		};
+
+		public static int Main(string[] args)
+		{
+			string save = null;
+			for (int i = 0; i < args.Length; i++)
+			{
+				if (args[i] == "--save" && i + 1 < args.Length)
+				{
+					save = args[++i];
+				}
+				else
+				{
+					Console.Error.WriteLine("usage: Host [--save DIR]  (commands on standard input)");
+					return 2;
+				}
+			}
+			return Run(Console.In, Console.Out, save, Console.Error);
+		}
+
+		static void BuildScene(string name)
+		{
+			string[] prefabs;
+			if (!Scenes.TryGetValue(name, out prefabs))
+			{
+				prefabs = new[] { name };
+			}
+			foreach (string path in prefabs)
+			{
+				GameObject prefab = Resources.Load(path, typeof(GameObject)) as GameObject;
+				GameObject go = UnityEngine.Object.Instantiate(prefab);
+				go.name = prefab.name;
+			}
+		}
+
+		// Starts the game from "Scenes/Home" and plays the commands of input until "quit" or its end.
+		// saveDir: the save folder (null: env GAME_SAVE_DIR, else "save" beside the program). log: the game's log (null: stderr).
+		public static int Run(TextReader input, TextWriter output, string saveDir = null, TextWriter log = null)
+		{
+			Engine.Reset();
+			Input.Clear();
+			Engine.LogWriter = log ?? Console.Error;
+			Engine.ResourcesRoot = Path.Combine(AppContext.BaseDirectory, "Resources");
+			Engine.SaveDir = saveDir ?? Environment.GetEnvironmentVariable("GAME_SAVE_DIR") ?? Path.Combine(AppContext.BaseDirectory, "save");
+			ES2.Folder = null;
+			Engine.SceneBuilder = BuildScene;
+			Engine.BuildScenes.Clear();
+			Engine.BuildScenes.AddRange(Scenes.Keys);
+			Engine.LoadScene(FirstScene);
+			Engine.Step(Step);
+
+			string line;
+			while (!Engine.QuitRequested && (line = input.ReadLine()) != null)
+			{
+				line = line.Trim();
+				if (line.Length == 0 || line.StartsWith("#"))
+				{
+					continue;
+				}
+				if (line == "quit")
+				{
+					break;
+				}
+				string message = Command(line, output);
+				if (message != null)
+				{
+					output.WriteLine(message);
+				}
+			}
+			Engine.Quit();
+			output.Flush();
+			return 0;
+		}
+
+		static float[] Numbers(string[] words, int count)
+		{
+			if (words.Length != count + 1)
+			{
+				return null;
+			}
+			var n = new float[count];
+			for (int i = 0; i < count; i++)
+			{
+				if (!float.TryParse(words[i + 1], NumberStyles.Float, CultureInfo.InvariantCulture, out n[i]))
+				{
+					return null;
+				}
+			}
+			return n;
+		}
+
+		// Runs one command; returns a one-line message when it could not be done.
+		static string Command(string line, TextWriter output)
+		{
+			string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+			string rest = line.Substring(w[0].Length).Trim();
+			float[] n;
+			switch (w[0])
+			{
+				case "wait":
+					if ((n = Numbers(w, 1)) == null || n[0] < 0) return "usage: wait SECONDS";
+					Engine.Run(n[0], Step);
+					return null;
+				case "click":
+					return rest.Length == 0 ? "usage: click NAME" : Click(rest);
+				case "tap":
+					if ((n = Numbers(w, 2)) == null) return "usage: tap X Y";
+					Touch(new Vector2(n[0], n[1]), new Vector2(n[0], n[1]), 0f, 0);
+					return null;
+				case "slash":
+					if ((n = Numbers(w, 4)) == null) return "usage: slash X1 Y1 X2 Y2";
+					Touch(new Vector2(n[0], n[1]), new Vector2(n[2], n[3]), 0f, 5);
+					return null;
+				case "hold":
+					if ((n = Numbers(w, 3)) == null || n[2] < 0) return "usage: hold X Y SECONDS";
+					Touch(new Vector2(n[0], n[1]), new Vector2(n[0], n[1]), n[2], 0);
+					return null;
+				case "key":
+					KeyCode key;
+					if (w.Length != 2 || !Enum.TryParse(w[1], true, out key) || !Enum.IsDefined(typeof(KeyCode), key) || key == KeyCode.None) return "key: unknown key '" + rest + "'";
+					Input.PressKey(key);
+					Engine.Step(Step);
+					return null;
+				case "screen":
+					output.Write(ScreenText());
+					return null;
+				default:
+					return "unknown command: " + line;
+			}
+		}
+
+		// A finger down at a, held for 'hold' seconds, moved to b over 'moves' frames, lifted at b.
+		static void Touch(Vector2 a, Vector2 b, float hold, int moves)
+		{
+			Input.TouchBegin(0, a);
+			Engine.Step(Step);
+			if (hold > 0)
+			{
+				Engine.Run(hold, Step);
+			}
+			for (int i = 1; i <= moves; i++)
+			{
+				Input.TouchMove(0, a + (b - a) * (i / (float)moves));
+				Engine.Step(Step);
+			}
+			Input.TouchEnd(0, b);
+			Engine.Step(Step);
+			Engine.Step(Step);
+		}
+
+		// The first active Button or Toggle whose path is name or ends with "/name"; its press, then one frame.
+		static string Click(string name)
+		{
+			bool found = false;
+			foreach (KeyValuePair<string, GameObject> o in Active())
+			{
+				if (o.Key != name && !o.Key.EndsWith("/" + name, StringComparison.Ordinal))
+				{
+					continue;
+				}
+				Button button = o.Value.GetComponent<Button>();
+				Toggle toggle = o.Value.GetComponent<Toggle>();
+				if (button == null && toggle == null)
+				{
+					continue;
+				}
+				found = true;
+				if (button != null ? button.Click() : toggle.Click())
+				{
+					Engine.Step(Step);
+					return null;
+				}
+			}
+			return found ? "click: '" + name + "' is not pressable" : "click: no active button '" + name + "'";
+		}
+
+		// Every active object of the scene with its path from its root, parents first, children in order.
+		static List<KeyValuePair<string, GameObject>> Active()
+		{
+			var list = new List<KeyValuePair<string, GameObject>>();
+			foreach (GameObject root in Engine.RootGameObjects)
+			{
+				Walk(root.transform, root.name, list);
+			}
+			return list;
+		}
+
+		static void Walk(Transform t, string path, List<KeyValuePair<string, GameObject>> list)
+		{
+			if (!t.gameObject.activeSelf)
+			{
+				return;
+			}
+			list.Add(new KeyValuePair<string, GameObject>(path, t.gameObject));
+			for (int i = 0; i < t.childCount; i++)
+			{
+				Transform c = t.GetChild(i);
+				Walk(c, path + "/" + c.name, list);
+			}
+		}
+
+		// The active UI: panels as <path>, texts as "path: text", pressable buttons as [path] (toggles add on/off).
+		public static string ScreenText()
+		{
+			var sb = new StringBuilder();
+			sb.Append("== ").Append(SceneManager.GetActiveScene().name).Append(" t=")
+				.Append(Time.time.ToString("0.00", CultureInfo.InvariantCulture)).Append(" ==\n");
+			foreach (KeyValuePair<string, GameObject> o in Active())
+			{
+				GameObject go = o.Value;
+				if (go.name.EndsWith("Panel", StringComparison.Ordinal) || go.GetComponent<CanvasGroup>() != null)
+				{
+					sb.Append('<').Append(o.Key).Append(">\n");
+				}
+				foreach (Component c in go.GetComponents<Component>())
+				{
+					string text = c is TMP_Text tmp && tmp.enabled ? tmp.text : c is Text ui && ui.enabled ? ui.text : null;
+					if (!string.IsNullOrEmpty(text))
+					{
+						sb.Append(o.Key).Append(": ").Append(text.Replace("\r", "").Replace("\n", "\\n")).Append('\n');
+					}
+				}
+				Selectable s = go.GetComponent<Button>() ?? (Selectable)go.GetComponent<Toggle>();
+				if (s != null && s.enabled && s.IsInteractable())
+				{
+					sb.Append('[').Append(o.Key).Append(']');
+					if (s is Toggle toggle)
+					{
+						sb.Append(toggle.isOn ? " on" : " off");
+					}
+					sb.Append('\n');
+				}
+			}
+			return sb.ToString();
+		}
+	}
+}

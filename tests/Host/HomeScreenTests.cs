@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Host.Tests
+{
+    // The job of issue 5, through the host's own entry: the game starts from "Scenes/Home", its loading state machine
+    // reaches its idle state, and `screen` shows the home screen; a click selects a character, an unlocked one is saved
+    // (BattleUnit) and kept over a restart, a locked one shows Unlock/Try and saves nothing.
+    // Names are those of the English localization table (P1 Volt, P2 Blaze, P3 Crimson; P3 costs 280 gems).
+    public class HomeScreenTests : IDisposable
+    {
+        const string List = "Home/Canvas/CharacterList/";
+        const string Info = "Home/Canvas/HiTech/Info/";
+
+        readonly string _save = Path.Combine(Path.GetTempPath(), "home_" + Guid.NewGuid().ToString("N"));
+        readonly StringWriter _log = new StringWriter();
+
+        public void Dispose()
+        {
+            Engine.Reset();
+            Engine.SaveDir = null;
+            Engine.LogWriter = null;
+            Engine.SceneBuilder = null;
+            ES2.Folder = null;
+            if (Directory.Exists(_save))
+            {
+                Directory.Delete(_save, true);
+            }
+        }
+
+        // one run of the game with this save folder: the commands, then the end of the input
+        string Play(params string[] commands)
+        {
+            var output = new StringWriter();
+            Assert.Equal(0, Program.Run(new StringReader(string.Join("\n", commands)), output, _save, _log));
+            Assert.True(Engine.Exceptions.Count == 0, "the game threw:\n" + _log);
+            return output.ToString();
+        }
+
+        // the lines of the last `screen` of a run
+        static List<string> LastScreen(string output)
+        {
+            List<string> lines = output.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0).ToList();
+            int start = lines.FindLastIndex(l => l.StartsWith("== "));
+            Assert.True(start >= 0, "no screen in:\n" + output);
+            Assert.Equal("Home", lines[start].Split(' ')[1]);
+            return lines.Skip(start + 1).ToList();
+        }
+
+        // a tag of the game's save (PlayerData's path in the save folder)
+        T Saved<T>(string tag, T missing)
+        {
+            ES2.Folder = _save;
+            try
+            {
+                string path = "config.db?tag=" + tag + "&encrypt=true&password=SAVE_PASSWORD_PLACEHOLDER";
+                return ES2.Exists(path) ? ES2.Load<T>(path) : missing;
+            }
+            finally
+            {
+                ES2.Folder = null;
+            }
+        }
+
+        void SaveGems(int gems)
+        {
+            ES2.Folder = _save;
+            ES2.Save(gems, "config.db?tag=Gems&encrypt=true&password=SAVE_PASSWORD_PLACEHOLDER");
+            ES2.Folder = null;
+        }
+
+        // the selected character as the screen shows it: HiTech's name and level, and its list item in its selected state
+        static void AssertSelected(List<string> screen, string id, string name)
+        {
+            Assert.Contains(Info + "TName: " + name, screen);
+            Assert.Contains(Info + "TLevel: Lv. 1", screen);
+            Assert.Contains(List + "Unit_" + id + "/TNameSelect: Lv. 1", screen);
+        }
+
+        [Fact]
+        public void FreshStart_ShowsTheHomeScreen()
+        {
+            List<string> screen = LastScreen(Play("wait 5", "screen"));
+
+            Assert.Contains("Home/Canvas/GemsBar/Gems: 0", screen);
+            AssertSelected(screen, "P1", "Volt");
+            Assert.Contains(Info + "TReborn: Reborn 0/3", screen);
+            // the character list: one pressable item per unit, the others by name
+            foreach (string id in new[] { "P1", "P2", "P3" })
+            {
+                Assert.Contains("[" + List + "Unit_" + id + "/" + id + "]", screen);
+            }
+            Assert.Contains(List + "Unit_P2/TNameNormal: Blaze", screen);
+            Assert.Contains(List + "Unit_P3/TNameNormal: Crimson", screen);
+            // the buttons: Play (P1 is unlocked), shop, options, credits; no Unlock
+            foreach (string button in new[] { "ButtonNormal/Play", "Shop", "Option", "Credits" })
+            {
+                Assert.Contains("[Home/Canvas/" + button + "]", screen);
+            }
+            Assert.DoesNotContain("[Home/Canvas/ButtonLocked/Unlock]", screen);
+            // the start selected the saved (first) unit and saved it
+            Assert.Equal(0, Saved("BattleUnit", -1));
+        }
+
+        [Fact]
+        public void ClickOnALockedCharacter_ShowsUnlockAndTry_AndSavesNothing()
+        {
+            Play("wait 5");
+            byte[] started = File.ReadAllBytes(Path.Combine(_save, "config.db"));
+
+            List<string> screen = LastScreen(Play("wait 5", "click P2", "wait 1", "screen"));
+
+            Assert.Contains(Info + "TName: Blaze", screen);
+            Assert.Contains("[Home/Canvas/ButtonLocked/Unlock]", screen);
+            Assert.Contains("[Home/Canvas/ButtonLocked/Try]", screen);
+            Assert.DoesNotContain("[Home/Canvas/ButtonNormal/Play]", screen);
+            Assert.Equal(started, File.ReadAllBytes(Path.Combine(_save, "config.db")));
+
+            // a restart shows the saved selection, not the locked one
+            AssertSelected(LastScreen(Play("wait 5", "screen")), "P1", "Volt");
+        }
+
+        [Fact]
+        public void SelectionOfAnUnlockedCharacter_IsSavedAndKeptOverARestart()
+        {
+            SaveGems(1000);
+            // buy P3, then select P1 and P3 again: each selection of an unlocked unit saves it
+            string output = Play("wait 5", "click P3", "wait 1", "click Unlock", "wait 1", "click BuyAsk/Yes", "wait 1",
+                "click P1", "wait 1", "click P3", "wait 1", "screen");
+            List<string> screen = LastScreen(output);
+
+            Assert.Contains("Home/Canvas/GemsBar/Gems: 720", screen);
+            AssertSelected(screen, "P3", "Crimson");
+            Assert.Contains("[Home/Canvas/ButtonNormal/Play]", screen);
+            Assert.DoesNotContain("[Home/Canvas/ButtonLocked/Unlock]", screen);
+            Assert.Equal(2, Saved("BattleUnit", -1));
+            Assert.Equal(720, Saved("Gems", -1));
+
+            screen = LastScreen(Play("wait 5", "screen"));
+
+            AssertSelected(screen, "P3", "Crimson");
+            Assert.Contains("Home/Canvas/GemsBar/Gems: 720", screen);
+            Assert.Contains("[Home/Canvas/ButtonNormal/Play]", screen);
+            Assert.Contains(List + "Unit_P1/TNameNormal: Volt", screen);
+        }
+
+        [Fact]
+        public void UnknownCommandsAndClicksOnNothing_SaySoAndTheGameGoesOn()
+        {
+            string output = Play("# a comment", "", "jump", "wait 5", "click Nothing", "click Unlock", "screen");
+
+            Assert.Contains("unknown command: jump", output);
+            Assert.Contains("click: no active button 'Nothing'", output);
+            Assert.Contains("click: no active button 'Unlock'", output);
+            AssertSelected(LastScreen(output), "P1", "Volt");
+        }
+    }
+}
