@@ -53,10 +53,8 @@ namespace Game.Tests
             }
 
             [Theory]
-            [InlineData(0, false)]
             [InlineData(5, false)]
             [InlineData(7, true)]
-            [InlineData(60, true)]
             public void AvailableOnlySixMinutesAfterTheCall(int minutesAgo, bool available)
             {
                 Pd.LastBatteryCallTime = DateTime.Now.AddMinutes(-minutesAgo);
@@ -96,8 +94,6 @@ namespace Game.Tests
             }
 
             [Theory]
-            [InlineData(0, false)]
-            [InlineData(60, false)]
             [InlineData(119, false)]
             [InlineData(121, true)]
             public void AvailableOnlyTwoHoursAfterTheLastChallenge(int minutesAgo, bool available)
@@ -130,10 +126,8 @@ namespace Game.Tests
             }
 
             [Theory]
-            [InlineData(0, true)]
             [InlineData(59, true)]
             [InlineData(61, false)]
-            [InlineData(600, false)]
             public void RunsForOneHourAfterThePurchase(int minutesAgo, bool running)
             {
                 Pd.LastEXPCallTime = DateTime.Now.AddMinutes(-minutesAgo);

@@ -50,20 +50,7 @@ namespace Game
 
         void UpdatePosition()
         {
-            MyRectTransform.anchoredPosition = WorldToCanvas(_visual.HeadSlot.position) + Vector2.up * (RiseHeight * _elapsedTime / Life);
-        }
-
-        Vector2 WorldToCanvas(Vector3 world_position)
-        {
-            Camera camera = Camera.main;
-            if (camera == null)
-            {
-                return Vector2.zero;
-            }
-
-            Vector3 viewportPosition = camera.WorldToViewportPoint(world_position);
-            return new Vector2((viewportPosition.x * CanvasRect.sizeDelta.x) - (CanvasRect.sizeDelta.x * 0.5f),
-                               (viewportPosition.y * CanvasRect.sizeDelta.y) - (CanvasRect.sizeDelta.y * 0.5f));
+            MyRectTransform.anchoredPosition = UIHpbar.WorldToCanvas(CanvasRect, _visual.HeadSlot.position) + Vector2.up * (RiseHeight * _elapsedTime / Life);
         }
     }
 }

@@ -80,10 +80,11 @@ namespace Game
 
         void UpdatePosition()
         {
-            MyRectTransform.anchoredPosition = WorldToCanvas(_visual.HeadSlot.position);
+            MyRectTransform.anchoredPosition = WorldToCanvas(CanvasRect, _visual.HeadSlot.position);
         }
 
-        Vector2 WorldToCanvas(Vector3 world_position)
+        // a world position on the canvas (anchored to its centre), as UIStatus places itself; UIHPNumber uses it too
+        public static Vector2 WorldToCanvas(RectTransform canvas, Vector3 world_position)
         {
             Camera camera = Camera.main;
             if (camera == null)
@@ -92,8 +93,8 @@ namespace Game
             }
 
             Vector3 viewportPosition = camera.WorldToViewportPoint(world_position);
-            return new Vector2((viewportPosition.x * CanvasRect.sizeDelta.x) - (CanvasRect.sizeDelta.x * 0.5f),
-                               (viewportPosition.y * CanvasRect.sizeDelta.y) - (CanvasRect.sizeDelta.y * 0.5f));
+            return new Vector2((viewportPosition.x * canvas.sizeDelta.x) - (canvas.sizeDelta.x * 0.5f),
+                               (viewportPosition.y * canvas.sizeDelta.y) - (canvas.sizeDelta.y * 0.5f));
         }
     }
 }
