@@ -3,8 +3,5 @@ namespace Game
 	// something that changes a unit's attributes while it is equipped (BuffContainer, SkillData)
 	public interface IAttributeModify
 	{
-		void ApplyAttribute();
-		void OnEquip();
-		void OnRemove();
 	}
 }

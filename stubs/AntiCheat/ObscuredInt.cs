@@ -1,7 +1,6 @@
 // Stand-in for CodeStage.AntiCheat.ObscuredTypes.ObscuredInt (Anti-Cheat Toolkit, asset-store plugin): an int kept in
-// memory xor-ed with a crypto key; converts implicitly to and from int, so it works wherever an int does.
-// Loading from data: a plain JSON number sets it (the [JsonConverter] below, or `ObscuredInt v = (int)number;` through
-// the implicit conversion). A new key never changes the value.
+// memory xor-ed with a crypto key; converts implicitly to and from int, so it works wherever an int does. A plain JSON
+// number in prefab data sets it (the [JsonConverter] below). A new key never changes the value.
 using System;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -10,18 +9,17 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 {
     [Serializable]
     [JsonConverter(typeof(ObscuredIntJsonConverter))]
-    public struct ObscuredInt : IEquatable<ObscuredInt>, IComparable<ObscuredInt>, IComparable<int>, IFormattable
+    public struct ObscuredInt
     {
         static int cryptoKey = 444444;
-        static readonly System.Random keys = new System.Random();
 
         [SerializeField] int currentCryptoKey;
         [SerializeField] int hiddenValue;
 
-        ObscuredInt(int value)
+        ObscuredInt(int value, int key)
         {
-            currentCryptoKey = cryptoKey;
-            hiddenValue = value ^ currentCryptoKey;
+            currentCryptoKey = key;
+            hiddenValue = value ^ key;
         }
 
         // The key used by values created from now on.
@@ -30,136 +28,38 @@ namespace CodeStage.AntiCheat.ObscuredTypes
             cryptoKey = newKey;
         }
 
-        public static int Encrypt(int value, int key)
-        {
-            return value ^ key;
-        }
-
-        public static int Decrypt(int value, int key)
-        {
-            return value ^ key;
-        }
-
         // Re-hides this value under a new random key.
         public void RandomizeCryptoKey()
         {
-            int value = GetDecrypted();
-            lock (keys)
-            {
-                currentCryptoKey = keys.Next(int.MinValue, int.MaxValue);
-            }
-            hiddenValue = value ^ currentCryptoKey;
-        }
-
-        // Re-hides this value under the current default key.
-        public void ApplyNewCryptoKey()
-        {
-            int value = GetDecrypted();
-            currentCryptoKey = cryptoKey;
-            hiddenValue = value ^ currentCryptoKey;
-        }
-
-        public int GetEncrypted()
-        {
-            return hiddenValue;
-        }
-
-        public int GetDecrypted()
-        {
-            return hiddenValue ^ currentCryptoKey;
+            this = new ObscuredInt(this, System.Random.Shared.Next(int.MinValue, int.MaxValue));
         }
 
         public static implicit operator ObscuredInt(int value)
         {
-            return new ObscuredInt(value);
+            return new ObscuredInt(value, cryptoKey);
         }
 
         public static implicit operator int(ObscuredInt value)
         {
-            return value.GetDecrypted();
-        }
-
-        public static ObscuredInt operator ++(ObscuredInt input)
-        {
-            return new ObscuredInt(input.GetDecrypted() + 1);
-        }
-
-        public static ObscuredInt operator --(ObscuredInt input)
-        {
-            return new ObscuredInt(input.GetDecrypted() - 1);
-        }
-
-        public static bool operator ==(ObscuredInt a, ObscuredInt b)
-        {
-            return a.GetDecrypted() == b.GetDecrypted();
-        }
-
-        public static bool operator !=(ObscuredInt a, ObscuredInt b)
-        {
-            return a.GetDecrypted() != b.GetDecrypted();
-        }
-
-        public bool Equals(ObscuredInt other)
-        {
-            return GetDecrypted() == other.GetDecrypted();
-        }
-
-        public override bool Equals(object obj)
-        {
-            return (obj is ObscuredInt && Equals((ObscuredInt)obj)) || (obj is int && GetDecrypted() == (int)obj);
-        }
-
-        public override int GetHashCode()
-        {
-            return GetDecrypted().GetHashCode();
-        }
-
-        public int CompareTo(ObscuredInt other)
-        {
-            return GetDecrypted().CompareTo(other.GetDecrypted());
-        }
-
-        public int CompareTo(int other)
-        {
-            return GetDecrypted().CompareTo(other);
+            return value.hiddenValue ^ value.currentCryptoKey;
         }
 
         public override string ToString()
         {
-            return GetDecrypted().ToString();
-        }
-
-        public string ToString(string format)
-        {
-            return GetDecrypted().ToString(format);
-        }
-
-        public string ToString(string format, IFormatProvider provider)
-        {
-            return GetDecrypted().ToString(format, provider);
+            return ((int)this).ToString();
         }
     }
 
-    // Reads an ObscuredInt from a JSON number and writes it as one.
-    public class ObscuredIntJsonConverter : JsonConverter
+    class ObscuredIntJsonConverter : JsonConverter<ObscuredInt>
     {
-        public override bool CanConvert(Type objectType)
+        public override ObscuredInt ReadJson(JsonReader reader, Type objectType, ObscuredInt existingValue, bool hasExistingValue, JsonSerializer serializer)
         {
-            return objectType == typeof(ObscuredInt) || objectType == typeof(ObscuredInt?);
+            return Convert.ToInt32(reader.Value);
         }
 
-        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        public override void WriteJson(JsonWriter writer, ObscuredInt value, JsonSerializer serializer)
         {
-            if (reader.TokenType == JsonToken.Null)
-            {
-                return objectType == typeof(ObscuredInt) ? (object)new ObscuredInt() : null;
-            }
-            return (ObscuredInt)Convert.ToInt32(reader.Value, System.Globalization.CultureInfo.InvariantCulture);
-        }
-
-        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
-        {
-            writer.WriteValue((int)(ObscuredInt)value);
+            writer.WriteValue((int)value);
         }
     }
 }

@@ -4,9 +4,7 @@ using UnityEngine;
 
 public class CameraFilterPack_TV_BrokenGlass : MonoBehaviour
 {
-    [Range(0f, 128f)] public float Broken_Small = 0f;
-    [Range(0f, 128f)] public float Broken_Medium = 0f;
-    [Range(0f, 128f)] public float Broken_High = 0f;
-    [Range(0f, 128f)] public float Broken_Big = 1f;
-    [Range(0f, 0.004f)] public float LightReflect = 0.002f;
+    public float Broken_Small;
+    public float Broken_Medium;
+    public float Broken_Big = 1f;
 }

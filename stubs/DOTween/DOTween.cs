@@ -16,7 +16,10 @@ namespace DG.Tweening
 
         public static void Init()
         {
-            EnsureTicker();
+            if (registered) return;
+            registered = true;
+            Engine.AddTicker(Tick);
+            Engine.OnReset += () => tweens.Clear();
         }
 
         public static Tweener To(DOSetter<float> setter, float startValue, float endValue, float duration)
@@ -29,37 +32,18 @@ namespace DG.Tweening
             return Add(new Sequence());
         }
 
-        // Kills the (top-level) tweens whose target is targetOrId; returns how many.
-        public static int Kill(object targetOrId, bool complete = false)
+        // Kills the (top-level) tweens whose target is targetOrId.
+        public static void Kill(object targetOrId, bool complete = false)
         {
-            int n = 0;
             foreach (var t in tweens.ToArray())
-            {
-                if (!t.active || t.nested || !ReferenceEquals(t.target, targetOrId)) continue;
-                t.Kill(complete);
-                n++;
-            }
-            return n;
+                if (t.active && !t.nested && ReferenceEquals(t.target, targetOrId)) t.Kill(complete);
         }
 
         internal static T Add<T>(T t) where T : Tween
         {
-            EnsureTicker();
+            Init();
             tweens.Add(t);
             return t;
-        }
-
-        internal static void Fire(TweenCallback callback)
-        {
-            if (callback != null) callback();
-        }
-
-        private static void EnsureTicker()
-        {
-            if (registered) return;
-            registered = true;
-            Engine.AddTicker(Tick);
-            Engine.OnReset += () => tweens.Clear();
         }
 
         private static void Tick()

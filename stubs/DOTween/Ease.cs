@@ -5,8 +5,7 @@ namespace DG.Tweening
 {
     public enum Ease
     {
-        Linear, InOutSine, InQuad, OutQuad, InOutQuad, InQuart, OutQuart, OutExpo, OutCirc, InBack, OutBack,
-        OutElastic, OutBounce
+        Linear, InQuad, OutQuad, InQuart, OutQuart, OutExpo, OutCirc, OutBack, OutElastic, OutBounce
     }
 
     internal static class EaseCurve
@@ -14,19 +13,15 @@ namespace DG.Tweening
         // Eased fraction of a tween's time fraction t in [0, 1].
         public static float Evaluate(Ease ease, float t)
         {
-            const float s = 1.70158f;
             switch (ease)
             {
                 case Ease.Linear: return t;
-                case Ease.InOutSine: return -0.5f * ((float)Math.Cos(Math.PI * t) - 1f);
                 case Ease.InQuad: return t * t;
-                case Ease.InOutQuad: return t < 0.5f ? 2f * t * t : -1f + (4f - 2f * t) * t;
                 case Ease.InQuart: return t * t * t * t;
                 case Ease.OutQuart: { float u = t - 1f; return 1f - u * u * u * u; }
                 case Ease.OutExpo: return t >= 1f ? 1f : 1f - (float)Math.Pow(2, -10 * t);
                 case Ease.OutCirc: { float u = t - 1f; return (float)Math.Sqrt(Math.Max(0f, 1f - u * u)); }
-                case Ease.InBack: return t * t * ((s + 1f) * t - s);
-                case Ease.OutBack: { float u = t - 1f; return u * u * ((s + 1f) * u + s) + 1f; }
+                case Ease.OutBack: { const float s = 1.70158f; float u = t - 1f; return u * u * ((s + 1f) * u + s) + 1f; }
                 case Ease.OutElastic:
                 {
                     if (t <= 0f) return 0f;
@@ -39,7 +34,7 @@ namespace DG.Tweening
                     if (t < 2f / 2.75f) { t -= 1.5f / 2.75f; return 7.5625f * t * t + 0.75f; }
                     if (t < 2.5f / 2.75f) { t -= 2.25f / 2.75f; return 7.5625f * t * t + 0.9375f; }
                     t -= 2.625f / 2.75f; return 7.5625f * t * t + 0.984375f;
-                default: { float u = t; return -u * (u - 2f); } // OutQuad, DOTween's default
+                default: return -t * (t - 2f); // OutQuad, DOTween's default
             }
         }
     }

@@ -21,12 +21,12 @@ namespace DG.Tweening
             return DOTween.Add(new TweenerCore<Vector3>(target, get, set, LerpV3, end, duration));
         }
 
-        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
+        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
         {
             return V3(target, () => target.position, v => target.position = v, endValue, duration);
         }
 
-        public static Tweener DOMoveY(this Transform target, float endValue, float duration, bool snapping = false)
+        public static Tweener DOMoveY(this Transform target, float endValue, float duration)
         {
             return Float(target, () => target.position.y, y =>
             {
@@ -35,7 +35,7 @@ namespace DG.Tweening
             }, endValue, duration);
         }
 
-        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
+        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration)
         {
             return Float(target, () => target.localPosition.x, x =>
             {
@@ -72,18 +72,18 @@ namespace DG.Tweening
             }, endValue, duration);
         }
 
-        // Shakes localPosition around where it is; ends back there.
-        public static Tweener DOShakePosition(this Transform target, float duration, Vector3 strength, int vibrato = 10,
-            float randomness = 90f, bool snapping = false, bool fadeOut = true)
+        // Shakes localPosition around where it is; ends back there (randomness and snapping are not used).
+        public static Tweener DOShakePosition(this Transform target, float duration, Vector3 strength, int vibrato,
+            float randomness, bool snapping, bool fadeOut)
         {
             return DOTween.Add(new ShakeTweener(target, () => target.localPosition, v => target.localPosition = v, duration,
                 strength, vibrato, fadeOut));
         }
 
         // Kills the tweens whose target is this component (completing them first when complete).
-        public static int DOKill(this Component target, bool complete = false)
+        public static void DOKill(this Component target, bool complete = false)
         {
-            return DOTween.Kill(target, complete);
+            DOTween.Kill(target, complete);
         }
     }
 
@@ -92,7 +92,7 @@ namespace DG.Tweening
         private static readonly Func<Color, Color, float, Color> LerpC =
             (a, b, t) => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
 
-        public static Tweener DOAnchorPos(this RectTransform target, Vector2 endValue, float duration, bool snapping = false)
+        public static Tweener DOAnchorPos(this RectTransform target, Vector2 endValue, float duration)
         {
             return DOTween.Add(new TweenerCore<Vector2>(target, () => target.anchoredPosition, v => target.anchoredPosition = v,
                 (a, b, t) => new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t), endValue, duration));

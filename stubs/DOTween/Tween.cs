@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 namespace DG.Tweening.Core
 {
-    public delegate T DOGetter<out T>();
     public delegate void DOSetter<in T>(T pNewValue);
 }
 
@@ -33,11 +32,6 @@ namespace DG.Tweening
         internal float FullDuration
         {
             get { return loops < 0 ? float.PositiveInfinity : duration * loops; }
-        }
-
-        public bool IsActive()
-        {
-            return active;
         }
 
         public bool IsPlaying()
@@ -97,7 +91,7 @@ namespace DG.Tweening
             if (loops >= 0 && p >= FullDuration && !completed)
             {
                 completed = true;
-                DOTween.Fire(onComplete);
+                if (onComplete != null) onComplete();
             }
             return completed;
         }

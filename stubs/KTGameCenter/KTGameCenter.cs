@@ -1,5 +1,5 @@
 // Stand-in for KTGameCenter (Game Center plugin for iOS sign-in, leaderboards and achievements; not rebuilt): every
-// call is recorded in Calls, nothing is sent, and the player never gets signed in.
+// call is recorded in Calls, nothing is sent.
 using System.Collections.Generic;
 
 public class KTGameCenter
@@ -11,11 +11,6 @@ public class KTGameCenter
     public static KTGameCenter SharedCenter()
     {
         return shared;
-    }
-
-    public bool IsGameCenterAuth()
-    {
-        return false;
     }
 
     public void Authenticate()

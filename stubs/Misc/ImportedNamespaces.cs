@@ -1,6 +1,6 @@
 // Stand-in for plugin namespaces the game's files import without using any of their types (Kino image effects,
-// DarkTonic Master Audio, Taptic plugin, PathologicalGames PoolManager, PublicInterface, Table, UnityEngine.Scripting):
-// each only needs to exist. UnityEngine.Scripting also gets Unity's [Preserve] attribute.
+// DarkTonic Master Audio, Taptic plugin, PathologicalGames PoolManager, PublicInterface, Table, UnityEngine.Scripting,
+// A* Pathfinding's Pathfinding.Util): each only needs to exist.
 namespace Kino
 {
     public static class KinoNamespace
@@ -45,8 +45,14 @@ namespace Table
 
 namespace UnityEngine.Scripting
 {
-    [System.AttributeUsage(System.AttributeTargets.All, Inherited = false)]
-    public class PreserveAttribute : System.Attribute
+    public static class ScriptingNamespace
+    {
+    }
+}
+
+namespace Pathfinding.Util
+{
+    public static class PathfindingUtilNamespace
     {
     }
 }

@@ -39,14 +39,6 @@ namespace Panda
             }
         }
 
-        protected void ResetChildren()
-        {
-            foreach (BTNode child in children)
-            {
-                child.Reset();
-            }
-        }
-
         protected virtual void OnStart()
         {
         }
@@ -84,87 +76,16 @@ namespace Panda
         }
     }
 
-    // parallel: fails as soon as one child fails, succeeds when all have succeeded; race: the reverse.
-    internal class BTParallel : BTNode
-    {
-        readonly bool _race;
-
-        public BTParallel(bool race)
-        {
-            _race = race;
-        }
-
-        protected override Status OnTick()
-        {
-            Status decisive = _race ? Status.Succeeded : Status.Failed;
-            bool allDone = true;
-            foreach (BTNode child in children)
-            {
-                Status s = child.Tick();
-                if (s == decisive)
-                {
-                    ResetChildren();
-                    return decisive;
-                }
-                if (s == Status.Running)
-                {
-                    allDone = false;
-                }
-            }
-            return allDone ? (_race ? Status.Failed : Status.Succeeded) : Status.Running;
-        }
-    }
-
-    internal class BTRandom : BTNode
-    {
-        readonly List<object> _weights;
-        int _index;
-
-        public BTRandom(List<object> weights)
-        {
-            _weights = weights;
-        }
-
-        protected override void OnStart()
-        {
-            _index = UnityEngine.Random.Range(0, children.Count);
-            if (_weights.Count == children.Count)
-            {
-                float total = 0f;
-                foreach (object w in _weights)
-                {
-                    total += Convert.ToSingle(w);
-                }
-                float pick = UnityEngine.Random.Range(0f, total);
-                for (_index = 0; _index < children.Count - 1; _index++)
-                {
-                    pick -= Convert.ToSingle(_weights[_index]);
-                    if (pick < 0f)
-                    {
-                        break;
-                    }
-                }
-            }
-        }
-
-        protected override Status OnTick()
-        {
-            return children[_index].Tick();
-        }
-    }
-
     // repeat [n]: runs its child again after each success (one run per tick), fails when it fails, succeeds after n runs
-    // (forever without n); retry [n] is the same with success and failure swapped.
+    // (forever without n).
     internal class BTRepeat : BTNode
     {
         readonly int _times;
-        readonly bool _retry;
         int _count;
 
-        public BTRepeat(int times, bool retry)
+        public BTRepeat(int times)
         {
             _times = times;
-            _retry = retry;
         }
 
         protected override void OnStart()
@@ -175,13 +96,7 @@ namespace Panda
         protected override Status OnTick()
         {
             Status s = children[0].Tick();
-            Status again = _retry ? Status.Failed : Status.Succeeded;
-            if (s != again)
-            {
-                return s;
-            }
-            _count++;
-            if (_times > 0 && _count >= _times)
+            if (s != Status.Succeeded || (_times > 0 && ++_count >= _times))
             {
                 return s;
             }
@@ -210,27 +125,12 @@ namespace Panda
         }
     }
 
-    internal class BTDecorator : BTNode
+    internal class BTNot : BTNode
     {
-        readonly bool _mute;
-
-        public BTDecorator(bool mute)
-        {
-            _mute = mute;
-        }
-
         protected override Status OnTick()
         {
             Status s = children[0].Tick();
-            if (s == Status.Running)
-            {
-                return s;
-            }
-            if (_mute)
-            {
-                return Status.Succeeded;
-            }
-            return s == Status.Succeeded ? Status.Failed : Status.Succeeded;
+            return s == Status.Running ? s : s == Status.Succeeded ? Status.Failed : Status.Succeeded;
         }
     }
 
@@ -263,47 +163,30 @@ namespace Panda
 
     internal class BTTask : BTNode
     {
-        readonly BTProgram _program;
-        readonly BTSyntax _syntax;
-        readonly Task _task = new Task();
-        Action<Task> _call;
-        bool _bound;
+        readonly Action<Task> _call;
+        Task _task;
 
-        public BTTask(BTProgram program, BTSyntax syntax)
+        public BTTask(BTProgram program, BTSyntax s)
         {
-            _program = program;
-            _syntax = syntax;
+            _call = program.owner.BindTask(s.word, s.args.ToArray(), s.where);
         }
 
         protected override void OnStart()
         {
-            _task.Restart();
+            _task = new Task { isStarting = true };
         }
 
         protected override Status OnTick()
         {
-            if (!_bound)
-            {
-                _bound = true;
-                _call = _program.owner.BindTask(_syntax.word, _syntax.args.ToArray(), _syntax.where);
-            }
             if (_call == null)
             {
                 return Status.Failed;
             }
             _task.status = Status.Running;
-            Task previous = Task.current;
             Task.current = _task;
-            try
-            {
-                _call(_task);
-            }
-            finally
-            {
-                Task.current = previous;
-                _task.isStarting = false;
-            }
-            return _task.status == Status.Ready ? Status.Running : _task.status;
+            _call(_task);
+            _task.isStarting = false;
+            return _task.status;
         }
     }
 
@@ -311,7 +194,7 @@ namespace Panda
     {
         public readonly PandaBehaviour owner;
         readonly Dictionary<string, BTSyntax> _trees = new Dictionary<string, BTSyntax>();
-        public BTNode root;
+        readonly BTNode _root;
 
         public BTProgram(PandaBehaviour owner, string[] sources)
         {
@@ -338,7 +221,7 @@ namespace Panda
                 CheckReferences(tree.children[0]);
             }
             BTSyntax rootSyntax;
-            root = new BTTree(this, _trees.TryGetValue("Root", out rootSyntax) ? rootSyntax : first);
+            _root = new BTTree(this, _trees.TryGetValue("Root", out rootSyntax) ? rootSyntax : first);
         }
 
         void CheckReferences(BTSyntax s)
@@ -371,14 +254,9 @@ namespace Panda
                 case "tree": return new BTTree(this, s);
                 case "sequence": node = new BTSequence(false); break;
                 case "fallback": node = new BTSequence(true); break;
-                case "parallel": node = new BTParallel(false); break;
-                case "race": node = new BTParallel(true); break;
-                case "random": node = new BTRandom(s.args); break;
-                case "repeat": node = new BTRepeat(s.args.Count > 0 ? Convert.ToInt32(s.args[0]) : 0, false); break;
-                case "retry": node = new BTRepeat(s.args.Count > 0 ? Convert.ToInt32(s.args[0]) : 0, true); break;
+                case "repeat": node = new BTRepeat(s.args.Count > 0 ? Convert.ToInt32(s.args[0]) : 0); break;
                 case "while": node = new BTWhile(); break;
-                case "not": node = new BTDecorator(false); break;
-                case "mute": node = new BTDecorator(true); break;
+                case "not": node = new BTNot(); break;
                 default: return new BTTask(this, s);
             }
             foreach (BTSyntax child in s.children)
@@ -390,11 +268,11 @@ namespace Panda
 
         public void Tick()
         {
-            if (root.status == Status.Succeeded || root.status == Status.Failed)
+            if (_root.status == Status.Succeeded || _root.status == Status.Failed)
             {
-                root.Reset();
+                _root.Reset();
             }
-            root.Tick();
+            _root.Tick();
         }
     }
 }

@@ -1,12 +1,10 @@
 // Stand-in for Panda BT (asset-store plugin): the behaviour-tree script parser. Syntax: top-level `tree "Name"` (or
-// tree("Name")) definitions; children indented under their parent; nodes sequence, fallback, parallel, race,
-// random [weights], repeat [n], retry [n], while, not, mute, tree "Name" (a reference) and task calls `Name arg arg` or
-// `Name(arg, arg)` with int, float (has a '.'), bool and "string" arguments; several nodes on one line nest
-// (`while not HasEnemy`), `//` starts a comment.
+// tree("Name")) definitions; children indented under their parent; nodes sequence, fallback, repeat [n], while, not,
+// tree "Name" (a reference) and task calls `Name arg arg` or `Name(arg, arg)` with int, float (has a '.') and "string"
+// arguments; several nodes on one line nest (`while not HasEnemy`), `//` starts a comment.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Text;
 
 namespace Panda
 {
@@ -32,9 +30,9 @@ namespace Panda
                 switch (word)
                 {
                     case "tree": return isDefinition ? 1 : 0;
-                    case "not": case "mute": case "repeat": case "retry": return 1;
+                    case "not": case "repeat": return 1;
                     case "while": return 2;
-                    case "sequence": case "fallback": case "parallel": case "race": case "random": return int.MaxValue;
+                    case "sequence": case "fallback": return int.MaxValue;
                     default: return 0;
                 }
             }
@@ -54,7 +52,7 @@ namespace Panda
         {
             var trees = new List<BTSyntax>();
             var stack = new List<KeyValuePair<int, List<BTSyntax>>>();
-            string[] lines = (source ?? "").Replace("\r\n", "\n").Replace('\r', '\n').Split('\n');
+            string[] lines = source.Replace("\r\n", "\n").Replace('\r', '\n').Split('\n');
             for (int n = 0; n < lines.Length; n++)
             {
                 string where = sourceName + " line " + (n + 1);
@@ -153,7 +151,7 @@ namespace Panda
             while (p < toks.Count)
             {
                 var t = toks[p++];
-                if (t.Key != Tok.Word || t.Value == "true" || t.Value == "false")
+                if (t.Key != Tok.Word)
                 {
                     throw new BTException(where + ": expected a node name, found '" + t.Value + "'");
                 }
@@ -199,7 +197,7 @@ namespace Panda
 
         static bool IsLiteral(KeyValuePair<Tok, string> t)
         {
-            return t.Key == Tok.Number || t.Key == Tok.Text || (t.Key == Tok.Word && (t.Value == "true" || t.Value == "false"));
+            return t.Key == Tok.Number || t.Key == Tok.Text;
         }
 
         static object Literal(KeyValuePair<Tok, string> t, string where)
@@ -208,14 +206,10 @@ namespace Panda
             {
                 return t.Value;
             }
-            if (t.Key == Tok.Word && (t.Value == "true" || t.Value == "false"))
-            {
-                return t.Value == "true";
-            }
             if (t.Key == Tok.Number)
             {
                 int i;
-                if (t.Value.IndexOfAny(new[] { '.', 'e', 'E' }) < 0 && int.TryParse(t.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out i))
+                if (int.TryParse(t.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out i))
                 {
                     return i;
                 }
@@ -251,8 +245,7 @@ namespace Panda
                 else if (char.IsDigit(c) || c == '-' || c == '+' || c == '.')
                 {
                     int st = p++;
-                    while (p < s.Length && (char.IsDigit(s[p]) || s[p] == '.' || s[p] == 'e' || s[p] == 'E'
-                        || ((s[p] == '-' || s[p] == '+') && (s[p - 1] == 'e' || s[p - 1] == 'E'))))
+                    while (p < s.Length && (char.IsDigit(s[p]) || s[p] == '.'))
                     {
                         p++;
                     }
@@ -260,22 +253,13 @@ namespace Panda
                 }
                 else if (c == '"')
                 {
-                    var sb = new StringBuilder();
-                    p++;
-                    while (p < s.Length && s[p] != '"')
-                    {
-                        if (s[p] == '\\' && p + 1 < s.Length)
-                        {
-                            p++;
-                        }
-                        sb.Append(s[p++]);
-                    }
-                    if (p >= s.Length)
+                    int end = s.IndexOf('"', p + 1);
+                    if (end < 0)
                     {
                         throw new BTException(where + ": unterminated string");
                     }
-                    p++;
-                    toks.Add(new KeyValuePair<Tok, string>(Tok.Text, sb.ToString()));
+                    toks.Add(new KeyValuePair<Tok, string>(Tok.Text, s.Substring(p + 1, end - p - 1)));
+                    p = end + 1;
                 }
                 else if (c == '(' || c == ')' || c == ',')
                 {

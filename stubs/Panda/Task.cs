@@ -11,9 +11,9 @@ namespace Panda
         Failed,
     }
 
-    // Marks a method (any visibility; bool return = condition, void = runs until Task.current completes it), or a bool
-    // field/property, as a task the behaviour-tree scripts can call by name.
-    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false)]
+    // Marks a method (any visibility; bool return = condition, void = runs until Task.current completes it) as a task
+    // the behaviour-tree scripts can call by name.
+    [AttributeUsage(AttributeTargets.Method)]
     public class TaskAttribute : Attribute
     {
     }
@@ -25,32 +25,19 @@ namespace Panda
         // True when an inspector shows the tree (never here).
         public static bool isInspected { get { return false; } }
 
-        public Status status { get; internal set; }
+        internal Status status;
         public bool isStarting { get; internal set; }
         public object item;
         public string debugInfo;
 
-        internal void Restart()
-        {
-            status = Status.Ready;
-            isStarting = true;
-            item = null;
-            debugInfo = null;
-        }
-
         public void Succeed()
         {
-            Complete(true);
+            status = Status.Succeeded;
         }
 
         public void Fail()
         {
-            Complete(false);
-        }
-
-        public void Complete(bool succeed)
-        {
-            status = succeed ? Status.Succeeded : Status.Failed;
+            status = Status.Failed;
         }
     }
 }

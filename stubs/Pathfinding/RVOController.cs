@@ -3,16 +3,9 @@
 // or the velocity given to Move times dt; zero while locked or disabled. No avoidance between agents.
 using UnityEngine;
 
-namespace Pathfinding
-{
-    public abstract class VersionedMonoBehaviour : MonoBehaviour
-    {
-    }
-}
-
 namespace Pathfinding.RVO
 {
-    public class RVOController : VersionedMonoBehaviour
+    public class RVOController : MonoBehaviour
     {
         public float radius = 0.5f;
         public float height = 2f;
@@ -20,21 +13,15 @@ namespace Pathfinding.RVO
         public float agentTimeHorizon = 2f;
         public float obstacleTimeHorizon = 2f;
         public float priority = 0.5f;
-        public int maxNeighbours = 10;
         public bool locked;
 
         bool _hasTarget;
         Vector3 _target;
         float _speed;
         Vector3 _desiredVelocity;
-        Vector3 _velocity;
 
-        // The agent's velocity during the last CalculateMovementDelta (setting it makes the agent move at that velocity).
-        public Vector3 velocity
-        {
-            get { return _velocity; }
-            set { Move(value); }
-        }
+        // The agent's velocity during the last CalculateMovementDelta.
+        public Vector3 velocity { get; private set; }
 
         public void Move(Vector3 vel)
         {
@@ -54,21 +41,17 @@ namespace Pathfinding.RVO
             transform.position = pos;
             _hasTarget = false;
             _desiredVelocity = Vector3.zero;
-            _velocity = Vector3.zero;
+            velocity = Vector3.zero;
         }
 
         public Vector3 CalculateMovementDelta(float deltaTime)
-        {
-            return CalculateMovementDelta(transform.position, deltaTime);
-        }
-
-        public Vector3 CalculateMovementDelta(Vector3 position, float deltaTime)
         {
             Vector3 delta = Vector3.zero;
             if (!locked && enabled && deltaTime > 0f)
             {
                 if (_hasTarget)
                 {
+                    Vector3 position = transform.position;
                     Vector3 toTarget = new Vector3(_target.x - position.x, 0f, _target.z - position.z);
                     float dist = toTarget.magnitude;
                     float step = Mathf.Max(0f, _speed) * deltaTime;
@@ -79,7 +62,7 @@ namespace Pathfinding.RVO
                     delta = _desiredVelocity * deltaTime;
                 }
             }
-            _velocity = deltaTime > 0f ? delta / deltaTime : Vector3.zero;
+            velocity = deltaTime > 0f ? delta / deltaTime : Vector3.zero;
             return delta;
         }
     }

@@ -8,7 +8,7 @@ namespace TMPro
     {
     }
 
-    public class TMP_Text : MaskableGraphic
+    public class TMP_Text : Graphic
     {
         public string text = "";
         public TMP_FontAsset font;

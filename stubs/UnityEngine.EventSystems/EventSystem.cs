@@ -1,17 +1,8 @@
-// Stand-in for UnityEngine.EventSystems (Unity UI): UIBehaviour and EventSystem (current, selected object, pointer-over-UI flag).
+// Stand-in for UnityEngine.EventSystems.EventSystem (Unity UI): EventSystem.current (made on first use, kept across
+// scene loads) and its selected object, which Button.Click sets while onClick runs. The pointer is never over the UI.
 namespace UnityEngine.EventSystems
 {
-    public abstract class UIBehaviour : MonoBehaviour
-    {
-        public virtual bool IsActive()
-        {
-            return isActiveAndEnabled;
-        }
-    }
-
-    // EventSystem.current is the enabled EventSystem of the scene, or one made on first use (kept across scene loads).
-    // The host sets currentSelectedGameObject (Button.Click does it while onClick runs) and pointerOverGameObject.
-    public class EventSystem : UIBehaviour
+    public class EventSystem : MonoBehaviour
     {
         private static EventSystem s_Current;
 
@@ -27,37 +18,18 @@ namespace UnityEngine.EventSystems
                 }
                 return s_Current;
             }
-            set { s_Current = value; }
         }
 
         public GameObject currentSelectedGameObject { get; set; }
 
-        // True while the host says the pointer (mouse / any touch) is over a UI element.
-        public bool pointerOverGameObject;
-
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            currentSelectedGameObject = selected;
-        }
-
         public bool IsPointerOverGameObject()
         {
-            return pointerOverGameObject;
+            return false;
         }
 
         public bool IsPointerOverGameObject(int pointerId)
         {
-            return pointerOverGameObject;
-        }
-
-        private void OnEnable()
-        {
-            if (s_Current == null) s_Current = this;
-        }
-
-        private void OnDisable()
-        {
-            if (ReferenceEquals(s_Current, this)) s_Current = null;
+            return false;
         }
     }
 }

@@ -1,14 +1,11 @@
-// Stand-in for UnityEngine.UI Graphic, MaskableGraphic, Image, RawImage, Text (Unity UI): the values the game sets; nothing is drawn.
-using UnityEngine.EventSystems;
-
+// Stand-in for UnityEngine.UI Graphic, Image, RawImage, Text (Unity UI): the values the game sets; nothing is drawn.
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
-    public class Graphic : UIBehaviour
+    public class Graphic : MonoBehaviour
     {
         public Color color = Color.white;
         public Material material;
-        public bool raycastTarget = true;
 
         public RectTransform rectTransform
         {
@@ -16,11 +13,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class MaskableGraphic : Graphic
-    {
-    }
-
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         public Sprite sprite;
         private float m_FillAmount = 1f;
@@ -32,12 +25,12 @@ namespace UnityEngine.UI
         }
     }
 
-    public class RawImage : MaskableGraphic
+    public class RawImage : Graphic
     {
         public Texture texture;
     }
 
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         public string text = "";
     }

@@ -1,20 +1,17 @@
 // Stand-in for UnityEngine.UI CanvasGroup, Canvas, LayoutGroup, GridLayoutGroup, HorizontalLayoutGroup (Unity UI):
 // SetLayout* places the active children in a grid / row (anchoredPosition, top-left start).
-using UnityEngine.EventSystems;
-
 namespace UnityEngine.UI
 {
     public class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
-        public bool interactable = true;
     }
 
     public class Canvas : Behaviour
     {
     }
 
-    public abstract class LayoutGroup : UIBehaviour
+    public abstract class LayoutGroup : MonoBehaviour
     {
         public void SetLayoutHorizontal()
         {

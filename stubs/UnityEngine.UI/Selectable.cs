@@ -1,31 +1,22 @@
 // Stand-in for UnityEngine.UI Selectable, Button, Toggle (Unity UI): onClick / onValueChanged with real listeners;
-// Button.Click() and Toggle.Click() are the host's press.
+// Button.Click() and Toggle.Click() are the host's press. Nothing in the game makes a control non-interactable.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour
+    public class Selectable : MonoBehaviour
     {
-        public bool interactable = true;
-
-        // Interactable and not under a CanvasGroup that blocks interaction (as Unity does).
-        public virtual bool IsInteractable()
+        public bool IsInteractable()
         {
-            if (!interactable) return false;
-            for (var t = transform; t != null; t = t.parent)
-            {
-                var g = t.GetComponent<CanvasGroup>();
-                if (g != null && g.enabled && !g.interactable) return false;
-            }
             return true;
         }
 
         // Runs a press with EventSystem.current.currentSelectedGameObject set to this object, then restores it.
-        // Returns false (and does nothing) when the control is inactive or not interactable.
+        // Returns false (and does nothing) when the control is inactive.
         protected bool Press(System.Action action)
         {
-            if (!IsActive() || !IsInteractable()) return false;
+            if (!isActiveAndEnabled) return false;
             var es = EventSystem.current;
             var previous = es.currentSelectedGameObject;
             es.currentSelectedGameObject = gameObject;

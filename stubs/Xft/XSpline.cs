@@ -1,6 +1,5 @@
 // Stand-in for Xft.XSpline / XSplineComponent (Xffect, asset-store effect plugin): a Catmull-Rom spline through control
-// points, walked by distance along it (SplineIterator). XSplineComponent's points are its ControlPoints (local space),
-// or, when that list is empty, the local positions of its child transforms in order.
+// points, walked by distance along it (SplineIterator). XSplineComponent's points are its ControlPoints (local space).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -32,13 +31,8 @@ namespace Xft
             get { return lengths[lengths.Count - 1]; }
         }
 
-        public List<Vector3> ControlPoints
-        {
-            get { return points; }
-        }
-
         // Point at normalized parameter t (0 = first control point, 1 = last), local space.
-        public Vector3 Evaluate(float t)
+        Vector3 Evaluate(float t)
         {
             if (points.Count == 0)
             {
@@ -57,7 +51,7 @@ namespace Xft
         }
 
         // Point at distance `len` along the spline (clamped to its ends), local space.
-        public Vector3 InterpolateByLen(float len)
+        Vector3 InterpolateByLen(float len)
         {
             if (len <= 0f || lengths.Count < 2)
             {
@@ -117,11 +111,10 @@ namespace Xft
                 offset = 0f;
             }
 
-            // World position (local when no transform was set).
+            // World position, through the transform given to SetTransform.
             public Vector3 GetPosition()
             {
-                Vector3 p = spline.InterpolateByLen(offset);
-                return transform != null ? transform.TransformPoint(p) : p;
+                return transform.TransformPoint(spline.InterpolateByLen(offset));
             }
         }
     }
@@ -134,27 +127,7 @@ namespace Xft
 
         public XSpline Spline
         {
-            get
-            {
-                if (spline == null)
-                {
-                    Rebuild();
-                }
-                return spline;
-            }
-        }
-
-        public void Rebuild()
-        {
-            var pts = new List<Vector3>(ControlPoints);
-            if (pts.Count == 0)
-            {
-                for (int i = 0; i < transform.childCount; i++)
-                {
-                    pts.Add(transform.GetChild(i).localPosition);
-                }
-            }
-            spline = new XSpline(pts);
+            get { return spline ?? (spline = new XSpline(ControlPoints)); }
         }
     }
 }

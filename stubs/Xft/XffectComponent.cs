@@ -7,47 +7,32 @@ namespace Xft
     public class XffectComponent : MonoBehaviour
     {
         public float LifeTime = -1f;
-        public bool Initialized { get; private set; }
-        public bool IsPlaying { get; private set; }
-        public float ElapsedTime { get; private set; }
+
+        bool playing;
+        float elapsed;
 
         public void Initialize()
         {
-            Initialized = true;
         }
 
         public void Active()
         {
-            if (!Initialized)
-            {
-                Initialize();
-            }
             gameObject.SetActive(true);
-            Reset();
-            IsPlaying = true;
-        }
-
-        public void DeActive()
-        {
-            IsPlaying = false;
-            gameObject.SetActive(false);
-        }
-
-        public void Reset()
-        {
-            ElapsedTime = 0f;
+            elapsed = 0f;
+            playing = true;
         }
 
         void Update()
         {
-            if (!IsPlaying)
+            if (!playing)
             {
                 return;
             }
-            ElapsedTime += Time.deltaTime;
-            if (LifeTime > 0f && ElapsedTime >= LifeTime)
+            elapsed += Time.deltaTime;
+            if (LifeTime > 0f && elapsed >= LifeTime)
             {
-                DeActive();
+                playing = false;
+                gameObject.SetActive(false);
             }
         }
     }

@@ -30,7 +30,7 @@ namespace Game
 
         void Update()
         {
-            if (!_playing || Frames == null || Frames.Length == 0)
+            if (!_playing || Frames.Length == 0)
             {
                 return;
             }
@@ -52,7 +52,7 @@ namespace Game
 
         void SetFrame(int frame)
         {
-            if (Frames != null && frame < Frames.Length)
+            if (frame < Frames.Length)
             {
                 Image.sprite = Frames[frame];
             }

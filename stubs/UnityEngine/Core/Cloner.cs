@@ -25,8 +25,9 @@ namespace UnityEngine
         }
 
         internal static bool Marked(Type t) { return t.IsDefined(typeof(SerializableAttribute), false); }
+        static bool IsSystem(Type t) { return t.Assembly == typeof(object).Assembly || (t.Namespace != null && t.Namespace.StartsWith("System", StringComparison.Ordinal)); }
 
-        internal static bool UnitySerializable(Type t)
+        static bool UnitySerializable(Type t)
         {
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal)) return true;
             if (typeof(Object).IsAssignableFrom(t)) return true;
@@ -34,7 +35,7 @@ namespace UnityEngine
             if (t.IsArray) return t.GetArrayRank() == 1 && UnitySerializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return UnitySerializable(t.GetGenericArguments()[0]);
             if (IsStub(t)) return !t.IsInterface;
-            if (t.Assembly == typeof(object).Assembly || (t.Namespace != null && t.Namespace.StartsWith("System", StringComparison.Ordinal))) return false;
+            if (IsSystem(t)) return false;
             if (t.IsInterface || t.IsAbstract || t.ContainsGenericParameters) return false;
             return Marked(t);
         }
@@ -42,36 +43,30 @@ namespace UnityEngine
         // the fields a copy carries, from the most derived type down to (not including) the core base classes
         internal static FieldInfo[] CopyFields(Type type)
         {
-            lock (s_Fields)
+            if (s_Fields.TryGetValue(type, out FieldInfo[] r)) return r;
+            var l = new List<FieldInfo>();
+            for (Type x = type; x != null && !IsCore(x); x = x.BaseType)
             {
-                if (s_Fields.TryGetValue(type, out FieldInfo[] r)) return r;
-                var l = new List<FieldInfo>();
-                for (Type x = type; x != null && !IsCore(x); x = x.BaseType)
+                foreach (FieldInfo f in x.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    foreach (FieldInfo f in x.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        if (f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-                        if (!IsStub(x) && (!(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) || f.IsInitOnly || !UnitySerializable(f.FieldType))) continue;
-                        l.Add(f);
-                    }
+                    if (f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    if (!IsStub(x) && (!(f.IsPublic || f.IsDefined(typeof(SerializeField), true)) || f.IsInitOnly || !UnitySerializable(f.FieldType))) continue;
+                    l.Add(f);
                 }
-                return s_Fields[type] = l.ToArray();
             }
+            return s_Fields[type] = l.ToArray();
         }
 
         static bool NeedsDeep(Type t)
         {
             if (t.IsPrimitive || t.IsEnum) return false;
             if (!t.IsValueType) return true;
-            lock (s_Deep)
-            {
-                if (s_Deep.TryGetValue(t, out bool d)) return d;
-                s_Deep[t] = true;
-                d = false;
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                    if (f.FieldType != t && NeedsDeep(f.FieldType)) { d = true; break; }
-                return s_Deep[t] = d;
-            }
+            if (s_Deep.TryGetValue(t, out bool d)) return d;
+            s_Deep[t] = true;
+            d = false;
+            foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                if (f.FieldType != t && NeedsDeep(f.FieldType)) { d = true; break; }
+            return s_Deep[t] = d;
         }
 
         static object CopyValue(object v, Dictionary<object, object> memo)
@@ -120,7 +115,7 @@ namespace UnityEngine
                 }
                 return nd;
             }
-            if (t.Assembly == typeof(object).Assembly || (t.Namespace != null && t.Namespace.StartsWith("System", StringComparison.Ordinal))) return v;
+            if (IsSystem(t)) return v;
             if (!IsStub(t) && !Marked(t)) return Skip;
             object n = Engine.NewInstance(t);
             memo[v] = n;
@@ -150,10 +145,7 @@ namespace UnityEngine
             go.layer = src.layer;
             go.hideFlags = src.hideFlags;
             t.m_LocalPosition = st.m_LocalPosition; t.m_LocalRotation = st.m_LocalRotation; t.m_LocalScale = st.m_LocalScale;
-            if (st is RectTransform sr && t is RectTransform dr)
-            {
-                dr.m_AnchorMin = sr.m_AnchorMin; dr.m_AnchorMax = sr.m_AnchorMax; dr.m_SizeDelta = sr.m_SizeDelta; dr.m_Pivot = sr.m_Pivot;
-            }
+            if (st is RectTransform sr) ((RectTransform)t).m_SizeDelta = sr.m_SizeDelta;
             foreach (Component c in src.m_Components)
             {
                 if (c is Transform || c.m_Destroyed) continue;
@@ -186,7 +178,7 @@ namespace UnityEngine
             return CopyHierarchy(src, true, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
         }
 
-        internal static Object Instantiate(Object original, Transform parent, bool worldStays, bool setPose, Vector3 pos, Quaternion rot)
+        internal static Object Instantiate(Object original, bool setPose, Vector3 pos, Quaternion rot)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             var memo = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
@@ -206,15 +198,8 @@ namespace UnityEngine
                 GameObject root = CopyHierarchy(srcGo, false, memo);
                 root.m_Name = srcGo.m_Name + "(Clone)";
                 Transform rt = root.m_Transform, st = srcGo.m_Transform;
-                if (parent != null) rt.SetParent(parent, false);
                 if (setPose) { rt.position = pos; rt.rotation = rot; }
-                else if (worldStays && (parent != null || st.m_Parent != null))
-                {
-                    rt.rotation = st.rotation;
-                    rt.position = st.position;
-                    Vector3 ls = st.lossyScale, ps = parent == null ? Vector3.one : parent.lossyScale;
-                    rt.localScale = new Vector3(ps.x == 0 ? ls.x : ls.x / ps.x, ps.y == 0 ? ls.y : ls.y / ps.y, ps.z == 0 ? ls.z : ls.z / ps.z);
-                }
+                else if (st.m_Parent != null) { rt.rotation = st.rotation; rt.position = st.position; rt.localScale = st.lossyScale; }
                 Engine.Refresh(root);
                 return original is GameObject ? root : (Object)memo[original];
             }

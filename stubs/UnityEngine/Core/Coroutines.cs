@@ -1,10 +1,8 @@
 // Stand-in for Unity's coroutine scheduler and yield instructions (UnityEngine.Coroutine, YieldInstruction,
-// WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame, CustomYieldInstruction,
-// AsyncOperation, ResourceRequest) and MonoBehaviour.Invoke timers.
+// WaitForSeconds, WaitForEndOfFrame, AsyncOperation, ResourceRequest).
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -17,35 +15,9 @@ namespace UnityEngine
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public virtual void Reset() { }
-    }
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        double m_Until = -1;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_Until < 0) m_Until = Time.s_Unscaled + waitTime;
-                if (Time.s_Unscaled + 1e-5 < m_Until) return true;
-                m_Until = -1;
-                return false;
-            }
-        }
-    }
-
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_Owner;
-        internal IEnumerator m_Root;
-        internal string m_Method;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal object m_Wait;
         internal int m_ResumeFrame;
@@ -58,24 +30,9 @@ namespace UnityEngine
     {
         internal bool m_Done;
         internal float m_Progress;
-        Action<AsyncOperation> m_Completed;
         public bool isDone { get { return m_Done; } }
         public float progress { get { return m_Progress; } }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed
-        {
-            add { if (m_Done) value(this); else m_Completed += value; }
-            remove { m_Completed -= value; }
-        }
-        internal void Complete()
-        {
-            m_Done = true;
-            m_Progress = 1f;
-            Action<AsyncOperation> c = m_Completed;
-            m_Completed = null;
-            if (c != null) c(this);
-        }
+        internal void Complete() { m_Done = true; m_Progress = 1f; }
     }
     public class ResourceRequest : AsyncOperation
     {
@@ -86,45 +43,28 @@ namespace UnityEngine
     internal static class Coroutines
     {
         static readonly List<Coroutine> s_All = new List<Coroutine>();
-        sealed class InvokeEntry
-        {
-            public MonoBehaviour Owner;
-            public string Method;
-            public double Due;
-            public float Repeat;
-            public bool Cancelled;
-        }
-        static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
 
-        internal static void Clear() { s_All.Clear(); s_Invokes.Clear(); }
-        internal static void Compact() { s_All.RemoveAll(c => c.m_Done); s_Invokes.RemoveAll(e => e.Cancelled); }
+        internal static void Clear() { s_All.Clear(); }
+        internal static void Compact() { s_All.RemoveAll(c => c.m_Done); }
 
-        internal static Coroutine Start(MonoBehaviour mb, IEnumerator routine, string method)
+        internal static Coroutine Start(MonoBehaviour mb, IEnumerator routine)
         {
-            if (routine == null) { Debug.LogError("StartCoroutine: routine is null"); return null; }
             if (mb.m_Destroyed || mb.m_GameObject == null || mb.m_GameObject.m_IsAsset || !mb.m_GameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { m_Owner = mb, m_Root = routine, m_Method = method };
+            var c = new Coroutine { m_Owner = mb };
             c.m_Stack.Push(routine);
-            if (mb.m_Coroutines == null) mb.m_Coroutines = new List<Coroutine>();
-            mb.m_Coroutines.Add(c);
             s_All.Add(c);
             Advance(c);
             return c;
         }
-        internal static void Stop(MonoBehaviour mb, Predicate<Coroutine> which)
-        {
-            if (mb.m_Coroutines == null || mb.m_Coroutines.Count == 0) return;
-            foreach (Coroutine c in mb.m_Coroutines.ToArray()) if (which == null || which(c)) Finish(c);
-        }
+        internal static void Stop(MonoBehaviour mb) { foreach (Coroutine c in s_All) if (ReferenceEquals(c.m_Owner, mb)) Finish(c); }
         static void Finish(Coroutine c)
         {
             c.m_Done = true;
             c.m_Stack.Clear();
-            if (c.m_Owner.m_Coroutines != null) c.m_Owner.m_Coroutines.Remove(c);
         }
 
         // runs the coroutine until its next wait (nested IEnumerators run inline, as Unity does)
@@ -175,39 +115,6 @@ namespace UnityEngine
         {
             foreach (Coroutine c in s_All.ToArray())
                 if (!c.m_Done && c.m_Wait is WaitForEndOfFrame && !OwnerGone(c)) { c.m_Wait = null; Advance(c); }
-        }
-
-        internal static void AddInvoke(MonoBehaviour mb, string method, float time, float repeat)
-        {
-            if (mb.m_Destroyed) return;
-            s_Invokes.Add(new InvokeEntry { Owner = mb, Method = method, Due = Time.s_Time + time, Repeat = repeat });
-        }
-        internal static void CancelInvoke(MonoBehaviour mb, string method)
-        {
-            foreach (InvokeEntry e in s_Invokes) if (e.Owner == (object)mb && (method == null || e.Method == method)) e.Cancelled = true;
-        }
-        internal static bool IsInvoking(MonoBehaviour mb, string method)
-        {
-            foreach (InvokeEntry e in s_Invokes) if (!e.Cancelled && e.Owner == (object)mb && (method == null || e.Method == method)) return true;
-            return false;
-        }
-        internal static void RunInvokes()
-        {
-            foreach (InvokeEntry e in s_Invokes.ToArray())
-            {
-                if (e.Cancelled) continue;
-                if (e.Owner.m_Destroyed) { e.Cancelled = true; continue; }
-                if (Time.s_Time + 1e-5 < e.Due) continue;
-                if (e.Repeat > 0f) e.Due += e.Repeat; else e.Cancelled = true;
-                MethodInfo m = Engine.FindMessage(e.Owner.GetType(), e.Method, null);
-                if (m == null || m.GetParameters().Length != 0)
-                {
-                    Debug.LogError("Trying to Invoke method: " + e.Owner.GetType().Name + "." + e.Method + " couldn't be called.");
-                    e.Cancelled = true;
-                    continue;
-                }
-                Engine.Call(e.Owner, m);
-            }
         }
     }
 }

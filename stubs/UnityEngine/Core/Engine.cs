@@ -24,8 +24,7 @@ namespace UnityEngine
         {
             get
             {
-                string d = s_SaveDir ?? Environment.GetEnvironmentVariable("GAME_SAVE_DIR");
-                if (string.IsNullOrEmpty(d)) d = Path.Combine(AppContext.BaseDirectory, "save");
+                string d = s_SaveDir ?? Path.Combine(AppContext.BaseDirectory, "save");
                 Directory.CreateDirectory(d);
                 return d;
             }
@@ -36,10 +35,7 @@ namespace UnityEngine
         public static event Action BeforeFrame;
         public static event Action OnReset;
         public static TextWriter LogWriter;
-        public static bool Verbose;
-        public static bool ThrowExceptions;
         public static readonly List<Exception> Exceptions = new List<Exception>();
-        public static readonly List<string> OpenedURLs = new List<string>();
         public static bool QuitRequested;
 
         public static void Log(string message) { (LogWriter ?? Console.Out).WriteLine(message); }
@@ -57,39 +53,13 @@ namespace UnityEngine
         static int s_DeferDepth;
         static bool s_Quiet;
 
-        public static void AddTicker(Action tick) { if (tick != null && !s_Tickers.Contains(tick)) s_Tickers.Add(tick); }
-        public static void RemoveTicker(Action tick) { s_Tickers.Remove(tick); }
+        public static void AddTicker(Action tick) { if (!s_Tickers.Contains(tick)) s_Tickers.Add(tick); }
 
-        public static List<GameObject> AllGameObjects
-        {
-            get { var l = new List<GameObject>(); foreach (GameObject g in s_Objects) if (!g.m_Destroyed) l.Add(g); return l; }
-        }
         public static List<GameObject> RootGameObjects
         {
             get { var l = new List<GameObject>(); foreach (Transform t in s_Roots) if (!t.m_GameObject.m_Destroyed) l.Add(t.m_GameObject); return l; }
         }
         public static bool IsAsset(Object o) { return !ReferenceEquals(o, null) && (o.m_IsAsset || (o is Component c && c.m_GameObject != null && c.m_GameObject.m_IsAsset)); }
-
-        // "Canvas/Panel/Button": from a root object (or, failing that, from any object) by names, inactive ones included.
-        public static GameObject FindPath(string path)
-        {
-            if (string.IsNullOrEmpty(path)) return null;
-            bool absolute = path[0] == '/';
-            string p = path.TrimStart('/');
-            int slash = p.IndexOf('/');
-            string first = slash < 0 ? p : p.Substring(0, slash), rest = slash < 0 ? "" : p.Substring(slash + 1);
-            foreach (bool rootsOnly in new[] { true, false })
-            {
-                if (!rootsOnly && absolute) break;
-                foreach (GameObject go in rootsOnly ? RootGameObjects : AllGameObjects)
-                {
-                    if (go.name != first) continue;
-                    Transform t = rest.Length == 0 ? go.m_Transform : go.m_Transform.Find(rest);
-                    if (t != null) return t.m_GameObject;
-                }
-            }
-            return null;
-        }
 
         // ---- frame loop ----
         public static void Step(float dt)
@@ -99,11 +69,10 @@ namespace UnityEngine
             SceneManager.ProcessPending();
             RunStarts();
             RunFixedUpdates();
-            RunMessage(i => i.Update, true);
+            RunMessage(i => i.Update);
             Coroutines.RunNormal();
-            Coroutines.RunInvokes();
             RunEngineUpdates();
-            RunMessage(i => i.LateUpdate, true);
+            RunMessage(i => i.LateUpdate);
             ProcessDestroys();
             Coroutines.RunEndOfFrame();
             ProcessDestroys();
@@ -140,7 +109,7 @@ namespace UnityEngine
             SceneManager.ResetState();
             Time.ResetState();
             PlayerPrefs.Unload();
-            Exceptions.Clear(); OpenedURLs.Clear(); QuitRequested = false;
+            Exceptions.Clear(); QuitRequested = false;
             Raise(OnReset);
         }
 
@@ -148,11 +117,6 @@ namespace UnityEngine
         {
             foreach (Behaviour b in s_Behaviours.ToArray()) if (!b.m_Destroyed) Call(b, Info(b).OnApplicationQuit);
             QuitRequested = true;
-        }
-        public static void SendApplicationPause(bool paused)
-        {
-            foreach (Behaviour b in s_Behaviours.ToArray())
-                if (!b.m_Destroyed && Info(b).OnApplicationPause != null) Call(b, Info(b).OnApplicationPause, new object[] { paused });
         }
 
         static void Raise(Action a)
@@ -183,20 +147,20 @@ namespace UnityEngine
         static void RunFixedUpdates()
         {
             int n = 0;
-            while (Time.s_FixedTime + Time.fixedDeltaTime <= Time.s_Time + 1e-6)
+            while (Time.s_FixedTime + Time.k_Fixed <= Time.s_Time + 1e-6)
             {
-                Time.s_FixedTime += Time.fixedDeltaTime;
+                Time.s_FixedTime += Time.k_Fixed;
                 if (++n > 100) { Time.s_FixedTime = Time.s_Time; break; }
                 Time.s_InFixed = true;
-                try { RunMessage(i => i.FixedUpdate, true); }
+                try { RunMessage(i => i.FixedUpdate); }
                 finally { Time.s_InFixed = false; }
             }
         }
-        static void RunMessage(Func<TypeInfo, MethodInfo> pick, bool needsStart)
+        static void RunMessage(Func<TypeInfo, MethodInfo> pick)
         {
             foreach (Behaviour b in s_Behaviours.ToArray())
             {
-                if (b.m_Destroyed || !b.m_EnableCalled || (needsStart && !b.m_Started)) continue;
+                if (b.m_Destroyed || !b.m_EnableCalled || !b.m_Started) continue;
                 MethodInfo m = pick(Info(b));
                 if (m != null) Call(b, m);
             }
@@ -223,7 +187,7 @@ namespace UnityEngine
         // ---- reflection: Unity messages by name, any visibility ----
         internal sealed class TypeInfo
         {
-            public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationQuit, OnApplicationPause;
+            public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationQuit;
             public bool EngineUpdate;
         }
         static readonly Dictionary<Type, TypeInfo> s_Infos = new Dictionary<Type, TypeInfo>();
@@ -238,7 +202,7 @@ namespace UnityEngine
                     Awake = FindMethod(t, "Awake"), OnEnable = FindMethod(t, "OnEnable"), Start = FindMethod(t, "Start"),
                     Update = FindMethod(t, "Update"), LateUpdate = FindMethod(t, "LateUpdate"), FixedUpdate = FindMethod(t, "FixedUpdate"),
                     OnDisable = FindMethod(t, "OnDisable"), OnDestroy = FindMethod(t, "OnDestroy"),
-                    OnApplicationQuit = FindMethod(t, "OnApplicationQuit"), OnApplicationPause = FindMethod(t, "OnApplicationPause", typeof(bool)),
+                    OnApplicationQuit = FindMethod(t, "OnApplicationQuit"),
                 };
                 MethodInfo eu = t.GetMethod("EngineUpdate", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
                 i.EngineUpdate = eu != null && eu.DeclaringType != typeof(Behaviour);
@@ -247,44 +211,26 @@ namespace UnityEngine
             return c.m_Info = i;
         }
         const BindingFlags Declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        internal static MethodInfo FindMethod(Type t, string name, params Type[] args)
+        internal static MethodInfo FindMethod(Type t, string name)
         {
             for (; t != null && t != typeof(Object); t = t.BaseType)
             {
-                MethodInfo m = t.GetMethod(name, Declared, null, args, null);
+                MethodInfo m = t.GetMethod(name, Declared, null, Type.EmptyTypes, null);
                 if (m != null && !m.IsGenericMethodDefinition) return m;
             }
             return null;
         }
-        // SendMessage / Invoke / StartCoroutine(string): a method of that name with no parameter or one that takes the value
-        internal static MethodInfo FindMessage(Type t, string name, object value)
-        {
-            MethodInfo none = null, one = null;
-            for (; t != null && t != typeof(Object); t = t.BaseType)
-            {
-                foreach (MethodInfo m in t.GetMethods(Declared))
-                {
-                    if (m.Name != name || m.IsGenericMethodDefinition) continue;
-                    ParameterInfo[] ps = m.GetParameters();
-                    if (ps.Length == 0) none = none ?? m;
-                    else if (ps.Length == 1 && (value == null ? !ps[0].ParameterType.IsValueType : ps[0].ParameterType.IsInstanceOfType(value))) one = one ?? m;
-                }
-            }
-            return value != null ? one ?? none : none ?? one;
-        }
-        internal static object Call(object target, MethodInfo m, object[] args = null)
+        internal static object Call(object target, MethodInfo m)
         {
             if (m == null) return null;
-            try { return m.Invoke(target, args); }
-            catch (TargetInvocationException e) { Report(e.InnerException ?? e); }
-            catch (Exception e) when (!(e is OutOfMemoryException)) { Report(e); }
+            try { return m.Invoke(target, null); }
+            catch (TargetInvocationException e) { Report(e.InnerException); }
             return null;
         }
         internal static void Report(Exception e)
         {
             Exceptions.Add(e);
             if (!s_Quiet) Debug.LogException(e);
-            if (ThrowExceptions && !s_Quiet) ExceptionDispatchInfo.Capture(e).Throw();
         }
 
         // ---- objects and components ----
@@ -296,11 +242,10 @@ namespace UnityEngine
         internal static void RootAdded(Transform t) { if (!t.m_GameObject.m_IsAsset && !t.m_GameObject.m_Destroyed) s_Roots.Add(t); }
         internal static void RootRemoved(Transform t) { s_Roots.Remove(t); }
         internal static IList<Transform> RootsOf(Transform t) { return t.m_GameObject.m_IsAsset ? new List<Transform> { t } : s_Roots; }
-        internal static IEnumerable<GameObject> LiveObjects() { return AllGameObjects; }
-        internal static IEnumerable<Object> FindLive(Type type, bool first)
+        internal static IEnumerable<Object> FindLive(Type type)
         {
             bool wantGo = type.IsAssignableFrom(typeof(GameObject));
-            foreach (GameObject go in AllGameObjects)
+            foreach (GameObject go in s_Objects.ToArray())
             {
                 if (!go.activeInHierarchy) continue;
                 if (wantGo) yield return go;
@@ -314,7 +259,7 @@ namespace UnityEngine
             if (t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
             {
                 try { return Activator.CreateInstance(t, true); }
-                catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException ?? e).Throw(); }
+                catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
             }
             return RuntimeHelpers.GetUninitializedObject(t);
         }
@@ -354,16 +299,9 @@ namespace UnityEngine
         }
         internal static Component AddComponent(GameObject go, Type type)
         {
-            if (go == null || type == null) return null;
-            if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.IsInterface)
-            {
-                Debug.LogError("AddComponent asking for invalid type " + type.Name);
-                return null;
-            }
             if (type == typeof(Transform) || type == typeof(RectTransform)) return CreateComponent(go, type);
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && go.GetComponent(req) == null && !req.IsAbstract) AddComponent(go, req);
+                if (go.GetComponent(rc.m_Type0) == null && !rc.m_Type0.IsAbstract) AddComponent(go, rc.m_Type0);
             if (type.IsDefined(typeof(DisallowMultipleComponent), true) && go.GetComponent(type) != null)
             {
                 Debug.LogWarning("Can't add component '" + type.Name + "' to " + go.name + " because such a component is already added.");
@@ -457,7 +395,7 @@ namespace UnityEngine
                     Call(b, Info(b).OnDisable);
                 }
             }
-            if (!active && c is MonoBehaviour mb) Coroutines.Stop(mb, null);
+            if (!active && c is MonoBehaviour mb) Coroutines.Stop(mb);
         }
 
         // ---- destroy ----
@@ -501,16 +439,20 @@ namespace UnityEngine
         static void DisableForDestroy(Component c)
         {
             if (c is Behaviour b && b.m_EnableCalled) { b.m_EnableCalled = false; Call(b, Info(b).OnDisable); }
-            if (c is MonoBehaviour mb) { Coroutines.Stop(mb, null); Coroutines.CancelInvoke(mb, null); }
+            if (c is MonoBehaviour mb) Coroutines.Stop(mb);
+        }
+        static void MarkDestroyed(Component c)
+        {
+            if (c.m_Awoken) Call(c, Info(c).OnDestroy);
+            c.m_Destroyed = true;
         }
         static void DestroyComponent(Component c)
         {
             DisableForDestroy(c);
-            if (c.m_Awoken) Call(c, Info(c).OnDestroy);
-            c.m_Destroyed = true;
+            MarkDestroyed(c);
             c.m_GameObject.m_Components.Remove(c);
         }
-        static void Collect(GameObject go, List<GameObject> into)
+        internal static void Collect(GameObject go, List<GameObject> into)
         {
             into.Add(go);
             foreach (Transform ch in go.m_Transform.m_Children) Collect(ch.m_GameObject, into);
@@ -520,13 +462,7 @@ namespace UnityEngine
             var all = new List<GameObject>();
             Collect(go, all);
             foreach (GameObject g in all) foreach (Component c in g.m_Components.ToArray()) if (!c.m_Destroyed) DisableForDestroy(c);
-            foreach (GameObject g in all)
-                foreach (Component c in g.m_Components.ToArray())
-                {
-                    if (c.m_Destroyed) continue;
-                    if (c.m_Awoken) Call(c, Info(c).OnDestroy);
-                    c.m_Destroyed = true;
-                }
+            foreach (GameObject g in all) foreach (Component c in g.m_Components.ToArray()) if (!c.m_Destroyed) MarkDestroyed(c);
             foreach (GameObject g in all) g.m_Destroyed = true;
             Transform t = go.m_Transform;
             if (t.m_Parent != null) t.m_Parent.m_Children.Remove(t);
@@ -547,8 +483,6 @@ namespace UnityEngine
             return File.Exists(f) ? f : null;
         }
         public static void RegisterAssetLoader(Type assetType, Func<string, Object> loader) { Resources.RegisterLoader(assetType, loader); }
-        public static Object CreatePlaceholder(Type type, string name) { return Resources.CreatePlaceholder(type, name); }
-        public static GameObject LoadPrefab(string path) { return Resources.Load(path, typeof(GameObject)) as GameObject; }
-        public static void LoadScene(string name) { SceneManager.LoadNow(name, LoadSceneMode.Single); }
+        public static void LoadScene(string name) { SceneManager.LoadNow(name); }
     }
 }

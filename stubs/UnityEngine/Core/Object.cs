@@ -4,12 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    [Flags]
-    public enum HideFlags
-    {
-        None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
-        DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61
-    }
+    public enum HideFlags { HideAndDontSave = 61 }
 
     public class Object
     {
@@ -53,40 +48,17 @@ namespace UnityEngine
         public static implicit operator bool(Object o) { return !IsNull(o); }
 
         // Instantiate: Unity's serialize/deserialize copy (see Cloner).
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, null, true, false, default(Vector3), default(Quaternion));
-        }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, parent, false, false, default(Vector3), default(Quaternion));
-        }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, parent, worldPositionStays, false, default(Vector3), default(Quaternion));
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, null, true, true, position, rotation);
-        }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
-        {
-            return (T)Cloner.Instantiate(original, parent, true, true, position, rotation);
-        }
+        public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Instantiate(original, false, default(Vector3), default(Quaternion)); }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Cloner.Instantiate(original, true, position, rotation); }
 
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
-        public static void Destroy(Object obj, float t)
+        public static void Destroy(Object obj, float t) { if (Destroyable(obj)) Engine.ScheduleDestroy(obj, t); }
+        public static void DestroyImmediate(Object obj) { if (Destroyable(obj)) Engine.DestroyNow(obj); }
+        static bool Destroyable(Object obj)
         {
-            if (IsNull(obj)) return;
-            if (Engine.IsAsset(obj)) { Debug.LogError("Destroying assets is not permitted to avoid data loss: " + obj.name); return; }
-            Engine.ScheduleDestroy(obj, t);
-        }
-        public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            if (IsNull(obj)) return;
-            if (Engine.IsAsset(obj) && !allowDestroyingAssets) { Debug.LogError("Destroying assets is not permitted to avoid data loss: " + obj.name); return; }
-            Engine.DestroyNow(obj);
+            if (IsNull(obj)) return false;
+            if (Engine.IsAsset(obj)) { Debug.LogError("Destroying assets is not permitted to avoid data loss: " + obj.name); return false; }
+            return true;
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -97,24 +69,17 @@ namespace UnityEngine
             go.transform.root.gameObject.m_DontDestroyOnLoad = true;
         }
 
-        public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
         public static Object FindObjectOfType(Type type)
         {
-            foreach (Object o in Engine.FindLive(type, true)) return o;
+            foreach (Object o in Engine.FindLive(type)) return o;
             return null;
         }
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            var list = new List<T>();
-            foreach (Object o in Engine.FindLive(typeof(T), false)) list.Add((T)o);
-            return list.ToArray();
-        }
+        public static T[] FindObjectsOfType<T>() where T : Object { return (T[])FindObjectsOfType(typeof(T)); }
         public static Object[] FindObjectsOfType(Type type)
         {
-            var list = new List<Object>(Engine.FindLive(type, false));
-            if (!typeof(Object).IsAssignableFrom(type)) return list.ToArray();
+            var list = new List<Object>(Engine.FindLive(type));
             var arr = (Object[])Array.CreateInstance(type, list.Count);
-            for (int i = 0; i < list.Count; i++) arr[i] = list[i];
+            list.CopyTo(arr);
             return arr;
         }
     }

@@ -14,7 +14,6 @@ namespace UnityEngine
 
         public static Type Find(string name)
         {
-            if (string.IsNullOrEmpty(name)) return null;
             if (s_Cache.TryGetValue(name, out Type t)) return t;
             t = Search(name);
             if (t == null && !s_LoadedAll) { LoadProgramAssemblies(); t = Search(name); }
@@ -51,17 +50,13 @@ namespace UnityEngine
         static void LoadProgramAssemblies()
         {
             s_LoadedAll = true;
-            try
+            foreach (string f in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
             {
-                foreach (string f in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
-                {
-                    string n = Path.GetFileNameWithoutExtension(f);
-                    if (n.StartsWith("System", StringComparison.Ordinal) || n.StartsWith("Microsoft", StringComparison.Ordinal) ||
-                        n.StartsWith("xunit", StringComparison.OrdinalIgnoreCase) || n.StartsWith("Newtonsoft", StringComparison.Ordinal)) continue;
-                    try { Assembly.Load(AssemblyName.GetAssemblyName(f)); } catch (Exception) { }
-                }
+                string n = Path.GetFileNameWithoutExtension(f);
+                if (n.StartsWith("System", StringComparison.Ordinal) || n.StartsWith("Microsoft", StringComparison.Ordinal) ||
+                    n.StartsWith("xunit", StringComparison.OrdinalIgnoreCase) || n.StartsWith("Newtonsoft", StringComparison.Ordinal)) continue;
+                try { Assembly.Load(AssemblyName.GetAssemblyName(f)); } catch (Exception) { }
             }
-            catch (Exception) { }
         }
     }
 }

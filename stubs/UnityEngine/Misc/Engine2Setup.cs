@@ -19,7 +19,6 @@ namespace UnityEngine
                 Graphics.DrawCalls.Clear();
                 AudioSource.History.Clear();
                 AudioListener.volume = 1f; AudioListener.pause = false;
-                GUI.Labels.Clear(); Gizmos.Lines.Clear();
                 RenderSettings.skybox = null;
                 QualitySettings.SetQualityLevel(1);
                 Analytics.Analytics.Events.Clear();

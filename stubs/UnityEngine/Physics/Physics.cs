@@ -14,7 +14,6 @@ namespace UnityEngine
         public Collider collider;
 
         public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
 
     public struct LayerMask

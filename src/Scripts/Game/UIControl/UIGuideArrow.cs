@@ -24,11 +24,6 @@ namespace Game
 
         void LateUpdate()
         {
-            if (_visual == null)
-            {
-                DeActivate();
-                return;
-            }
             Follow();
         }
 

@@ -46,7 +46,7 @@ namespace Game
     private void Update()
     {
       _elapsedTime += Time.deltaTime;
-      if (_unit == null || _unit.IsDead || (_target != null && _target.IsDead) ||
+      if (_unit.IsDead || (_target != null && _target.IsDead) ||
           (_failed && _elapsedTime > FailedTime) || !Stretch())
       {
         Deactivate();

@@ -17,25 +17,14 @@ namespace Game
 
     public void ActivateManual()
     {
-      SetAuto(false);
+      AutoOn.SetActive(false);
+      AutoOff.SetActive(true);
+      GameManager.BattleMgr.Player.SetMode(UnitController.EMode.Player);
     }
 
     public void Deactivate()
     {
       gameObject.SetActive(false);
-    }
-
-    // the switch
-    public void OnClick()
-    {
-      SetAuto(GameManager.BattleMgr.Player.Mode != UnitController.EMode.Auto);
-    }
-
-    private void SetAuto(bool auto)
-    {
-      AutoOn.SetActive(auto);
-      AutoOff.SetActive(!auto);
-      GameManager.BattleMgr.Player.SetMode(auto ? UnitController.EMode.Auto : UnitController.EMode.Player);
     }
   }
 }

@@ -36,7 +36,7 @@ namespace Game
         void LateUpdate()
         {
             _elapsedTime += Time.deltaTime;
-            if (_visual == null || _elapsedTime > Life)
+            if (_elapsedTime > Life)
             {
                 gameObject.SetActive(false);
                 return;

@@ -57,11 +57,6 @@ namespace Game
 
         void LateUpdate()
         {
-            if (_visual == null || _visual.Controller == null)
-            {
-                return;
-            }
-
             float percent = Percent;
             HP.fillAmount = HP.fillAmount > percent ? percent : Mathf.MoveTowards(HP.fillAmount, percent, DrainSpeed * Time.deltaTime);
             Damage.fillAmount = Damage.fillAmount < HP.fillAmount ? HP.fillAmount : Mathf.MoveTowards(Damage.fillAmount, HP.fillAmount, DrainSpeed * Time.deltaTime);
@@ -87,11 +82,6 @@ namespace Game
         public static Vector2 WorldToCanvas(RectTransform canvas, Vector3 world_position)
         {
             Camera camera = Camera.main;
-            if (camera == null)
-            {
-                return Vector2.zero;
-            }
-
             Vector3 viewportPosition = camera.WorldToViewportPoint(world_position);
             return new Vector2((viewportPosition.x * canvas.sizeDelta.x) - (canvas.sizeDelta.x * 0.5f),
                                (viewportPosition.y * canvas.sizeDelta.y) - (canvas.sizeDelta.y * 0.5f));
