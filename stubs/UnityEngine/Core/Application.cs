@@ -26,7 +26,8 @@ namespace UnityEngine
         public static string dataPath { get { return Engine.SaveDir; } }
         public static string persistentDataPath { get { return Engine.SaveDir; } }
         public static int targetFrameRate { get; set; }
-        public static void OpenURL(string url) { }
+        public static readonly List<string> OpenedURLs = new List<string>();    // recorded: no browser opens
+        public static void OpenURL(string url) { OpenedURLs.Add(url); }
     }
 
     public static class Screen
