@@ -36,20 +36,29 @@ namespace Host
 
 		public static int Main(string[] args)
 		{
-			string save = null;
+			string save = null, scene = null;
+			bool debug = false;
 			for (int i = 0; i < args.Length; i++)
 			{
 				if (args[i] == "--save" && i + 1 < args.Length)
 				{
 					save = args[++i];
 				}
+				else if (args[i] == "--scene" && i + 1 < args.Length)
+				{
+					scene = args[++i];
+				}
+				else if (args[i] == "--debug")
+				{
+					debug = true;
+				}
 				else
 				{
-					Console.Error.WriteLine("usage: Host [--save DIR]  (commands on standard input)");
+					Console.Error.WriteLine("usage: Host [--save DIR] [--scene NAME] [--debug]  (commands on standard input)");
 					return 2;
 				}
 			}
-			return Run(Console.In, Console.Out, save, Console.Error);
+			return Run(Console.In, Console.Out, save, Console.Error, scene, debug);
 		}
 
 		static void BuildScene(string name)
@@ -67,9 +76,10 @@ namespace Host
 			}
 		}
 
-		// Starts the game from "Scenes/Home" and plays the commands of input until "quit" or its end.
+		// Starts the game from "Scenes/Home" (or scene) and plays the commands of input until "quit" or its end.
 		// saveDir: the save folder (null: env GAME_SAVE_DIR, else "save" beside the program). log: the game's log (null: stderr).
-		public static int Run(TextReader input, TextWriter output, string saveDir = null, TextWriter log = null)
+		// debug: a development build (Debug.isDebugBuild).
+		public static int Run(TextReader input, TextWriter output, string saveDir = null, TextWriter log = null, string scene = null, bool debug = false)
 		{
 			Engine.Reset();
 			Input.Clear();
@@ -80,7 +90,8 @@ namespace Host
 			Engine.SceneBuilder = BuildScene;
 			Engine.BuildScenes.Clear();
 			Engine.BuildScenes.AddRange(Scenes.Keys);
-			Engine.LoadScene(FirstScene);
+			Engine.DebugBuild = debug;
+			Engine.LoadScene(scene ?? FirstScene);
 			Engine.Step(Step);
 
 			string line;

@@ -10,7 +10,7 @@ namespace Host.Tests
     // The job of issue 5, through the host's own entry: the game starts from "Scenes/Home", its loading state machine
     // reaches its idle state, and `screen` shows the home screen; a click selects a character, an unlocked one is saved
     // (BattleUnit) and kept over a restart, a locked one shows Unlock/Try and saves nothing.
-    // Names are those of the English localization table (P1 Volt, P2 Blaze, P3 Crimson; P3 costs 280 gems).
+    // Names are those of the English localization table (P1 Volt, P2 Wraith, P3 Blaze, ... P6 Crimson; P3 costs 280 gems).
     public class HomeScreenTests : IDisposable
     {
         const string List = "Home/Canvas/CharacterList/";
@@ -90,12 +90,12 @@ namespace Host.Tests
             AssertSelected(screen, "P1", "Volt");
             Assert.Contains(Info + "TReborn: Reborn 0/3", screen);
             // the character list: one pressable item per unit, the others by name
-            foreach (string id in new[] { "P1", "P2", "P3" })
+            foreach (string id in new[] { "P1", "P2", "P3", "P4", "P5", "P6" })
             {
                 Assert.Contains("[" + List + "Unit_" + id + "/" + id + "]", screen);
             }
-            Assert.Contains(List + "Unit_P2/TNameNormal: Blaze", screen);
-            Assert.Contains(List + "Unit_P3/TNameNormal: Crimson", screen);
+            Assert.Contains(List + "Unit_P2/TNameNormal: Wraith", screen);
+            Assert.Contains(List + "Unit_P6/TNameNormal: Crimson", screen);
             // the buttons: Play (P1 is unlocked), shop, options, credits; no Unlock
             foreach (string button in new[] { "ButtonNormal/Play", "Shop", "Option", "Credits" })
             {
@@ -114,7 +114,7 @@ namespace Host.Tests
 
             List<string> screen = LastScreen(Play("wait 5", "click P2", "wait 1", "screen"));
 
-            Assert.Contains(Info + "TName: Blaze", screen);
+            Assert.Contains(Info + "TName: Wraith", screen);
             Assert.Contains("[Home/Canvas/ButtonLocked/Unlock]", screen);
             Assert.Contains("[Home/Canvas/ButtonLocked/Try]", screen);
             Assert.DoesNotContain("[Home/Canvas/ButtonNormal/Play]", screen);
@@ -134,7 +134,7 @@ namespace Host.Tests
             List<string> screen = LastScreen(output);
 
             Assert.Contains("Home/Canvas/GemsBar/Gems: 720", screen);
-            AssertSelected(screen, "P3", "Crimson");
+            AssertSelected(screen, "P3", "Blaze");
             Assert.Contains("[Home/Canvas/ButtonNormal/Play]", screen);
             Assert.DoesNotContain("[Home/Canvas/ButtonLocked/Unlock]", screen);
             Assert.Equal(2, Saved("BattleUnit", -1));
@@ -142,7 +142,7 @@ namespace Host.Tests
 
             screen = LastScreen(Play("wait 5", "screen"));
 
-            AssertSelected(screen, "P3", "Crimson");
+            AssertSelected(screen, "P3", "Blaze");
             Assert.Contains("Home/Canvas/GemsBar/Gems: 720", screen);
             Assert.Contains("[Home/Canvas/ButtonNormal/Play]", screen);
             Assert.Contains(List + "Unit_P1/TNameNormal: Volt", screen);

@@ -8,7 +8,7 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild { get { return false; } }
+        public static bool isDebugBuild { get { return Engine.DebugBuild; } }
 
         static void Write(LogType type, object message, string stackTrace)
         {

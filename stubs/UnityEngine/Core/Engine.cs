@@ -37,6 +37,7 @@ namespace UnityEngine
         public static TextWriter LogWriter;
         public static readonly List<Exception> Exceptions = new List<Exception>();
         public static bool QuitRequested;
+        public static bool DebugBuild;     // Debug.isDebugBuild: a development build
 
         public static void Log(string message) { (LogWriter ?? Console.Out).WriteLine(message); }
 
