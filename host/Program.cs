@@ -166,6 +166,8 @@ namespace Host
 					Input.PressKey(key);
 					Engine.Step(Step);
 					return null;
+				case "type":
+					return w.Length < 3 ? "usage: type NAME TEXT" : Type(w[1], rest.Substring(w[1].Length).Trim());
 				case "screen":
 					output.Write(ScreenText());
 					return null;
@@ -219,6 +221,36 @@ namespace Host
 			return found ? "click: '" + name + "' is not pressable" : "click: no active button '" + name + "'";
 		}
 
+		// The first active input field (its text) or dropdown (its value, a number) whose path is name or ends with "/name"; then one frame.
+		static string Type(string name, string text)
+		{
+			foreach (KeyValuePair<string, GameObject> o in Active())
+			{
+				TMP_InputField field = o.Value.GetComponent<TMP_InputField>();
+				TMP_Dropdown dropdown = o.Value.GetComponent<TMP_Dropdown>();
+				int value;
+				if ((o.Key != name && !o.Key.EndsWith("/" + name, StringComparison.Ordinal)) || (field == null && dropdown == null))
+				{
+					continue;
+				}
+				if (field != null)
+				{
+					field.text = text;
+				}
+				else if (int.TryParse(text, out value))
+				{
+					dropdown.value = value;
+				}
+				else
+				{
+					return "type: a dropdown takes a number";
+				}
+				Engine.Step(Step);
+				return null;
+			}
+			return "type: no active input field '" + name + "'";
+		}
+
 		// Every active object of the scene with its path from its root, parents first, children in order.
 		static List<KeyValuePair<string, GameObject>> Active()
 		{
@@ -244,7 +276,7 @@ namespace Host
 			}
 		}
 
-		// The active UI: panels as <path>, texts as "path: text", pressable buttons as [path] (toggles add on/off).
+		// The active UI: panels as <path>, texts (and input fields, dropdown values) as "path: text", pressable buttons as [path] (toggles add on/off).
 		public static string ScreenText()
 		{
 			var sb = new StringBuilder();
@@ -259,7 +291,8 @@ namespace Host
 				}
 				foreach (Component c in go.GetComponents<Component>())
 				{
-					string text = c is TMP_Text tmp && tmp.enabled ? tmp.text : c is Text ui && ui.enabled ? ui.text : null;
+					string text = c is TMP_Text tmp && tmp.enabled ? tmp.text : c is Text ui && ui.enabled ? ui.text
+						: c is TMP_InputField field ? field.text : c is TMP_Dropdown dropdown ? dropdown.value.ToString() : null;
 					if (!string.IsNullOrEmpty(text))
 					{
 						sb.Append(o.Key).Append(": ").Append(text.Replace("\r", "").Replace("\n", "\\n")).Append('\n');
