@@ -25,7 +25,7 @@ namespace Game
         public override bool SCanEnter(string prevState)
         {
             //check the number of worm.
-            var us = mC.gameObject.tag == GameDef.Party1Tag ? GameManager.BattleMgr.Party2 : GameManager.BattleMgr.Party1;
+            var us = mC.gameObject.tag == GameDef.Party1Tag ? GameManager.BattleMgr.Party1 : GameManager.BattleMgr.Party2;
             int num = 0;
             for(int ii = 0; ii < us.Count; ii++)
             {

@@ -44,7 +44,7 @@ namespace Game
 			if (_hpTime >= 1f)
 			{
 				_hpTime = 0f;
-				_controller.AddHP(_controller, "BuffIceShield", (int)_perHP);
+				_controller.AddHP(_controller, "BuffFireRecover", (int)_perHP);
 			}
 
 			_elapsedTime += Time.deltaTime;

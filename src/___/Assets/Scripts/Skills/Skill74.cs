@@ -25,7 +25,7 @@ namespace Game
 
         public override bool SCanEnter(string prevState)
         {
-            List<UnitController> party = mC.gameObject.tag == GameDef.Party1Tag ? GameManager.BattleMgr.Party2 : GameManager.BattleMgr.Party1;
+            List<UnitController> party = mC.gameObject.tag == GameDef.Party1Tag ? GameManager.BattleMgr.Party1 : GameManager.BattleMgr.Party2;
             int count = 0;
             for (int i = 0; i < party.Count; i++)
             {

@@ -23,7 +23,7 @@ namespace Game
 		public override bool SCanEnter(string prevState)
 		{
 			var mates = mC.gameObject.tag == GameDef.Party1Tag? 
-						GameManager.BattleMgr.Party2 : GameManager.BattleMgr.Party1;			
+						GameManager.BattleMgr.Party1 : GameManager.BattleMgr.Party2;			
 			int num = 0;
 			for (int i = 0; i < mates.Count; i++)
 			{

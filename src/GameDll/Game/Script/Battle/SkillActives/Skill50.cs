@@ -12,7 +12,7 @@ namespace Game
 
         public override bool SCanEnter(string prevState)
         {
-            var target = mC.gameObject.tag == GameDef.Party1Tag ? GameManager.BattleMgr.Party2 : GameManager.BattleMgr.Party1;
+            var target = mC.gameObject.tag == GameDef.Party1Tag ? GameManager.BattleMgr.Party1 : GameManager.BattleMgr.Party2;
             var snakesCount = 0;
             for (int i = 0; i < target.Count; i++)
             {
@@ -465,7 +465,7 @@ namespace Game
 
         public override bool SCanEnter(string prevState)
         {
-            var target = mC.gameObject.tag == GameDef.Party1Tag ? GameManager.BattleMgr.Party2 : GameManager.BattleMgr.Party1;
+            var target = mC.gameObject.tag == GameDef.Party1Tag ? GameManager.BattleMgr.Party1 : GameManager.BattleMgr.Party2;
             var snakesCount = 0;
             for (int i = 0; i < target.Count; i++)
             {
