@@ -112,3 +112,34 @@ namespace PP.Tests
         }
     }
 }
+
+namespace PP.Tests
+{
+    // Skill64's storm (Resources/Effects/eft_lightning_storm_combined) as the skill starts it: its bolts fall from 30 units
+    // up at 40 a second onto the ground plane through the storm, and the particle library's own collision code calls
+    // LightningStormController.OnCollide, joined to the layer's collision event in the prefab data, where each one lands.
+    [Collection("PP")]
+    public class StormCollisionTests
+    {
+        [Fact]
+        public void FallingBolts_CallTheStormsOnCollide_WhereTheyLand()
+        {
+            Engine.Reset();
+            new GameObject("Main Camera").AddComponent<Camera>();
+            var storm = Object.Instantiate(Resources.Load<GameObject>("Effects/eft_lightning_storm_combined")).GetComponent<Game.LightningStormController>();
+            storm.transform.position = new Vector3(10f, 0f, -5f);
+            storm.Activate(new Game.SkillData { PrefId = "Skill64" });
+            Engine.Run(0.9f, 1f / 30f);
+            Assert.Empty(storm._points);
+
+            Engine.Run(0.3f, 1f / 30f);
+            Assert.NotEmpty(storm._points);
+            foreach (var p in storm._points)
+            {
+                Assert.InRange(p.Point.y, -1.4f, 0.5f);
+                Assert.InRange(p.Point.x, -8f, 28f);
+                Assert.InRange(p.Point.z, -23f, 13f);
+            }
+        }
+    }
+}

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Resources, TextAsset and ScriptableObject (Unity engine): assets from data files under
-// Engine.ResourcesRoot (<path>.json prefab, <path>.txt text), loaders registered by other stand-ins, blank placeholders.
+// Engine.ResourcesRoot (<path>.json prefab, <path>.txt text, <path>.mat a blank material), loaders registered by
+// other stand-ins, blank placeholders.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -53,6 +54,7 @@ namespace UnityEngine
             if (json != null) return PrefabLoader.LoadFile(json, path);
             string txt = type == typeof(Object) || type == typeof(TextAsset) ? Engine.ResourceFile(path, ".txt") : null;
             if (txt != null) return new TextAsset(File.ReadAllText(txt)) { name = LastName(path), m_IsAsset = true };
+            if (type == typeof(Object) && Engine.ResourceFile(path, ".mat") != null) return new Material { name = LastName(path), m_IsAsset = true };
             // no file: a blank asset of the asked type (an empty prefab GameObject for GameObject/Object)
             if (prefab) return new GameObject(LastName(path), true, false);
             var o = (Object)Engine.NewInstance(type);
