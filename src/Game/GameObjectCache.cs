@@ -53,7 +53,7 @@ namespace Game
 		}
 
 		// a free object named as the key says, loaded when there is none; active: hand it out activated
-		public GameObject GetObject(string key, bool active = false)
+		public GameObject GetObject(string key, bool active = true)
 		{
 			string name = key;
 			string link = string.Empty;

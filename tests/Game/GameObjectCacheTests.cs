@@ -54,8 +54,8 @@ namespace Game.Tests
             [Fact]
             public void LoadsByThePathRule_AnInactiveChildNamedAfterTheKey()
             {
-                GameObject effect = Pool.GetObject(Effect);
-                GameObject unit = Pool.GetObject("P99|P99");
+                GameObject effect = Pool.GetObject(Effect, false);
+                GameObject unit = Pool.GetObject("P99|P99", false);
 
                 Assert.Equal("eft_pooltest", effect.name);
                 Assert.NotNull(effect.transform.Find("FromEffects"));
@@ -84,17 +84,17 @@ namespace Game.Tests
             [Fact]
             public void AFreeInstance_IsHandedOutAgain_ATakenOne_MakesThePoolGrow()
             {
-                GameObject first = Pool.GetObject(Effect);
-                Assert.Same(first, Pool.GetObject(Effect));
+                GameObject first = Pool.GetObject(Effect, false);
+                Assert.Same(first, Pool.GetObject(Effect, false));
 
                 first.SetActive(true);
-                GameObject second = Pool.GetObject(Effect);
+                GameObject second = Pool.GetObject(Effect, false);
                 Assert.NotSame(first, second);
                 Assert.Equal(2, Pool.Dic["eft_pooltest"].Count);
 
                 first.SetActive(false);
                 second.SetActive(true);
-                Assert.Same(first, Pool.GetObject(Effect));
+                Assert.Same(first, Pool.GetObject(Effect, false));
                 Assert.Equal(2, Pool.transform.childCount);
             }
 
@@ -111,10 +111,10 @@ namespace Game.Tests
             [Fact]
             public void ARenamedInstance_IsNeverHandedOut()
             {
-                GameObject kept = Pool.GetObject(Effect);
+                GameObject kept = Pool.GetObject(Effect, false);
                 kept.name += "_NOPOOL";
 
-                Assert.NotSame(kept, Pool.GetObject(Effect));
+                Assert.NotSame(kept, Pool.GetObject(Effect, false));
             }
         }
 
@@ -143,14 +143,14 @@ namespace Game.Tests
             [Fact]
             public void Clear_EmptiesThePool()
             {
-                GameObject old = Pool.GetObject(Effect);
+                GameObject old = Pool.GetObject(Effect, false);
 
                 ResourceCache.Instance.Clear();
                 Engine.Step(1f / 30f);
 
                 Assert.True(old == null);
                 Assert.Empty(Pool.Dic);
-                GameObject fresh = Pool.GetObject(Effect);
+                GameObject fresh = Pool.GetObject(Effect, false);
                 Assert.True(fresh != null);
                 Assert.Single(Pool.Dic["eft_pooltest"]);
             }

@@ -53,8 +53,10 @@ namespace UnityEngine
             if (json != null) return PrefabLoader.LoadFile(json, path);
             string txt = type == typeof(Object) || type == typeof(TextAsset) ? Engine.ResourceFile(path, ".txt") : null;
             if (txt != null) return new TextAsset(File.ReadAllText(txt)) { name = LastName(path), m_IsAsset = true };
-            // no file: a blank asset of the asked type (an empty prefab GameObject for GameObject/Object)
-            if (prefab) return new GameObject(LastName(path), true, false);
+            // no file: a blank asset of the asked type (an empty prefab GameObject for GameObject/Object; a texture for
+            // an untyped load from the art folders, which hold only textures)
+            if (type == typeof(Object) && (path.StartsWith("Portraits/") || path.StartsWith("UI/"))) type = typeof(Texture);
+            else if (prefab) return new GameObject(LastName(path), true, false);
             var o = (Object)Engine.NewInstance(type);
             o.name = LastName(path);
             o.m_IsAsset = true;
