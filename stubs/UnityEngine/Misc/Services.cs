@@ -1,9 +1,12 @@
-// Stand-in for the Unity services the game calls: UnityEngine.Analytics (CustomEvent, recorded), RemoteSettings
-// (values with defaults, an Updated event), UnityEngine.Advertisements (no ad is ever ready or shown; a Show gets
-// ShowResult.Failed), UnityEngine.Purchasing (IAPButton, Product, PurchaseFailureReason: nothing is ever bought; only
-// a caller invoking onPurchaseComplete raises a completion) and the UnityEngine.AI namespace (NavMeshAgent, unused).
+// Stand-in for the Unity services the game calls: UnityEngine.Analytics (CustomEvent, recorded), RemoteSettings (the
+// values of the JSON file named by the environment variable GAME_REMOTE_SETTINGS, else the defaults),
+// UnityEngine.Advertisements (no ad is ever ready or shown; a Show gets ShowResult.Failed), UnityEngine.Purchasing
+// (IAPButton, Product, PurchaseFailureReason: nothing is ever bought; only a caller invoking onPurchaseComplete raises
+// a completion) and the UnityEngine.AI namespace (NavMeshAgent, unused).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json.Linq;
 
 namespace UnityEngine.Analytics
 {
@@ -30,17 +33,24 @@ namespace UnityEngine
 {
     public static class RemoteSettings
     {
-        static readonly Dictionary<string, object> s_Values = new Dictionary<string, object>();
+        static JObject s_Values = new JObject();
 
-        public static event Action Updated;
+        // A subscriber gets the service's answer at once: the values of the JSON file ({"key": value, ...}) named by the
+        // environment variable GAME_REMOTE_SETTINGS, or none (every key gives its default).
+        public static event Action Updated
+        {
+            add
+            {
+                string file = Environment.GetEnvironmentVariable("GAME_REMOTE_SETTINGS");
+                s_Values = string.IsNullOrEmpty(file) ? new JObject() : JObject.Parse(File.ReadAllText(file));
+                value();
+            }
+            remove { }
+        }
 
-        public static float GetFloat(string key, float defaultValue = 0f) { object v; return s_Values.TryGetValue(key, out v) ? Convert.ToSingle(v) : defaultValue; }
-        public static int GetInt(string key, int defaultValue = 0) { object v; return s_Values.TryGetValue(key, out v) ? Convert.ToInt32(v) : defaultValue; }
-        public static string GetString(string key, string defaultValue = "") { object v; return s_Values.TryGetValue(key, out v) ? Convert.ToString(v) : defaultValue; }
-
-        // Feeding: a value as the remote service would send it; ForceUpdate raises Updated.
-        public static void SetValue(string key, object value) { s_Values[key] = value; }
-        public static void ForceUpdate() { if (Updated != null) Updated(); }
+        public static float GetFloat(string key, float defaultValue = 0f) { JToken v = s_Values[key]; return v != null ? (float)v : defaultValue; }
+        public static int GetInt(string key, int defaultValue = 0) { JToken v = s_Values[key]; return v != null ? (int)v : defaultValue; }
+        public static string GetString(string key, string defaultValue = "") { JToken v = s_Values[key]; return v != null ? (string)v : defaultValue; }
     }
 }
 
