@@ -55,7 +55,7 @@ namespace UnityEngine.SceneManagement
         internal static void LoadNow(string name)
         {
             string shortName = ShortName(name), path = name;
-            foreach (string b in Engine.BuildScenes) if (b == name || ShortName(b) == shortName) { path = b; break; }
+            if (!Engine.BuildScenes.Contains(name)) foreach (string b in Engine.BuildScenes) if (ShortName(b) == shortName) { path = b; break; }
             Engine.DestroySceneObjects();
             s_Active = new Scene { m_Name = shortName, m_Path = path };
             Time.s_LevelLoad = Time.s_Time;
