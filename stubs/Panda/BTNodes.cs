@@ -134,6 +134,44 @@ namespace Panda
         }
     }
 
+    // random: runs one of its children, picked at random when it starts, and reports its status.
+    internal class BTRandom : BTNode
+    {
+        int _index;
+
+        protected override void OnStart()
+        {
+            _index = UnityEngine.Random.Range(0, children.Count);
+        }
+
+        protected override Status OnTick()
+        {
+            return children[_index].Tick();
+        }
+    }
+
+    // Wait seconds: running until that much game time has passed since it started, then succeeded.
+    internal class BTWait : BTNode
+    {
+        readonly float _seconds;
+        float _end;
+
+        public BTWait(float seconds)
+        {
+            _seconds = seconds;
+        }
+
+        protected override void OnStart()
+        {
+            _end = UnityEngine.Time.time + _seconds;
+        }
+
+        protected override Status OnTick()
+        {
+            return UnityEngine.Time.time >= _end ? Status.Succeeded : Status.Running;
+        }
+    }
+
     // A tree definition or reference: each reference gets its own copy of the named tree, built when first started.
     internal class BTTree : BTNode
     {
@@ -257,6 +295,8 @@ namespace Panda
                 case "repeat": node = new BTRepeat(s.args.Count > 0 ? Convert.ToInt32(s.args[0]) : 0); break;
                 case "while": node = new BTWhile(); break;
                 case "not": node = new BTNot(); break;
+                case "random": node = new BTRandom(); break;
+                case "Wait": return new BTWait(Convert.ToSingle(s.args[0]));
                 default: return new BTTask(this, s);
             }
             foreach (BTSyntax child in s.children)

@@ -1,5 +1,6 @@
 // Stand-in for Panda BT (asset-store plugin): the behaviour-tree script parser. Syntax: top-level `tree "Name"` (or
-// tree("Name")) definitions; children indented under their parent; nodes sequence, fallback, repeat [n], while, not,
+// tree("Name")) definitions; children indented under their parent; nodes sequence, fallback, random, repeat [n], while, not,
+// Wait seconds,
 // tree "Name" (a reference) and task calls `Name arg arg` or `Name(arg, arg)` with int, float (has a '.') and "string"
 // arguments; several nodes on one line nest (`while not HasEnemy`), `//` starts a comment.
 using System;
@@ -32,7 +33,7 @@ namespace Panda
                     case "tree": return isDefinition ? 1 : 0;
                     case "not": case "repeat": return 1;
                     case "while": return 2;
-                    case "sequence": case "fallback": return int.MaxValue;
+                    case "sequence": case "fallback": case "random": return int.MaxValue;
                     default: return 0;
                 }
             }
