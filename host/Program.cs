@@ -150,7 +150,7 @@ namespace Host
 					return rest.Length == 0 ? "usage: click NAME" : Click(rest);
 				case "tap":
 					if ((n = Numbers(w, 2)) == null) return "usage: tap X Y";
-					Touch(new Vector2(n[0], n[1]), new Vector2(n[0], n[1]), 0f, 0);
+					Touch(new Vector2(n[0], n[1]), new Vector2(n[0], n[1]), Step, 0);
 					return null;
 				case "slash":
 					if ((n = Numbers(w, 4)) == null) return "usage: slash X1 Y1 X2 Y2";

@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using Game;
+using UnityEngine;
+using Xunit;
+
+namespace Battle.Tests
+{
+    // What the stage battle rests on: the animators' hurt events, the gestures' skills, the status states, the AI
+    // scripts, and the end of a stage. Stage 1's first wave holds two enemies.
+    public class BattleRuleTests : BattleTest
+    {
+        readonly List<string> _states = new List<string>();
+        UnitController _watched;
+
+        // the states the watched unit goes through, one entry per change
+        void Watch()
+        {
+            string s = _watched != null && _watched ? _watched.State.CurrentState : null;
+            if (s != null && (_states.Count == 0 || _states[_states.Count - 1] != s))
+            {
+                _states.Add(s);
+            }
+        }
+
+        IEnumerable<string> Watching(UnitController unit, IEnumerable<string> lines)
+        {
+            _watched = unit;
+            Engine.BeforeFrame += Watch;
+            try
+            {
+                foreach (string line in lines)
+                {
+                    yield return line;
+                }
+            }
+            finally
+            {
+                Engine.BeforeFrame -= Watch;
+            }
+        }
+
+        static void Place(UnitController u, Vector3 pos, Vector3 forward)
+        {
+            u.transform.position = u.Visual.transform.position = pos;
+            u.transform.rotation = u.Visual.transform.rotation = Quaternion.LookRotation(forward);
+        }
+
+        [Fact]
+        public void AHurtEventOfTheAnimator_DealsTheSkillsDamage_ToEnemiesInTheArcOnly()
+        {
+            UnitController front = null, side = null;
+            int frontHp = 0, sideHp = 0, expected = 0;
+            Run(Lines());
+            Assert.Equal(frontHp - expected, front.Data.CurHp);
+            Assert.Equal(sideHp, side.Data.CurHp);
+
+            IEnumerable<string> Lines()
+            {
+                foreach (string line in Fight(1, calm: true))
+                {
+                    yield return line;
+                }
+                front = Battle.Party2[0];
+                side = Battle.Party2[1];
+                Place(Player, Vector3.zero, Vector3.right);
+                Place(front, new Vector3(8, 0, 0), Vector3.left);
+                Place(side, new Vector3(0, 0, 8), Vector3.back);
+                frontHp = front.Data.CurHp;
+                sideHp = side.Data.CurHp;
+                // Ninja_Hurt1 at Attack1's swing: Skill6's damage times 0.8
+                expected = (int)(Player.Data.SkillMgr.GetSkillData("Skill6").CalculateDamage(front) * 0.8f);
+                Player.Visual.Animator.Play("Base Layer.Attacks.Attack1", 0, 0f);
+                yield return "wait 0.4";
+            }
+        }
+
+        [Fact]
+        public void TapSlashHoldAndDoubleTap_EachPickTheSkillOfTheirTrigger()
+        {
+            int holdGauge = -1;
+            Run(Watching(null, Lines()));
+            Assert.Equal(new[] { "Skill6", "Skill11", "Skill8", "Skill5", "Skill37" }, _states.FindAll(s => s.StartsWith("Skill")));
+            Assert.Equal(1, holdGauge);
+
+            IEnumerable<string> Lines()
+            {
+                foreach (string line in Fight(1, () => GameManager.Instance.PlayerData.Player.SkillMgr.SkillList.ForEach(s => s.Locked = false), true))
+                {
+                    yield return line;
+                }
+                _watched = Player;
+                UnitController enemy = Battle.Party2[0];
+                enemy.Data.NoTakeDamage = true;
+                Place(Player, Vector3.zero, Vector3.right);
+                Place(enemy, new Vector3(8, 0, 0), Vector3.left);
+                Place(Battle.Party2[1], new Vector3(30, 0, 25), Vector3.left);
+                yield return "wait 1";                                          // the camera follows the player there
+                yield return Tap(enemy);                                        // ShortAttack
+                yield return "wait 2";
+                Vector3 e = OnScreen(enemy);
+                yield return Command("slash", e.x - 300, e.y, e.x + 500, e.y);  // EnemySlash through the enemy
+                yield return "wait 2";
+                Vector3 ground = Camera.main.WorldToScreenPoint(Player.transform.position + new Vector3(0, 0, -10));
+                yield return Command("hold", ground.x, ground.y, 0.4f);          // Hold, let go before its warm-up ends
+                holdGauge = Player.Data.SkillMgr.GetSkillData("Skill8").CurGauge;
+                yield return "wait 1";
+                ground = Camera.main.WorldToScreenPoint(Player.transform.position + new Vector3(-15, 0, 0));
+                yield return Command("tap", ground.x, ground.y);                 // PlayerDash: a double tap
+                yield return Command("tap", ground.x, ground.y);
+                while (!Player.Data.SkillMgr.CheckSkill("Skill37"))             // the awake skill charges first
+                {
+                    yield return "wait 0.5";
+                }
+                yield return Tap(Player);                                       // SelfClick
+                yield return "wait 1";
+            }
+        }
+
+        [Fact]
+        public void StunAndFreeze_HoldAUnit_ForTheirDuration()
+        {
+            var seen = new List<string>();
+            Run(Lines());
+            Assert.Equal(new[] { "SStunned stun", "SStunned stun", "free", "SFreezed", "SFreezed", "free" }, seen);
+
+            IEnumerable<string> Lines()
+            {
+                foreach (string line in Fight(1))
+                {
+                    yield return line;
+                }
+                UnitController enemy = Battle.Party2[0];
+                Player.Data.NoTakeDamage = true;
+                Transform status = BattleUIManager.Instance.StatusCache.transform;
+                string held = "SStunned";
+                Action look = () => seen.Add(enemy.State.CurrentState != held ? "free"
+                    : held + (status.childCount > 0 && status.GetChild(0).gameObject.activeSelf ? " stun" : ""));
+                enemy.Stun(Player, 1f, 0, Vector3.forward);
+                foreach (float t in new[] { 0.1f, 0.8f, 0.3f })
+                {
+                    yield return Command("wait", t);
+                    look();
+                }
+                enemy.Freeze(0, Player, 1f);
+                held = "SFreezed";
+                foreach (float t in new[] { 0.1f, 0.8f, 0.3f })
+                {
+                    yield return Command("wait", t);
+                    look();
+                }
+            }
+        }
+
+        [Fact]
+        public void TheAIScript_PicksTheEnemyAndHitsIt()
+        {
+            UnitController enemy = null;
+            int hp = 0;
+            Run(Lines());
+            Assert.Same(Player, enemy.Enemy);
+            Assert.Contains("Skill9", _states);
+            Assert.True(Player.Data.CurHp < hp);
+
+            IEnumerable<string> Lines()
+            {
+                foreach (string line in Fight(0))
+                {
+                    yield return line;
+                }
+                enemy = Battle.Party2[0];
+                hp = Player.Data.CurHp;
+                Place(enemy, Player.transform.position + new Vector3(30, 0, 0), Vector3.right);
+                foreach (string line in Watching(enemy, new[] { "wait 6" }))
+                {
+                    yield return line;
+                }
+            }
+        }
+
+        [Fact]
+        public void ClearingTheLastWave_WinsTheStage()
+        {
+            Run(Lines());
+            Assert.Equal(GameManager.EBattleResult.Win, GameManager.Instance.LastBattleResult);
+            Assert.True(BattleUIManager.Instance.StageClear.gameObject.activeSelf);
+            Assert.Equal(1, GameManager.Instance.PlayerData.CurStage);
+
+            IEnumerable<string> Lines()
+            {
+                foreach (string line in Fight(0))
+                {
+                    yield return line;
+                }
+                for (int wave = 0; wave < 2; wave++)
+                {
+                    Assert.False(BattleUIManager.Instance.StageClear.gameObject.activeSelf);
+                    foreach (UnitController u in Battle.Party2.ToArray())
+                    {
+                        u.Hurt(Player, u.Data.MaxHP, Vector3.forward);
+                    }
+                    yield return "wait 5";
+                }
+            }
+        }
+
+        [Fact]
+        public void LosingTheParty_LosesTheStage()
+        {
+            Run(Lines());
+            Assert.Equal(GameManager.EBattleResult.Lose, GameManager.Instance.LastBattleResult);
+            Assert.True(GameManager.Instance.PlayerData.Player.CurStageFailed);
+            Assert.Equal(0, GameManager.Instance.PlayerData.CurStage);
+            Assert.Equal("Scenes/Menu/Space", Loaded[Loaded.Count - 1]);
+
+            IEnumerable<string> Lines()
+            {
+                foreach (string line in Fight(0))
+                {
+                    yield return line;
+                }
+                Player.Hurt(Battle.Party2[0], Player.Data.MaxHP, Vector3.forward);
+                yield return "wait 1.5";
+                Assert.True(BattleUIManager.Instance.GameOver.Animator.gameObject.activeSelf);
+                yield return "wait 2";
+            }
+        }
+    }
+}

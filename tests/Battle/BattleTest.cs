@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using Game;
+using UnityEngine;
+using Xunit;
+
+namespace Battle.Tests
+{
+    // A stage battle through the host's own entry: the game starts on the home screen with a save whose in-stage
+    // tutorials are done, GameManager.LoadBattle loads the stage's BattleLevel as the level menu does, and the test's
+    // lines (computed when the host reads them, so they see the game as it is) drive the fight.
+    public abstract class BattleTest : IDisposable
+    {
+        protected readonly string Save = Path.Combine(Path.GetTempPath(), "battle_" + Guid.NewGuid().ToString("N"));
+        protected readonly StringWriter Log = new StringWriter();
+        protected readonly List<string> Loaded = new List<string>();
+
+        class Lines : TextReader
+        {
+            readonly IEnumerator<string> _lines;
+            public Lines(IEnumerable<string> lines) { _lines = lines.GetEnumerator(); }
+            public override string ReadLine() { return _lines.MoveNext() ? _lines.Current : null; }
+        }
+
+        protected BattleTest()
+        {
+            ES2.Folder = Save;
+            ES2.Save(true, Tag("TutorialDashFinished"));
+            ES2.Save(true, Tag("TutorialAwakeFinished"));
+            ES2.Folder = null;
+        }
+
+        public void Dispose()
+        {
+            Engine.Reset();
+            Engine.SaveDir = null;
+            Engine.LogWriter = null;
+            Engine.SceneBuilder = null;
+            ES2.Folder = null;
+            Directory.Delete(Save, true);
+        }
+
+        protected static string Tag(string tag) { return "config.db?tag=" + tag + "&encrypt=true&password=SAVE_PASSWORD_PLACEHOLDER"; }
+
+        protected static BattleManager Battle { get { return GameManager.BattleMgr; } }
+        protected static UnitController Player { get { return Battle.Player; } }
+
+        // runs the game over the lines; returns what the host printed
+        protected string Run(IEnumerable<string> lines)
+        {
+            var output = new StringWriter();
+            Assert.Equal(0, Host.Program.Run(new Lines(lines), output, Save, Log));
+            Assert.True(Engine.Exceptions.Count == 0, "the game threw:\n" + Log);
+            return output.ToString();
+        }
+
+        // from the home screen into the stage's battle, until its first wave fights (calm: then the enemies stand still and
+        // their swings end); the scenes loaded are recorded
+        protected IEnumerable<string> Fight(int stage, Action setup = null, bool calm = false)
+        {
+            yield return "wait 2";
+            Action<string> build = Engine.SceneBuilder;
+            Engine.SceneBuilder = name => { Loaded.Add(name); build(name); };
+            if (setup != null)
+            {
+                setup();
+            }
+            GameManager.Instance.LoadBattle(stage);
+            while (Battle == null || Battle.StateProcess.CurrentState != "SBattle")
+            {
+                yield return "wait 0.5";
+                yield return "screen";
+            }
+            if (calm)
+            {
+                Battle.Party2.ForEach(u => u.SetMode(UnitController.EMode.None));
+                yield return "wait 1";
+            }
+        }
+
+        protected static Vector3 OnScreen(UnitController u) { return Camera.main.WorldToScreenPoint(u.Visual.CenterSlot.position); }
+
+        protected static string Command(string name, params float[] n)
+        {
+            return name + " " + string.Join(" ", Array.ConvertAll(n, x => x.ToString(CultureInfo.InvariantCulture)));
+        }
+
+        protected static string Tap(UnitController u) { Vector3 p = OnScreen(u); return Command("tap", p.x, p.y); }
+    }
+}
