@@ -80,7 +80,7 @@ namespace Battle.Tests
         {
             int holdGauge = -1;
             Run(Watching(null, Lines()));
-            Assert.Equal(new[] { "Skill6", "Skill11", "Skill8", "Skill5", "Skill37" }, _states.FindAll(s => s.StartsWith("Skill")));
+            Assert.Equal(new[] { "Skill6", "Skill11", "Skill8", "SMove", "Skill5", "Skill37" }, _states.FindAll(s => s.StartsWith("S") && s != "SIdle"));
             Assert.Equal(1, holdGauge);
 
             IEnumerable<string> Lines()
@@ -106,7 +106,7 @@ namespace Battle.Tests
                 holdGauge = Player.Data.SkillMgr.GetSkillData("Skill8").CurGauge;
                 yield return "wait 1";
                 ground = Camera.main.WorldToScreenPoint(Player.transform.position + new Vector3(-15, 0, 0));
-                yield return Command("tap", ground.x, ground.y);                 // PlayerDash: a double tap
+                yield return Command("tap", ground.x, ground.y);                 // a run there, then PlayerDash: a double tap
                 yield return Command("tap", ground.x, ground.y);
                 while (!Player.Data.SkillMgr.CheckSkill("Skill37"))             // the awake skill charges first
                 {
@@ -115,6 +115,35 @@ namespace Battle.Tests
                 yield return Tap(Player);                                       // SelfClick
                 yield return "wait 1";
             }
+        }
+
+        // the offer comes when the battery is ready and the player's skills run low; taking it starts the cool-down
+        [Fact]
+        public void TheBatteryBonus_IsOfferedWhenSkillsRunLow_AndTakingItStartsTheCoolDown()
+        {
+            var offered = new List<bool>();
+            IEnumerable<string> Lines()
+            {
+                foreach (string line in Fight(0, calm: true))
+                {
+                    yield return line;
+                }
+                offered.Add(BattleUIManager.Instance.BattleBonus.gameObject.activeSelf);
+                Player.Data.SkillMgr.ConsumeSkill("Skill19");
+                Player.Data.SkillMgr.ConsumeSkill("Skill8");
+                yield return "wait 0.5";
+                offered.Add(BattleUIManager.Instance.BattleBonus.gameObject.activeSelf);
+                yield return "click Battery";
+            }
+            Run(Lines());
+            Assert.Equal(new[] { false, true }, offered);
+            Assert.True(Player.Data.SkillMgr.CheckSkill("Skill8"));
+            Assert.True(Player.Data.BuffMgr.HasBuff("BuffBatteryBonus"));
+
+            // a new battle while the battery charges: no offer
+            offered.Clear();
+            Run(Lines());
+            Assert.Equal(new[] { false, false }, offered);
         }
 
         [Fact]

@@ -54,8 +54,8 @@ namespace UnityEngine.SceneManagement
 
         internal static void LoadNow(string name)
         {
-            string shortName = ShortName(name), path = name;
-            foreach (string b in Engine.BuildScenes) if (b == name || ShortName(b) == shortName) { path = b; break; }
+            string shortName = ShortName(name);
+            string path = Engine.BuildScenes.Contains(name) ? name : Engine.BuildScenes.Find(b => ShortName(b) == shortName) ?? name;
             Engine.DestroySceneObjects();
             s_Active = new Scene { m_Name = shortName, m_Path = path };
             Time.s_LevelLoad = Time.s_Time;
