@@ -207,17 +207,24 @@ namespace Battle.Tests
             }
         }
 
+        // with EXP x2 running; a replay of a cleared stage gives its EXP again but leaves the current stage
         [Fact]
         public void ClearingTheLastWave_WinsTheStage()
         {
+            int exp = 2 * GameDef.GetStageExp(1);
             Run(Lines());
             Assert.Equal(GameManager.EBattleResult.Win, GameManager.Instance.LastBattleResult);
             Assert.True(BattleUIManager.Instance.StageClear.gameObject.activeSelf);
             Assert.Equal(1, GameManager.Instance.PlayerData.CurStage);
+            Assert.Equal(exp, GameManager.Instance.PlayerData.Exp);
+
+            Run(Lines());
+            Assert.Equal(1, GameManager.Instance.PlayerData.CurStage);
+            Assert.Equal(2 * exp, GameManager.Instance.PlayerData.Exp);
 
             IEnumerable<string> Lines()
             {
-                foreach (string line in Fight(0))
+                foreach (string line in Fight(0, () => GameManager.Instance.PlayerData.ResetExpTime()))
                 {
                     yield return line;
                 }
@@ -238,9 +245,10 @@ namespace Battle.Tests
         {
             Run(Lines());
             Assert.Equal(GameManager.EBattleResult.Lose, GameManager.Instance.LastBattleResult);
+            Assert.Equal("Scenes/Menu/Space", Loaded[Loaded.Count - 1]);
+            Run(new[] { "wait 1" });
             Assert.True(GameManager.Instance.PlayerData.Player.CurStageFailed);
             Assert.Equal(0, GameManager.Instance.PlayerData.CurStage);
-            Assert.Equal("Scenes/Menu/Space", Loaded[Loaded.Count - 1]);
 
             IEnumerable<string> Lines()
             {
@@ -251,6 +259,26 @@ namespace Battle.Tests
                 Player.Hurt(Battle.Party2[0], Player.Data.MaxHP, Vector3.forward);
                 yield return "wait 1.5";
                 Assert.True(BattleUIManager.Instance.GameOver.Animator.gameObject.activeSelf);
+                yield return "wait 2";
+            }
+        }
+
+        [Fact]
+        public void TheExitButton_AsksThenGoesBackToTheMenu()
+        {
+            string output = Run(Lines());
+            Assert.Contains("GameManager/CommonUI/Ask/Text: Leave the battle? This stage will not be cleared.", output);
+            Assert.Equal(new[] { "Scenes/Battle/City", "Scenes/Menu/City" }, Loaded);
+
+            IEnumerable<string> Lines()
+            {
+                foreach (string line in Fight(0))
+                {
+                    yield return line;
+                }
+                yield return "click Exit";
+                yield return "screen";
+                yield return "click Yes";
                 yield return "wait 2";
             }
         }
