@@ -16,7 +16,7 @@ namespace Battle.Tests
         // the states the watched unit goes through, one entry per change
         void Watch()
         {
-            string s = _watched != null && _watched ? _watched.State.CurrentState : null;
+            string s = _watched != null ? _watched.State.CurrentState : null;
             if (s != null && (_states.Count == 0 || _states[_states.Count - 1] != s))
             {
                 _states.Add(s);
