@@ -24,8 +24,12 @@ namespace Battle.Tests
             public override string ReadLine() { return _lines.MoveNext() ? _lines.Current : null; }
         }
 
-        protected BattleTest()
+        protected BattleTest(bool tutorialsDone = true)
         {
+            if (!tutorialsDone)
+            {
+                return;
+            }
             ES2.Folder = Save;
             ES2.Save(true, Tag("TutorialDashFinished"));
             ES2.Save(true, Tag("TutorialAwakeFinished"));
@@ -39,10 +43,21 @@ namespace Battle.Tests
             Engine.LogWriter = null;
             Engine.SceneBuilder = null;
             ES2.Folder = null;
-            Directory.Delete(Save, true);
+            if (Directory.Exists(Save))
+            {
+                Directory.Delete(Save, true);
+            }
         }
 
         protected static string Tag(string tag) { return "config.db?tag=" + tag + "&encrypt=true&password=SAVE_PASSWORD_PLACEHOLDER"; }
+
+        protected T Saved<T>(string tag)
+        {
+            ES2.Folder = Save;
+            T value = ES2.Load<T>(Tag(tag));
+            ES2.Folder = null;
+            return value;
+        }
 
         protected static BattleManager Battle { get { return GameManager.BattleMgr; } }
         protected static UnitController Player { get { return Battle.Player; } }
