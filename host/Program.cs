@@ -309,6 +309,19 @@ namespace Host
 					sb.Append('\n');
 				}
 			}
+			// the battle's living units where a player sees them: "unit PrefId party (x, y) hp CUR/MAX"
+			Game.BattleManager battle = Game.GameManager.Instance != null ? Game.GameManager.BattleMgr : null;
+			if (battle != null && battle.BattleInited && Camera.main != null)
+			{
+				foreach (Game.UnitController u in battle.AllUnits)
+				{
+					if (u == null || u.IsDead) continue;
+					Vector3 p = Camera.main.WorldToScreenPoint(u.Visual.CenterSlot.position);
+					sb.Append("unit ").Append(u.Data.PrefId).Append(battle.Party1.Contains(u) ? " party1 (" : " party2 (")
+						.Append(((int)p.x).ToString(CultureInfo.InvariantCulture)).Append(", ").Append(((int)p.y).ToString(CultureInfo.InvariantCulture))
+						.Append(") hp ").Append(u.Data.CurHp).Append('/').Append(u.Data.MaxHP).Append('\n');
+				}
+			}
 			return sb.ToString();
 		}
 	}
