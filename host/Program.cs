@@ -28,10 +28,12 @@ namespace Host
 			{ "Scenes/Menu/Final", new[] { "Scenes/Menu/Final" } },
 			{ "Scenes/Battle/City", new[] { "Scenes/Battle/City" } },
 			{ "Scenes/Battle/Desert", new[] { "Scenes/Battle/Desert" } },
+			{ "Scenes/Battle/Tutorial", new[] { "Scenes/Battle/Tutorial" } },
 			{ "Scenes/Battle/Practice", new[] { "Scenes/Battle/Practice" } },
 			{ "Scenes/Battle/Tutorial_Skill", new[] { "Scenes/Battle/Tutorial_Skill" } },
 			{ "Scenes/Battle/Challenge", new[] { "Scenes/Battle/Challenge" } },
-			{ "Scenes/Logo_Connect", new[] { "Scenes/Logo_Connect" } },
+			{ "Scenes/Battle/Continue", new[] { "Scenes/Battle/Continue" } },
+			{ "Scenes/Logo_Connect", new[] { "Scenes/Home" } },
 		};
 
 		public static int Main(string[] args)

@@ -12,6 +12,15 @@ namespace Panda
     public class PandaBehaviour : MonoBehaviour
     {
         BTProgram _program;
+        public TextAsset[] scripts = new TextAsset[0];    // a prefab's scripts, compiled on Awake
+
+        void Awake()
+        {
+            if (scripts.Length > 0)
+            {
+                Compile(Array.ConvertAll(scripts, t => t.text));
+            }
+        }
 
         public void Compile(params string[] sources)
         {

@@ -42,6 +42,7 @@ namespace Battle.Tests
             Engine.SaveDir = null;
             Engine.LogWriter = null;
             Engine.SceneBuilder = null;
+            Engine.DebugBuild = false;
             ES2.Folder = null;
             if (Directory.Exists(Save))
             {
@@ -63,10 +64,10 @@ namespace Battle.Tests
         protected static UnitController Player { get { return Battle.Player; } }
 
         // runs the game over the lines; returns what the host printed
-        protected string Run(IEnumerable<string> lines)
+        protected string Run(IEnumerable<string> lines, string scene = null, bool debug = false)
         {
             var output = new StringWriter();
-            Assert.Equal(0, Host.Program.Run(new Lines(lines), output, Save, Log));
+            Assert.Equal(0, Host.Program.Run(new Lines(lines), output, Save, Log, scene, debug));
             Assert.True(Engine.Exceptions.Count == 0, "the game threw:\n" + Log);
             return output.ToString();
         }

@@ -236,6 +236,7 @@ namespace Game
             if (owner.CurBool[5] && owner.CurStateElapsedTime-owner.LastFlagTime > 0.2f && owner.Flag(6))
             {
                 var six = ResourceCache.Pool.GetObject("eft_rainbow|none").GetComponent<PP.PhantomParticle>();
+                six.Initialize();
                 six.transform.position = _visual5.CenterSlot.position + Vector3.up * 2f;
                 float dis = (six.transform.position-_visual4.CenterSlot.position).magnitude;
                 dis += 1f;
