@@ -30,7 +30,7 @@ namespace Host
 			{ "Scenes/Battle/Desert", new[] { "Scenes/Battle/Desert" } },
 			{ "Scenes/Battle/Tutorial", new[] { "Scenes/Battle/Tutorial" } },
 			{ "Scenes/Battle/Practice", new[] { "Scenes/Battle/Practice" } },
-			{ "Scenes/Battle/Tutorial_Skill", new[] { "Scenes/Battle/Tutorial_Skill" } },
+			{ "Scenes/Battle/Tutorial_Skill", new[] { "Scenes/Battle/Practice" } },
 			{ "Scenes/Battle/Challenge", new[] { "Scenes/Battle/Challenge" } },
 			{ "Scenes/Battle/Continue", new[] { "Scenes/Battle/Continue" } },
 			{ "Scenes/Logo_Connect", new[] { "Scenes/Home" } },

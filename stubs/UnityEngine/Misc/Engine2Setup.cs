@@ -22,7 +22,7 @@ namespace UnityEngine
                 RenderSettings.skybox = null;
                 QualitySettings.SetQualityLevel(1);
                 Analytics.Analytics.Events.Clear();
-                Advertisements.Advertisement.ShowRequests.Clear();
+                Advertisements.Advertisement.Reset();
             };
         }
     }

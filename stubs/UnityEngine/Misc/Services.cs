@@ -1,6 +1,7 @@
 // Stand-in for the Unity services the game calls: UnityEngine.Analytics (CustomEvent, recorded), RemoteSettings (the
 // values of the JSON file named by the environment variable GAME_REMOTE_SETTINGS, else the defaults),
-// UnityEngine.Advertisements (no ad is ever ready or shown; a Show gets ShowResult.Failed), UnityEngine.Purchasing
+// UnityEngine.Advertisements (no ad is ready or shown by itself, a Show gets ShowResult.Failed; only a test that sets
+// Ready has an ad start, and only its call to Finish ends it), UnityEngine.Purchasing
 // (IAPButton, Product, PurchaseFailureReason: nothing is ever bought; only a caller invoking onPurchaseComplete raises
 // a completion) and the UnityEngine.AI namespace (NavMeshAgent, unused).
 using System;
@@ -67,14 +68,28 @@ namespace UnityEngine.Advertisements
     {
         public static readonly List<string> ShowRequests = new List<string>();
 
-        public static bool isShowing { get { return false; } }
-        public static bool IsReady(string placementId) { return false; }
+        public static bool Ready;
+        static ShowOptions s_Showing;
+
+        public static bool isShowing { get { return s_Showing != null; } }
+        public static bool IsReady(string placementId) { return Ready; }
 
         public static void Show(string placementId, ShowOptions options)
         {
             ShowRequests.Add(placementId);
-            if (options != null && options.resultCallback != null) options.resultCallback(ShowResult.Failed);
+            if (Ready) s_Showing = options ?? new ShowOptions();
+            else if (options != null && options.resultCallback != null) options.resultCallback(ShowResult.Failed);
         }
+
+        // ends the ad being shown with result (a test's call: the player watched it)
+        public static void Finish(ShowResult result)
+        {
+            ShowOptions o = s_Showing;
+            s_Showing = null;
+            if (o != null && o.resultCallback != null) o.resultCallback(result);
+        }
+
+        internal static void Reset() { ShowRequests.Clear(); Ready = false; s_Showing = null; }
     }
 }
 
