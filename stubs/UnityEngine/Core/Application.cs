@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Application, Screen, PlayerPrefs, RuntimePlatform, SystemLanguage
-// (Unity engine): an Android phone's fixed facts, the save folder (Engine.SaveDir), the log event.
+// (Unity engine): an Android phone's fixed facts, the save folder (Engine.SaveDir), the data folder (the folder the
+// environment variable GAME_DATA_DIR names, else the save folder), the log event.
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
@@ -23,7 +24,7 @@ namespace UnityEngine
         public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
         public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-        public static string dataPath { get { return Engine.SaveDir; } }
+        public static string dataPath { get { return System.Environment.GetEnvironmentVariable("GAME_DATA_DIR") ?? Engine.SaveDir; } }
         public static string persistentDataPath { get { return Engine.SaveDir; } }
         public static int targetFrameRate { get; set; }
         public static readonly List<string> OpenedURLs = new List<string>();    // recorded: no browser opens

@@ -68,6 +68,7 @@ namespace UnityEngine
             Time.Advance(dt);
             Raise(BeforeFrame);
             SceneManager.ProcessPending();
+            Resources.ProcessPending();
             RunStarts();
             RunFixedUpdates();
             RunMessage(i => i.Update);

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Resources, TextAsset and ScriptableObject (Unity engine): assets from data files under
 // Engine.ResourcesRoot (<path>.json prefab, <path>.txt text, <path>.mat a blank material), loaders registered by
-// other stand-ins, blank placeholders.
+// other stand-ins, blank placeholders; LoadAsync is done at the start of the next frame, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +13,15 @@ namespace UnityEngine
         static readonly List<KeyValuePair<Type, Func<string, Object>>> s_Loaders = new List<KeyValuePair<Type, Func<string, Object>>>();
 
         internal static void RegisterLoader(Type t, Func<string, Object> f) { s_Loaders.Add(new KeyValuePair<Type, Func<string, Object>>(t, f)); }
-        internal static void ClearCache() { s_Cache.Clear(); }
+        internal static void ClearCache() { s_Cache.Clear(); s_Loading.Clear(); }
+        static readonly List<ResourceRequest> s_Loading = new List<ResourceRequest>();
+
+        // called by Engine.Step at the start of a frame
+        internal static void ProcessPending()
+        {
+            foreach (ResourceRequest r in s_Loading) r.Complete();
+            s_Loading.Clear();
+        }
         internal static void Forget(Object o)
         {
             var keys = new List<string>();
@@ -68,7 +76,7 @@ namespace UnityEngine
         public static ResourceRequest LoadAsync(string path)
         {
             var r = new ResourceRequest { m_Asset = Load(path) };
-            r.Complete();
+            s_Loading.Add(r);
             return r;
         }
         public static AsyncOperation UnloadUnusedAssets()

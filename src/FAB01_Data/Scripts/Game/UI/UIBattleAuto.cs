@@ -22,6 +22,19 @@ namespace Game
       GameManager.BattleMgr.Player.SetMode(UnitController.EMode.Player);
     }
 
+    // the switch: the player goes over to its AI, or back to touch
+    public void OnSwitch()
+    {
+      if (AutoOn.activeSelf)
+      {
+        ActivateManual();
+        return;
+      }
+      AutoOn.SetActive(true);
+      AutoOff.SetActive(false);
+      GameManager.BattleMgr.Player.SetMode(UnitController.EMode.Auto);
+    }
+
     public void Deactivate()
     {
       gameObject.SetActive(false);
