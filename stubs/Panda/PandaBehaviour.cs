@@ -1,4 +1,5 @@
-// Stand-in for Panda.PandaBehaviour (Panda BT, asset-store plugin): Compile(sources) compiles behaviour-tree scripts and,
+// Stand-in for Panda.PandaBehaviour (Panda BT, asset-store plugin): Compile(sources) compiles behaviour-tree scripts (a
+// prefab's `scripts` are compiled at Awake) and,
 // every frame while enabled, ticks the tree named "Root" (else the first tree), calling the [Task] methods of the
 // components on its GameObject by name; among overloads the one whose parameter types fit the script's arguments best
 // (an int argument also fits a float parameter). Compile errors and unknown tasks are logged with Debug.LogError (an
@@ -12,6 +13,15 @@ namespace Panda
     public class PandaBehaviour : MonoBehaviour
     {
         BTProgram _program;
+        public TextAsset[] scripts;
+
+        void Awake()
+        {
+            if (scripts != null && scripts.Length > 0)
+            {
+                Compile(Array.ConvertAll(scripts, s => s.text));
+            }
+        }
 
         public void Compile(params string[] sources)
         {
