@@ -1,0 +1,251 @@
+using System.Collections.Generic;
+using System.Linq;
+using Game;
+using UnityEngine;
+using Xunit;
+
+namespace Skills.Tests
+{
+    // Each family of skills in a battle: the caster enters the skill, its opponent shows the result in its data.
+    public class SkillTests : SkillTest
+    {
+        // the hurt events of the combos' animator states (the P4 soul's ice punches, P5's swords, the knight, the
+        // berserker's fire punches, the brute, the joker's slashes, the enemies' swing and the archer's shot)
+        [Theory]
+        [InlineData("P1", "Skill6")]
+        [InlineData("P3", "Skill18")]
+        [InlineData("P5", "Skill28")]
+        [InlineData("P4", "Skill42")]
+        [InlineData("P18", "Skill58")]
+        [InlineData("E20", "Skill69")]
+        [InlineData("P21", "Skill77")]
+        [InlineData("P22", "Skill80")]
+        [InlineData("E1", "Skill9")]
+        [InlineData("E8", "Skill59")]
+        public void Combos_AndBasicAttacks_HurtThroughTheAnimatorsEvents(string caster, string skill)
+        {
+            Play(caster, 8, Act);
+            Assert.True(Target.Data.CurHp < Hp);
+
+            IEnumerable<string> Act()
+            {
+                // the joker's slashes cut at random heights: again until one hits
+                for (int i = 0; i < 8 && Target.Data.CurHp == Hp; i++)
+                {
+                    Cast(skill);
+                    yield return "wait 4";
+                }
+            }
+        }
+
+        // the first enemy in the missile's way is hit and gets its buff; the one behind only if the missile flies through
+        [Theory]
+        [InlineData("P4", "Skill14", "BuffFreeze", false)]
+        [InlineData("P3", "Skill20", "BuffFire", true)]
+        public void Projectiles_HitTheFirstEnemyInTheirWay_AndAddTheirBuff(string caster, string skill, string buff, bool through)
+        {
+            UnitController behind = null;
+            int behindHp = 0;
+            Play(caster, 12, Act, "E1 E4");
+            Assert.True(Target.Data.CurHp < Hp);
+            Assert.True(Target.Data.BuffMgr.HasBuff(buff));
+            Assert.Equal(through, behind.Data.CurHp < behindHp);
+
+            IEnumerable<string> Act()
+            {
+                behind = Battle.Party2[1];
+                Place(behind, 24);
+                behindHp = behind.Data.CurHp;
+                Cast(skill);
+                yield return "wait 1.5";
+            }
+        }
+
+        [Theory]
+        [InlineData("P2", "Skill2")]
+        [InlineData("P6", "Skill33")]
+        [InlineData("E17", "Skill40")]
+        [InlineData("E29", "Skill63")]
+        public void InstantStrikes_HurtTheTarget(string caster, string skill)
+        {
+            Play(caster, 20, () => new[] { Cast(skill) ? "wait 2" : "" });
+            Assert.True(Target.Data.CurHp < Hp);
+        }
+
+        // around the caster (or in front of it): the opponent is stunned, frozen or poisoned
+        [Theory]
+        [InlineData("E34", "Skill43", "SStunned")]
+        [InlineData("E34", "Skill22", "SStunned")]
+        [InlineData("P21", "Skill79", "SStunned")]
+        [InlineData("E26", "Skill56", "SStunned")]
+        [InlineData("E13", "Skill54", "SFreezed")]
+        [InlineData("E2", "Skill26", "BuffPoison")]
+        [InlineData("E6", "Skill51", "BuffPoison2")]
+        public void AreaBursts_StunFreezeOrPoisonTheOpponent(string caster, string skill, string status)
+        {
+            var states = new List<string>();
+            bool buffed = false;
+            Play(caster, 8, Act);
+            Assert.True(Target.Data.CurHp < Hp);
+            Assert.True(status.StartsWith("Buff") ? buffed : states.Contains(status), string.Join(" ", states));
+
+            IEnumerable<string> Act()
+            {
+                Cast(skill);
+                foreach (string line in Watch(Target, states, new[] { "wait 1.5" }))
+                {
+                    yield return line;
+                }
+                buffed = Target.Data.BuffMgr.HasBuff(status);
+            }
+        }
+
+        // the opponent in the line is hurt, an enemy beside the caster is not
+        [Theory]
+        [InlineData("P2", "Skill3")]
+        [InlineData("P6", "Skill34")]
+        [InlineData("P4", "Skill15")]
+        [InlineData("P2", "Skill4")]
+        [InlineData("P2", "Skill30")]
+        [InlineData("E2", "Skill23")]
+        [InlineData("E30", "Skill46")]
+        [InlineData("E13", "Skill52")]
+        public void LinesAndLasers_HurtWhatIsInTheirLine(string caster, string skill)
+        {
+            UnitController beside = null;
+            int besideHp = 0;
+            Play(caster, 15, Act, "E1 E4");
+            Assert.True(Target.Data.CurHp < Hp);
+            Assert.Equal(besideHp, beside.Data.CurHp);
+
+            IEnumerable<string> Act()
+            {
+                beside = Battle.Party2.First(u => u != Caster && u != Target);
+                Place(beside, 0, 20);
+                besideHp = beside.Data.CurHp;
+                Cast(skill);
+                yield return "wait 3";
+            }
+        }
+
+        // the auto button's ground slash (P2's only skill left) cuts along a line across the enemy, 4 above the ground
+        [Fact]
+        public void TheAutoButtonsGroundSlash_HitsTheEnemyOnItsLine()
+        {
+            Play("P2", 15, Act);
+            Assert.True(Target.Data.CurHp < Hp);
+
+            IEnumerable<string> Act()
+            {
+                Player.Data.SkillMgr.SkillList.ForEach(s => { while (s.PrefId != "Skill3" && s.CurGauge > 0) s.Consume(); });
+                Target.Data.AIPaused = true;
+                Target.SetMode(UnitController.EMode.Auto);     // the auto button picks no unit that stands out of play
+                yield return "click AutoButton";
+                yield return "wait 1";
+            }
+        }
+
+        [Theory]
+        [InlineData("P1", "Skill5")]
+        [InlineData("P22", "Skill17")]
+        [InlineData("P1", "Skill8")]
+        [InlineData("P1", "Skill11")]
+        [InlineData("P5", "Skill29")]
+        [InlineData("E24", "Skill61")]
+        [InlineData("P3", "Skill70")]
+        [InlineData("P21", "Skill78")]
+        public void DashesAndBlinks_MoveTheCaster(string caster, string skill)
+        {
+            Play(caster, 15, () => new[] { Cast(skill) ? "wait 2" : "" });
+            Assert.True(Caster.transform.position.magnitude > 5, Caster.transform.position.ToString());
+        }
+
+        // the caster keeps spinning (hurting the opponent) or recovering (healing itself) for seconds
+        [Theory]
+        [InlineData("E20", "Skill53")]
+        [InlineData("E31", "Skill66")]
+        [InlineData("E13", "Skill55")]
+        public void Channels_LastAndWorkWhileTheyLast(string caster, string skill)
+        {
+            string state = null;
+            int hp = 0;
+            Play(caster, 8, Act);
+            Assert.Equal(skill, state);
+            Assert.True(skill == "Skill55" ? Caster.Data.CurHp > hp : Target.Data.CurHp < Hp);
+
+            IEnumerable<string> Act()
+            {
+                Caster.Data.CurHp = hp = Caster.Data.MaxHP / 2;
+                Cast(skill);
+                yield return "wait 3";
+                state = Caster.State.CurrentState;
+            }
+        }
+
+        // the controllers the skills leave in the field: the sword cyclone, the fire and lightning storms (their
+        // particles' collision), the lightning field, the fire crack; the time distortion of all the enemies
+        [Theory]
+        [InlineData("P5", "Skill27")]
+        [InlineData("E9", "Skill36")]
+        [InlineData("E30", "Skill62")]
+        [InlineData("E30", "Skill64")]
+        [InlineData("E20", "Skill71")]
+        [InlineData("P6", "Skill35")]
+        public void ZoneControllers_HurtTheOpponentInTheirZone(string caster, string skill)
+        {
+            Play(caster, 8, () => new[] { Cast(skill) ? "wait 6" : "" });
+            Assert.True(skill == "Skill35" ? Battle.Party2.All(u => u.Data.BuffMgr.HasBuff("BuffTimeDistortion")) : Target.Data.CurHp < Hp);
+        }
+
+        // the summoned units join the caster's party and fight; no more than the skill's cap stand at once
+        [Theory]
+        [InlineData("E5", "Skill25", "unit_e3_worm")]
+        [InlineData("E15", "Skill41", "_zombie")]
+        [InlineData("E7", "Skill50", "unit_e6_snake")]
+        [InlineData("P22", "Skill57", "_bunny")]
+        [InlineData("P18", "Skill74", "unit_p19_phantomking")]
+        public void Summons_JoinTheCastersParty_UpToTheirCap(string caster, string skill, string unit)
+        {
+            bool last = true;
+            int cap = 0;
+            Play(caster, 15, Act);
+            List<UnitController> summoned = Battle.Party2.Where(u => u.name.Contains(unit)).ToList();
+            Assert.Equal(cap, summoned.Count);
+            Assert.False(last);
+            Assert.All(summoned, u => Assert.Same(Player, u.Enemy));
+
+            IEnumerable<string> Act()
+            {
+                Player.Data.NoTakeDamage = true;
+                cap = (int)Caster.Data.SkillMgr.GetSkillData(skill).Param1;
+                for (int i = 0; i <= cap; i++)
+                {
+                    last = Cast(skill);
+                    yield return "wait 3";
+                }
+            }
+        }
+
+        // the joker's passive: the first hit finds it gone elsewhere, the next one lands
+        [Fact]
+        public void Skill81_DodgesAHit_ThenTheNextLands()
+        {
+            int hp = 0;
+            Play("P1", 8, Act, "P22", () => GameManager.Instance.GetStage(1).Waves[0].Units[0].SkillMgr.SkillList.ForEach(s => s.Locked = false));
+            Assert.Equal(Hp, hp);
+            Assert.True(Target.Data.CurHp < Hp);
+
+            IEnumerable<string> Act()
+            {
+                Cast("Skill6");
+                yield return "wait 1";
+                hp = Target.Data.CurHp;
+                Assert.NotEqual(new Vector3(8, 0, 0), Target.transform.position);
+                Place(Target, 8);
+                yield return "wait 1";
+                Cast("Skill6");
+                yield return "wait 1";
+            }
+        }
+    }
+}
