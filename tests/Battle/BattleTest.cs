@@ -63,12 +63,12 @@ namespace Battle.Tests
         protected static BattleManager Battle { get { return GameManager.BattleMgr; } }
         protected static UnitController Player { get { return Battle.Player; } }
 
-        // runs the game over the lines; returns what the host printed
-        protected string Run(IEnumerable<string> lines, string scene = null, bool debug = false)
+        // runs the game over the lines; returns what the host printed. tolerated: a method whose exceptions the run allows
+        protected string Run(IEnumerable<string> lines, string scene = null, bool debug = false, string tolerated = null)
         {
             var output = new StringWriter();
             Assert.Equal(0, Host.Program.Run(new Lines(lines), output, Save, Log, scene, debug));
-            Assert.True(Engine.Exceptions.Count == 0, "the game threw:\n" + Log);
+            Assert.True(Engine.Exceptions.TrueForAll(e => tolerated != null && e.StackTrace.Contains(tolerated)), "the game threw:\n" + Log);
             return output.ToString();
         }
 

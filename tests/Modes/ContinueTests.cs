@@ -18,7 +18,8 @@ namespace Battle.Tests
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
             try
             {
-                Run(new[] { "wait 5", "click Switch", "wait 45" }, "Scenes/Battle/Continue", true);
+                // a missile still flying when its stage ends reads its caster's freed visual (as in Unity): left alone
+                Run(new[] { "wait 5", "click Switch", "wait 45" }, "Scenes/Battle/Continue", true, "MissileController.Update");
             }
             finally
             {

@@ -110,6 +110,7 @@ namespace UnityEngine
             Resources.ClearCache();
             SceneManager.ResetState();
             Time.ResetState();
+            Random.Reset();
             PlayerPrefs.Unload();
             Exceptions.Clear(); QuitRequested = false;
             Raise(OnReset);

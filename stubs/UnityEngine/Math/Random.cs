@@ -1,9 +1,11 @@
-// Stand-in for UnityEngine.Random (Unity engine math): pseudo-random numbers with Unity's ranges.
+// Stand-in for UnityEngine.Random (Unity engine math): pseudo-random numbers with Unity's ranges; each run of the game
+// (Engine.Reset) starts the same sequence, so a run is reproducible.
 namespace UnityEngine
 {
     public static class Random
     {
-        static readonly System.Random rng = new System.Random();
+        static System.Random rng = new System.Random(1);
+        internal static void Reset() { rng = new System.Random(1); }
 
         // 0..1, both ends included.
         public static float value => (float)(rng.Next(0, 16777217) / 16777216.0);
