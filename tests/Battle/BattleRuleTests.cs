@@ -263,6 +263,27 @@ namespace Battle.Tests
             }
         }
 
+        // the arena's walls (GameObstacle): a run for a ground point beyond them stops at the wall
+        [Fact]
+        public void TheArenaWalls_KeepAUnitInside()
+        {
+            Run(Lines());
+
+            IEnumerable<string> Lines()
+            {
+                foreach (string line in Fight(0, calm: true))
+                {
+                    yield return line;
+                }
+                Place(Player, new Vector3(50, 0, 0), Vector3.right);
+                yield return "wait 1";
+                Vector3 beyond = Camera.main.WorldToScreenPoint(new Vector3(75, 0, 0));
+                yield return Command("tap", beyond.x, beyond.y);
+                yield return "wait 2";
+                Assert.Equal(Battle.Bounds.WorldBound.max.x, Player.transform.position.x);
+            }
+        }
+
         [Fact]
         public void TheExitButton_AsksThenGoesBackToTheMenu()
         {

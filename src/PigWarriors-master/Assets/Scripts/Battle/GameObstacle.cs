@@ -38,6 +38,25 @@ namespace Game
             Build();
         }
 
+        // the walls stop the battle's units: one that has moved out is put back inside
+        void LateUpdate()
+        {
+            if (GameManager.BattleMgr == null)
+            {
+                return;
+            }
+            Bounds b = WorldBound;
+            foreach (UnitController u in GameManager.BattleMgr.AllUnits)
+            {
+                Vector3 pos = u.transform.position;
+                float x = Mathf.Clamp(pos.x, b.min.x, b.max.x), z = Mathf.Clamp(pos.z, b.min.z, b.max.z);
+                if (x != pos.x || z != pos.z)
+                {
+                    u.transform.position = new Vector3(x, pos.y, z);
+                }
+            }
+        }
+
         public void OnDisable()
         {
             _built = false;
