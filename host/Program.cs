@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -297,6 +298,8 @@ namespace Host
 						: c is TMP_InputField field ? field.text : c is TMP_Dropdown dropdown ? dropdown.value.ToString() : null;
 					if (!string.IsNullOrEmpty(text))
 					{
+						// rich-text tags are drawn as style, not read: the screen leaves them out
+						text = Regex.Replace(text, "</?(color|size|b|i|u)(=[^>]*)?>", "");
 						sb.Append(o.Key).Append(": ").Append(text.Replace("\r", "").Replace("\n", "\\n")).Append('\n');
 					}
 				}
