@@ -15,7 +15,7 @@ namespace Battle.Tests
         // the debug console makes the hero strong enough, the menu's panel opens the challenge; win: tap the bosses
         IEnumerable<string> Challenge(bool win)
         {
-            foreach (string line in new[] { "wait 3", "key D", "type Stage 6", "click SetStage", "type Level 40", "click SetLevel",
+            foreach (string line in new[] { "wait 3", "key D", "type Stage 6", "click SetStage", "type Level 99", "click SetLevel",
                 "click Close", "click Play", "wait 8", "click Challenge", "wait 1", "click Go" })
             {
                 yield return line;
