@@ -32,7 +32,7 @@ namespace Game
             {
                 o.RefreshCostLock();
             }
-            AwakeRow.RefreshCostLock();
+            AwakeRow.RefreshAwakeButton();
             MenuUIManager.Instance.UnitPanel.StatusPanel.RefreshCost();
         }
 
