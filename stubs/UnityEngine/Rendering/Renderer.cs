@@ -25,17 +25,18 @@ namespace UnityEngine
             }
         }
 
-        // Like Unity: the first read of material/materials gives this renderer its own copies of the shared materials.
+        // Like Unity: the first read of material/materials gives this renderer its own copies of the materials it was given
+        // (a material set here is not yet this renderer's own copy).
         public Material material
         {
             get { Instance(); return sharedMaterial; }
-            set { sharedMaterial = value; _instanced = true; }
+            set { sharedMaterial = value; }
         }
 
         public Material[] materials
         {
             get { Instance(); return (Material[])_shared.Clone(); }
-            set { _shared = value == null ? new Material[0] : (Material[])value.Clone(); _instanced = true; }
+            set { _shared = value == null ? new Material[0] : (Material[])value.Clone(); _instanced = false; }
         }
 
         void Instance()
