@@ -197,10 +197,17 @@ namespace Host
 			Engine.Step(Step);
 		}
 
-		// The first active Button or Toggle whose path is name or ends with "/name"; its press, then one frame.
+		// The first active Button or Toggle whose path is name or ends with "/name" (NAME#N: the N-th of such, as rows of a
+		// list share one path); its press, then one frame.
 		static string Click(string name)
 		{
 			bool found = false;
+			int at = name.LastIndexOf('#'), skip = 0;
+			if (at > 0 && int.TryParse(name.Substring(at + 1), out skip) && skip > 0)
+			{
+				name = name.Substring(0, at);
+			}
+			skip = Math.Max(skip - 1, 0);
 			foreach (KeyValuePair<string, GameObject> o in Active())
 			{
 				if (o.Key != name && !o.Key.EndsWith("/" + name, StringComparison.Ordinal))
@@ -214,6 +221,10 @@ namespace Host
 					continue;
 				}
 				found = true;
+				if (skip-- > 0)
+				{
+					continue;
+				}
 				if (button != null ? button.Click() : toggle.Click())
 				{
 					Engine.Step(Step);
@@ -322,6 +333,12 @@ namespace Host
 					sb.Append("unit ").Append(u.Data.PrefId).Append(battle.Party1.Contains(u) ? " party1 (" : " party2 (")
 						.Append(((int)p.x).ToString(CultureInfo.InvariantCulture)).Append(", ").Append(((int)p.y).ToString(CultureInfo.InvariantCulture))
 						.Append(") hp ").Append(u.Data.CurHp).Append('/').Append(u.Data.MaxHP).Append('\n');
+				}
+				// a tutorial's move marker on the ground (UIMoveTarget): "target (x, y)"
+				foreach (Game.UIMoveTarget m in UnityEngine.Object.FindObjectsOfType<Game.UIMoveTarget>())
+				{
+					Vector3 p = Camera.main.WorldToScreenPoint(m.transform.position);
+					sb.Append("target (").Append((int)p.x).Append(", ").Append((int)p.y).Append(")\n");
 				}
 			}
 			return sb.ToString();
