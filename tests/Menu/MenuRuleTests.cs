@@ -187,5 +187,17 @@ namespace Host.Tests.Menu
                 Assert.Equal("Final", s[0].Split(' ')[1]);
             }
         }
+
+        public class Options : MenuFixture
+        {
+            // Japanese chosen in the menu's options: the menu reloads with its own labels in Japanese
+            [Fact]
+            public void Japanese_ReloadsTheMenuInJapanese()
+            {
+                List<string> s = Menu(d => { }, "click Option", "click Language", "click Japanese", "wait 10", "screen")[0];
+                Assert.Contains(UI + "Start/Label: スタート", s);
+                Assert.Contains(UI + "Menu/Units/Label: ユニット", s);
+            }
+        }
     }
 }
