@@ -173,17 +173,30 @@ namespace Host.Tests.Menu
                 Assert.Empty(Stages(s));
             }
 
-            // the newest row: stage 7 loads its battle; stage 8 needs a partner: the select list first
+            // the newest row: stage 7 loads its battle, the fifth row stage 3; stage 8 needs a partner: the select list first
             [Fact]
             public void ARow_PlaysItsStage_OneWithAPartner_AfterTheSelectList()
             {
                 Menu(d => { d.Player.CurStage = 8; d.TutorialPartnerFinished = true; },
                     "click PlayList", "click Row(Clone)/Play", "wait 3", SceneIs("Scenes/Battle/Desert"));
+                Menu(d => d.Player.CurStage = 8, "click PlayList", "click Row(Clone)/Play#5", "wait 3", SceneIs("Scenes/Battle/City"));
 
                 List<string> s = Menu(d => d.Player.CurStage = 9, "click Start", "click Row(Clone)/Play", "screen")[0];
 
                 Assert.Contains(UI + "ContactsPanel/Title: Select", s);
                 Assert.Equal("Final", s[0].Split(' ')[1]);
+            }
+        }
+
+        public class Options : MenuFixture
+        {
+            // Japanese chosen in the menu's options: the menu reloads with its own labels in Japanese
+            [Fact]
+            public void Japanese_ReloadsTheMenuInJapanese()
+            {
+                List<string> s = Menu(d => { }, "click Option", "click Language", "click Japanese", "wait 10", "screen")[0];
+                Assert.Contains(UI + "Start/Label: スタート", s);
+                Assert.Contains(UI + "Menu/Units/Label: ユニット", s);
             }
         }
     }
