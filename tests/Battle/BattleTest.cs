@@ -11,10 +11,8 @@ namespace Battle.Tests
     // A stage battle through the host's own entry: the game starts on the home screen with a save whose in-stage
     // tutorials are done, GameManager.LoadBattle loads the stage's BattleLevel as the level menu does, and the test's
     // lines (computed when the host reads them, so they see the game as it is) drive the fight.
-    public abstract class BattleTest : IDisposable
+    public abstract class BattleTest : Host.Tests.GameRun
     {
-        protected readonly string Save = Path.Combine(Path.GetTempPath(), "battle_" + Guid.NewGuid().ToString("N"));
-        protected readonly StringWriter Log = new StringWriter();
         protected readonly List<string> Loaded = new List<string>();
 
         class Lines : TextReader
@@ -36,40 +34,13 @@ namespace Battle.Tests
             ES2.Folder = null;
         }
 
-        public void Dispose()
-        {
-            Engine.Reset();
-            Engine.SaveDir = null;
-            Engine.LogWriter = null;
-            Engine.SceneBuilder = null;
-            Engine.DebugBuild = false;
-            ES2.Folder = null;
-            if (Directory.Exists(Save))
-            {
-                Directory.Delete(Save, true);
-            }
-        }
-
-        protected static string Tag(string tag) { return "config.db?tag=" + tag + "&encrypt=true&password=SAVE_PASSWORD_PLACEHOLDER"; }
-
-        protected T Saved<T>(string tag)
-        {
-            ES2.Folder = Save;
-            T value = ES2.Load<T>(Tag(tag));
-            ES2.Folder = null;
-            return value;
-        }
-
         protected static BattleManager Battle { get { return GameManager.BattleMgr; } }
         protected static UnitController Player { get { return Battle.Player; } }
 
         // runs the game over the lines; returns what the host printed. tolerated: a method whose exceptions the run allows
         protected string Run(IEnumerable<string> lines, string scene = null, bool debug = false, string tolerated = null)
         {
-            var output = new StringWriter();
-            Assert.Equal(0, Host.Program.Run(new Lines(lines), output, Save, Log, scene, debug));
-            Assert.True(Engine.Exceptions.TrueForAll(e => tolerated != null && e.StackTrace.Contains(tolerated)), "the game threw:\n" + Log);
-            return output.ToString();
+            return Play(new Lines(lines), scene, debug, tolerated);
         }
 
         // from the home screen into the stage's battle, until its first wave fights (calm: then the enemies stand still and

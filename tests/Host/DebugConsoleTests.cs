@@ -9,39 +9,11 @@ namespace Host.Tests
 {
     // Job 8 of issue 11, through the host's own entry: key D opens UIDebugConsole (prefab "DebugConsole") on the home
     // screen of a debug build only; its controls set the values of the chosen unit and save them.
-    public class DebugConsoleTests : IDisposable
+    public class DebugConsoleTests : GameRun
     {
-        readonly string _save = Path.Combine(Path.GetTempPath(), "debug_" + Guid.NewGuid().ToString("N"));
-        readonly StringWriter _log = new StringWriter();
-
-        public void Dispose()
-        {
-            Engine.Reset();
-            Engine.SaveDir = null;
-            Engine.LogWriter = null;
-            Engine.SceneBuilder = null;
-            Engine.DebugBuild = false;
-            ES2.Folder = null;
-            if (Directory.Exists(_save))
-            {
-                Directory.Delete(_save, true);
-            }
-        }
-
         string Play(bool debug, params string[] commands)
         {
-            var output = new StringWriter();
-            Assert.Equal(0, Program.Run(new StringReader(string.Join("\n", commands)), output, _save, _log, null, debug));
-            Assert.True(Engine.Exceptions.Count == 0, "the game threw:\n" + _log);
-            return output.ToString();
-        }
-
-        T Saved<T>(string tag)
-        {
-            ES2.Folder = _save;
-            T value = ES2.Load<T>("config.db?tag=" + tag + "&encrypt=true&password=SAVE_PASSWORD_PLACEHOLDER");
-            ES2.Folder = null;
-            return value;
+            return Play(new StringReader(string.Join("\n", commands)), null, debug);
         }
 
         [Fact]

@@ -11,34 +11,15 @@ namespace Host.Tests
     // reaches its idle state, and `screen` shows the home screen; a click selects a character, an unlocked one is saved
     // (BattleUnit) and kept over a restart, a locked one shows Unlock/Try and saves nothing.
     // Names are those of the English localization table (P1 Volt, P2 Wraith, P3 Blaze, ... P6 Crimson; P3 costs 280 gems).
-    public class HomeScreenTests : IDisposable
+    public class HomeScreenTests : GameRun
     {
         const string List = "Home/Canvas/CharacterList/";
         const string Info = "Home/Canvas/HiTech/Info/";
 
-        readonly string _save = Path.Combine(Path.GetTempPath(), "home_" + Guid.NewGuid().ToString("N"));
-        readonly StringWriter _log = new StringWriter();
-
-        public void Dispose()
-        {
-            Engine.Reset();
-            Engine.SaveDir = null;
-            Engine.LogWriter = null;
-            Engine.SceneBuilder = null;
-            ES2.Folder = null;
-            if (Directory.Exists(_save))
-            {
-                Directory.Delete(_save, true);
-            }
-        }
-
-        // one run of the game with this save folder: the commands, then the end of the input
+        // one run of the game: the commands, then the end of the input
         string Play(params string[] commands)
         {
-            var output = new StringWriter();
-            Assert.Equal(0, Program.Run(new StringReader(string.Join("\n", commands)), output, _save, _log));
-            Assert.True(Engine.Exceptions.Count == 0, "the game threw:\n" + _log);
-            return output.ToString();
+            return Play(new StringReader(string.Join("\n", commands)));
         }
 
         // the lines of the last `screen` of a run
@@ -49,28 +30,6 @@ namespace Host.Tests
             Assert.True(start >= 0, "no screen in:\n" + output);
             Assert.Equal("Home", lines[start].Split(' ')[1]);
             return lines.Skip(start + 1).ToList();
-        }
-
-        // a tag of the game's save (PlayerData's path in the save folder)
-        T Saved<T>(string tag, T missing)
-        {
-            ES2.Folder = _save;
-            try
-            {
-                string path = "config.db?tag=" + tag + "&encrypt=true&password=SAVE_PASSWORD_PLACEHOLDER";
-                return ES2.Exists(path) ? ES2.Load<T>(path) : missing;
-            }
-            finally
-            {
-                ES2.Folder = null;
-            }
-        }
-
-        void SaveGems(int gems)
-        {
-            ES2.Folder = _save;
-            ES2.Save(gems, "config.db?tag=Gems&encrypt=true&password=SAVE_PASSWORD_PLACEHOLDER");
-            ES2.Folder = null;
         }
 
         // the selected character as the screen shows it: HiTech's name and level, and its list item in its selected state
@@ -110,7 +69,7 @@ namespace Host.Tests
         public void ClickOnALockedCharacter_ShowsUnlockAndTry_AndSavesNothing()
         {
             Play("wait 5");
-            byte[] started = File.ReadAllBytes(Path.Combine(_save, "config.db"));
+            byte[] started = File.ReadAllBytes(Path.Combine(Save, "config.db"));
 
             List<string> screen = LastScreen(Play("wait 5", "click P2", "wait 1", "screen"));
 
@@ -118,7 +77,7 @@ namespace Host.Tests
             Assert.Contains("[Home/Canvas/ButtonLocked/Unlock]", screen);
             Assert.Contains("[Home/Canvas/ButtonLocked/Try]", screen);
             Assert.DoesNotContain("[Home/Canvas/ButtonNormal/Play]", screen);
-            Assert.Equal(started, File.ReadAllBytes(Path.Combine(_save, "config.db")));
+            Assert.Equal(started, File.ReadAllBytes(Path.Combine(Save, "config.db")));
 
             // a restart shows the saved selection, not the locked one
             AssertSelected(LastScreen(Play("wait 5", "screen")), "P1", "Volt");
@@ -127,7 +86,7 @@ namespace Host.Tests
         [Fact]
         public void SelectionOfAnUnlockedCharacter_IsSavedAndKeptOverARestart()
         {
-            SaveGems(1000);
+            Store("Gems", 1000);
             // buy P3, then select P1 and P3 again: each selection of an unlocked unit saves it
             string output = Play("wait 5", "click P3", "wait 1", "click Unlock", "wait 1", "click BuyAsk/Yes", "wait 1",
                 "click P1", "wait 1", "click P3", "wait 1", "screen");

@@ -11,28 +11,11 @@ namespace Host.Tests.Menu
 {
     // Runs of the game through the host's own entry, from the home screen into the level menu. A run's steps are host
     // commands, actions that set or check the game between two commands, and lists of those.
-    public abstract class MenuFixture : IDisposable
+    public abstract class MenuFixture : GameRun
     {
         protected const string UI = "MenuUI(Clone)/";
-        const string Tag = "config.db?tag={0}&encrypt=true&password=SAVE_PASSWORD_PLACEHOLDER";
-
-        readonly string _save = Path.Combine(Path.GetTempPath(), "menu_" + Guid.NewGuid().ToString("N"));
-        readonly StringWriter _log = new StringWriter();
 
         protected static PlayerData Data { get { return GameManager.Instance.PlayerData; } }
-
-        public void Dispose()
-        {
-            Engine.Reset();
-            Engine.SaveDir = null;
-            Engine.LogWriter = null;
-            Engine.SceneBuilder = null;
-            ES2.Folder = null;
-            if (Directory.Exists(_save))
-            {
-                Directory.Delete(_save, true);
-            }
-        }
 
         sealed class Script : TextReader
         {
@@ -60,11 +43,8 @@ namespace Host.Tests.Menu
         // one run; the screens it printed, each from its "== SCENE" line
         protected List<List<string>> Play(params object[] steps)
         {
-            var output = new StringWriter();
-            Assert.Equal(0, Program.Run(new Script(steps), output, _save, _log));
-            Assert.True(Engine.Exceptions.Count == 0, "the game threw:\n" + _log);
             var screens = new List<List<string>>();
-            foreach (string line in output.ToString().Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0))
+            foreach (string line in base.Play(new Script(steps)).Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0))
             {
                 Assert.False(line.StartsWith("click: "), line);
                 if (line.StartsWith("== "))
@@ -88,26 +68,6 @@ namespace Host.Tests.Menu
         protected static Action SceneIs(string path)
         {
             return () => Assert.Equal(path, SceneManager.GetActiveScene().path);
-        }
-
-        protected T Saved<T>(string tag)
-        {
-            ES2.Folder = _save;
-            try
-            {
-                return ES2.Load<T>(string.Format(Tag, tag));
-            }
-            finally
-            {
-                ES2.Folder = null;
-            }
-        }
-
-        protected void Save<T>(string tag, T value)
-        {
-            ES2.Folder = _save;
-            ES2.Save(value, string.Format(Tag, tag));
-            ES2.Folder = null;
         }
     }
 }

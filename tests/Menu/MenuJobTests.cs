@@ -12,7 +12,7 @@ namespace Host.Tests.Menu
         [Fact]
         public void Play_ShowsTheStageMap_ALevelUpSpendsTheSavedExp_AndIsKept()
         {
-            Save("Exp", 1000);
+            Store("Exp", 1000);
 
             List<List<string>> screens = Play("wait 3", "click Play", "wait 12", "screen", "click Units", "click StatusPanel/Upgrade", "screen");
 

@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Host.Tests
+{
+    // A test's runs of the game through the host's own entry (Program.Run): its own save folder and log, the game's save
+    // read and written by tag, and the engine set back to its start afterwards.
+    public abstract class GameRun : IDisposable
+    {
+        protected readonly string Save = Path.Combine(Path.GetTempPath(), "game_" + Guid.NewGuid().ToString("N"));
+        protected readonly StringWriter Log = new StringWriter();
+
+        public void Dispose()
+        {
+            Engine.Reset();
+            Engine.SaveDir = null;
+            Engine.LogWriter = null;
+            Engine.SceneBuilder = null;
+            Engine.DebugBuild = false;
+            ES2.Folder = null;
+            if (Directory.Exists(Save))
+            {
+                Directory.Delete(Save, true);
+            }
+        }
+
+        // PlayerData's path of a tag in the save folder
+        protected static string Tag(string tag) { return "config.db?tag=" + tag + "&encrypt=true&password=SAVE_PASSWORD_PLACEHOLDER"; }
+
+        // a tag of the game's save; missing: the value when the save has none
+        protected T Saved<T>(string tag, T missing = default(T))
+        {
+            ES2.Folder = Save;
+            try
+            {
+                return ES2.Exists(Tag(tag)) ? ES2.Load<T>(Tag(tag)) : missing;
+            }
+            finally
+            {
+                ES2.Folder = null;
+            }
+        }
+
+        protected void Store<T>(string tag, T value)
+        {
+            ES2.Folder = Save;
+            ES2.Save(value, Tag(tag));
+            ES2.Folder = null;
+        }
+
+        // one run over the input; what the host printed. tolerated: a method whose exceptions the run allows
+        protected string Play(TextReader input, string scene = null, bool debug = false, string tolerated = null)
+        {
+            var output = new StringWriter();
+            Assert.Equal(0, Program.Run(input, output, Save, Log, scene, debug));
+            Assert.True(Engine.Exceptions.TrueForAll(e => tolerated != null && e.StackTrace.Contains(tolerated)), "the game threw:\n" + Log);
+            return output.ToString();
+        }
+    }
+}
