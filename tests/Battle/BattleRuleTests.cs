@@ -11,34 +11,6 @@ namespace Battle.Tests
     public class BattleRuleTests : BattleTest
     {
         readonly List<string> _states = new List<string>();
-        UnitController _watched;
-
-        // the states the watched unit goes through, one entry per change
-        void Watch()
-        {
-            string s = _watched != null ? _watched.State.CurrentState : null;
-            if (s != null && (_states.Count == 0 || _states[_states.Count - 1] != s))
-            {
-                _states.Add(s);
-            }
-        }
-
-        IEnumerable<string> Watching(UnitController unit, IEnumerable<string> lines)
-        {
-            _watched = unit;
-            Engine.BeforeFrame += Watch;
-            try
-            {
-                foreach (string line in lines)
-                {
-                    yield return line;
-                }
-            }
-            finally
-            {
-                Engine.BeforeFrame -= Watch;
-            }
-        }
 
         static void Place(UnitController u, Vector3 pos, Vector3 forward)
         {
@@ -79,7 +51,7 @@ namespace Battle.Tests
         public void TapSlashHoldAndDoubleTap_EachPickTheSkillOfTheirTrigger()
         {
             int holdGauge = -1;
-            Run(Watching(null, Lines()));
+            Run(Lines());
             Assert.Equal(new[] { "Skill6", "Skill11", "Skill8", "SMove", "Skill5", "Skill37" }, _states.FindAll(s => s.StartsWith("S") && s != "SIdle"));
             Assert.Equal(1, holdGauge);
 
@@ -89,7 +61,14 @@ namespace Battle.Tests
                 {
                     yield return line;
                 }
-                _watched = Player;
+                foreach (string line in Watch(Player, _states, Gestures()))
+                {
+                    yield return line;
+                }
+            }
+
+            IEnumerable<string> Gestures()
+            {
                 UnitController enemy = Battle.Party2[0];
                 enemy.Data.NoTakeDamage = true;
                 Place(Player, Vector3.zero, Vector3.right);
@@ -200,7 +179,7 @@ namespace Battle.Tests
                 enemy = Battle.Party2[0];
                 hp = Player.Data.CurHp;
                 Place(enemy, Player.transform.position + new Vector3(30, 0, 0), Vector3.right);
-                foreach (string line in Watching(enemy, new[] { "wait 6" }))
+                foreach (string line in Watch(enemy, _states, new[] { "wait 6" }))
                 {
                     yield return line;
                 }

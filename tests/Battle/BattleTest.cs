@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using Game;
 using UnityEngine;
 using Xunit;
@@ -14,13 +13,6 @@ namespace Battle.Tests
     public abstract class BattleTest : Host.Tests.GameRun
     {
         protected readonly List<string> Loaded = new List<string>();
-
-        class Lines : TextReader
-        {
-            readonly IEnumerator<string> _lines;
-            public Lines(IEnumerable<string> lines) { _lines = lines.GetEnumerator(); }
-            public override string ReadLine() { return _lines.MoveNext() ? _lines.Current : null; }
-        }
 
         protected BattleTest(bool tutorialsDone = true)
         {
@@ -36,12 +28,6 @@ namespace Battle.Tests
 
         protected static BattleManager Battle { get { return GameManager.BattleMgr; } }
         protected static UnitController Player { get { return Battle.Player; } }
-
-        // runs the game over the lines; returns what the host printed. tolerated: a method whose exceptions the run allows
-        protected string Run(IEnumerable<string> lines, string scene = null, bool debug = false, string tolerated = null)
-        {
-            return Play(new Lines(lines), scene, debug, tolerated);
-        }
 
         // from the home screen into the stage's battle, until its first wave fights (calm: then the enemies stand still and
         // their swings end); the scenes loaded are recorded
@@ -75,5 +61,30 @@ namespace Battle.Tests
         }
 
         protected static string Tap(UnitController u) { Vector3 p = OnScreen(u); return Command("tap", p.x, p.y); }
+
+        // the states a unit goes through while the lines run
+        protected static IEnumerable<string> Watch(UnitController u, List<string> states, IEnumerable<string> lines)
+        {
+            Action look = () =>
+            {
+                string s = u.State.CurrentState;
+                if (s != null && (states.Count == 0 || states[states.Count - 1] != s))
+                {
+                    states.Add(s);
+                }
+            };
+            Engine.BeforeFrame += look;
+            try
+            {
+                foreach (string line in lines)
+                {
+                    yield return line;
+                }
+            }
+            finally
+            {
+                Engine.BeforeFrame -= look;
+            }
+        }
     }
 }

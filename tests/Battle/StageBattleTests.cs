@@ -26,7 +26,7 @@ namespace Battle.Tests
             // the enemies lost HP to the taps
             Assert.Contains(lines, l => l.StartsWith(UI + "HPNumbers/HPNumber/Number: -"));
             // the result: stage 0 cleared, its EXP, Next to the menu of the next stage
-            List<string> result = lines.Skip(lines.FindLastIndex(l => l.StartsWith("== "))).ToList();
+            List<string> result = Screens(output).Last();
             Assert.Contains(UI + "StageClear/ClearPanel/Title: Stage Clear", result);
             Assert.Contains(UI + "StageClear/ClearPanel/Stage/Reward: " + GameDef.GetStageExp(1), result);
             Assert.Equal(new[] { "Scenes/Battle/City", "Scenes/Menu/City" }, Loaded);

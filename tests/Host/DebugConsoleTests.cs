@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Game;
 using UnityEngine;
@@ -13,7 +12,7 @@ namespace Host.Tests
     {
         string Play(bool debug, params string[] commands)
         {
-            return Play(new StringReader(string.Join("\n", commands)), null, debug);
+            return Run(commands, null, debug);
         }
 
         [Fact]

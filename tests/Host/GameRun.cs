@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -50,13 +52,36 @@ namespace Host.Tests
             ES2.Folder = null;
         }
 
-        // one run over the input; what the host printed. tolerated: a method whose exceptions the run allows
-        protected string Play(TextReader input, string scene = null, bool debug = false, string tolerated = null)
+        // lines computed when the host reads them, so they see the game as it is
+        sealed class Lines : TextReader
+        {
+            readonly IEnumerator<string> _lines;
+            public Lines(IEnumerable<string> lines) { _lines = lines.GetEnumerator(); }
+            public override string ReadLine() { return _lines.MoveNext() ? _lines.Current : null; }
+        }
+
+        // one run over the lines; what the host printed. tolerated: a method whose exceptions the run allows
+        protected string Run(IEnumerable<string> lines, string scene = null, bool debug = false, string tolerated = null)
         {
             var output = new StringWriter();
-            Assert.Equal(0, Program.Run(input, output, Save, Log, scene, debug));
+            Assert.Equal(0, Program.Run(new Lines(lines), output, Save, Log, scene, debug));
             Assert.True(Engine.Exceptions.TrueForAll(e => tolerated != null && e.StackTrace.Contains(tolerated)), "the game threw:\n" + Log);
             return output.ToString();
+        }
+
+        // the screens a run printed, each from its "== SCENE" line
+        protected static List<List<string>> Screens(string output)
+        {
+            var screens = new List<List<string>>();
+            foreach (string line in output.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0))
+            {
+                if (line.StartsWith("== "))
+                {
+                    screens.Add(new List<string>());
+                }
+                screens.LastOrDefault()?.Add(line);
+            }
+            return screens;
         }
     }
 }

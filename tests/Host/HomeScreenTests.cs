@@ -19,17 +19,16 @@ namespace Host.Tests
         // one run of the game: the commands, then the end of the input
         string Play(params string[] commands)
         {
-            return Play(new StringReader(string.Join("\n", commands)));
+            return Run(commands);
         }
 
         // the lines of the last `screen` of a run
         static List<string> LastScreen(string output)
         {
-            List<string> lines = output.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0).ToList();
-            int start = lines.FindLastIndex(l => l.StartsWith("== "));
-            Assert.True(start >= 0, "no screen in:\n" + output);
-            Assert.Equal("Home", lines[start].Split(' ')[1]);
-            return lines.Skip(start + 1).ToList();
+            List<string> screen = Screens(output).LastOrDefault();
+            Assert.True(screen != null, "no screen in:\n" + output);
+            Assert.Equal("Home", screen[0].Split(' ')[1]);
+            return screen.Skip(1).ToList();
         }
 
         // the selected character as the screen shows it: HiTech's name and level, and its list item in its selected state

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Game;
 using UnityEngine;
@@ -17,43 +16,26 @@ namespace Host.Tests.Menu
 
         protected static PlayerData Data { get { return GameManager.Instance.PlayerData; } }
 
-        sealed class Script : TextReader
+        // the steps as lines: an action is taken when the host reads on past it
+        static IEnumerable<string> Lines(object[] steps)
         {
-            readonly object[] _steps;
-            int _next;
-
-            public Script(object[] steps) { _steps = steps.SelectMany(s => s as object[] ?? new[] { s }).ToArray(); }
-
-            public override string ReadLine()
+            foreach (object step in steps.SelectMany(s => s as object[] ?? new[] { s }))
             {
-                while (_next < _steps.Length)
+                if (step is Action act)
                 {
-                    object step = _steps[_next++];
-                    if (step is Action act)
-                    {
-                        act();
-                        continue;
-                    }
-                    return (string)step;
+                    act();
+                    continue;
                 }
-                return null;
+                yield return (string)step;
             }
         }
 
         // one run; the screens it printed, each from its "== SCENE" line
         protected List<List<string>> Play(params object[] steps)
         {
-            var screens = new List<List<string>>();
-            foreach (string line in base.Play(new Script(steps)).Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0))
-            {
-                Assert.False(line.StartsWith("click: "), line);
-                if (line.StartsWith("== "))
-                {
-                    screens.Add(new List<string>());
-                }
-                screens.Last().Add(line);
-            }
-            return screens;
+            string output = Run(Lines(steps));
+            Assert.DoesNotContain(output.Split('\n'), line => line.StartsWith("click: "));
+            return Screens(output);
         }
 
         // a run that sets the player up on the home screen, plays into the menu, then takes the steps

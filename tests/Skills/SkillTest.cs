@@ -84,23 +84,5 @@ namespace Skills.Tests
             Caster.CurTarget = Target;
             return Caster.ChangeStateImmediately(skill);
         }
-
-        // the states a unit goes through while the lines run
-        protected static IEnumerable<string> Watch(UnitController u, List<string> states, IEnumerable<string> lines)
-        {
-            Action look = () => { if (states.Count == 0 || states[states.Count - 1] != u.State.CurrentState) states.Add(u.State.CurrentState); };
-            Engine.BeforeFrame += look;
-            try
-            {
-                foreach (string line in lines)
-                {
-                    yield return line;
-                }
-            }
-            finally
-            {
-                Engine.BeforeFrame -= look;
-            }
-        }
     }
 }
