@@ -211,7 +211,7 @@ namespace Host
 			skip = Math.Max(skip - 1, 0);
 			foreach (KeyValuePair<string, GameObject> o in Active())
 			{
-				if (o.Key != name && !o.Key.EndsWith("/" + name, StringComparison.Ordinal))
+				if (!Named(o.Key, name))
 				{
 					continue;
 				}
@@ -235,6 +235,12 @@ namespace Host
 			return found ? "click: '" + name + "' is not pressable" : "click: no active button '" + name + "'";
 		}
 
+		// a path that is name or ends with "/name"
+		static bool Named(string path, string name)
+		{
+			return path == name || path.EndsWith("/" + name, StringComparison.Ordinal);
+		}
+
 		// The first active input field (its text) or dropdown (its value, a number) whose path is name or ends with "/name"; then one frame.
 		static string Type(string name, string text)
 		{
@@ -243,7 +249,7 @@ namespace Host
 				TMP_InputField field = o.Value.GetComponent<TMP_InputField>();
 				TMP_Dropdown dropdown = o.Value.GetComponent<TMP_Dropdown>();
 				int value;
-				if ((o.Key != name && !o.Key.EndsWith("/" + name, StringComparison.Ordinal)) || (field == null && dropdown == null))
+				if (!Named(o.Key, name) || (field == null && dropdown == null))
 				{
 					continue;
 				}
