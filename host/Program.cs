@@ -316,7 +316,7 @@ namespace Host
 					if (!string.IsNullOrEmpty(text))
 					{
 						// rich-text tags are drawn as style, not read: the screen leaves them out
-						text = Regex.Replace(text, "</?(color|size|b|i|u)(=[^>]*)?>", "");
+						text = Regex.Replace(text, "</?(color|size|b|i|u)(=[^>]*)?>|<#[0-9A-Fa-f]+>", "");
 						sb.Append(o.Key).Append(": ").Append(text.Replace("\r", "").Replace("\n", "\\n")).Append('\n');
 					}
 				}
@@ -337,7 +337,7 @@ namespace Host
 			{
 				foreach (Game.UnitController u in battle.AllUnits)
 				{
-					if (u == null || u.IsDead) continue;
+					if (u == null || u.IsDead || !u.gameObject.activeInHierarchy) continue;
 					Vector3 p = Camera.main.WorldToScreenPoint(u.Visual.CenterSlot.position);
 					sb.Append("unit ").Append(u.Data.PrefId).Append(battle.Party1.Contains(u) ? " party1 (" : " party2 (")
 						.Append(((int)p.x).ToString(CultureInfo.InvariantCulture)).Append(", ").Append(((int)p.y).ToString(CultureInfo.InvariantCulture))

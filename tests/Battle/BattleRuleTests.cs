@@ -125,6 +125,37 @@ namespace Battle.Tests
             Assert.Equal(new[] { false, false }, offered);
         }
 
+        // the battery was ready as the battle began: the offer of a later wave refreshes the skills too
+        [Fact]
+        public void TheBatteryBonus_OfferedAgainInALaterWave_RefreshesTheSkills()
+        {
+            Run(Lines());
+            Assert.True(Player.Data.SkillMgr.CheckSkill("Skill8"));
+
+            IEnumerable<string> Lines()
+            {
+                foreach (string line in Fight(0, calm: true))
+                {
+                    yield return line;
+                }
+                for (int wave = 0; wave < 2; wave++)
+                {
+                    Player.Data.SkillMgr.ConsumeSkill("Skill19");
+                    Player.Data.SkillMgr.ConsumeSkill("Skill8");
+                    yield return "wait 0.5";
+                    yield return "click Battery";
+                    if (wave == 0)
+                    {
+                        foreach (UnitController u in Battle.Party2.ToArray())
+                        {
+                            u.Hurt(Player, u.Data.MaxHP, Vector3.forward);
+                        }
+                        yield return "wait 5";
+                    }
+                }
+            }
+        }
+
         [Fact]
         public void StunAndFreeze_HoldAUnit_ForTheirDuration()
         {
@@ -194,6 +225,7 @@ namespace Battle.Tests
             Run(Lines());
             Assert.Equal(GameManager.EBattleResult.Win, GameManager.Instance.LastBattleResult);
             Assert.True(BattleUIManager.Instance.StageClear.gameObject.activeSelf);
+            Assert.Equal("2/2", BattleUIManager.Instance.BattleOption.Wave.text);
             Assert.Equal(1, GameManager.Instance.PlayerData.CurStage);
             Assert.Equal(exp, GameManager.Instance.PlayerData.Exp);
 
@@ -238,6 +270,7 @@ namespace Battle.Tests
                 Player.Hurt(Battle.Party2[0], Player.Data.MaxHP, Vector3.forward);
                 yield return "wait 1.5";
                 Assert.True(BattleUIManager.Instance.GameOver.Animator.gameObject.activeSelf);
+                Assert.Equal("1/2", BattleUIManager.Instance.BattleOption.Wave.text);
                 yield return "wait 2";
             }
         }

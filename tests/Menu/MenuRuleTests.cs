@@ -73,6 +73,7 @@ namespace Host.Tests.Menu
                     "click Row(Clone)/Info", "screen", "click Sell", "click Ask/Yes", "wait 1", "screen");
 
                 Assert.Contains(UI + "ArtifactsPanel/DetailPanel/Sell/SellPrize: 750", s[0]);
+                Assert.DoesNotContain(s[0], l => l.Contains("<#"));
                 Assert.Contains(UI + "ArtifactsPanel/DetailPanel/Sell/SellPrize: 125", s[1]);
                 Assert.Contains(UI + "Exp: 750", s[2]);
                 Assert.Contains(UI + "Gems: 125", s[2]);

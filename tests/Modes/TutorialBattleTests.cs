@@ -55,6 +55,7 @@ namespace Battle.Tests
                 case "STapGroundTutorial": return Slash(Player.Visual.CenterSlot.position, p + toward * 14);
                 case "SHoldTutorial": return At(p + toward * 8, "hold") + " 1.5";
                 case "SGuide": return At(p + (TUI.MoveTarget3.transform.position - p).normalized * 20);
+                case "STraining": return "click Skip";
             }
             return "wait 1";
         }
@@ -96,11 +97,31 @@ namespace Battle.Tests
         [Fact]
         public void Skip_JumpsToTheGuide_AndTakesTheTrainingEnemyAway()
         {
-            Run(Play(() => TUI.CurrentState == "SAttackTutorial" && TUI.SkipButton.activeSelf).Append("click Skip").Append("wait 1"),
-                "Scenes/Battle/Tutorial");
+            string output = Run(Play(() => TUI.CurrentState == "SAttackTutorial" && TUI.SkipButton.activeSelf).Append("click Skip").Append("wait 1")
+                .Append("screen"), "Scenes/Battle/Tutorial");
             Assert.Equal("SGuide", TUI.CurrentState);
             Assert.Equal(new[] { "CE9(Clone)" }, Battle.Party2.Select(u => u.name));
             Assert.False(TUI.Pics.gameObject.activeSelf);
+            Assert.DoesNotContain(Screens(output).Last(), l => l.StartsWith("unit E1 "));
+        }
+
+        // a replay answered No: the endless training, whose Skip leads through the guide and the boss to the end
+        [Fact]
+        public void AReplayAnsweredNo_TrainsUntilSkip_ThenEndsInLogoConnect()
+        {
+            Store("TutorialBattleFinished", true);
+            Run(Play(() => CommonUIManager.Instance.AskC.gameObject.activeSelf).Append("click No")
+                .Concat(Play(() => SceneManager.GetActiveScene().name == "Logo_Connect")), "Scenes/Battle/Tutorial");
+            Assert.Contains(_steps, s => s.StartsWith("STraining"));
+            Assert.Equal("Logo_Connect", SceneManager.GetActiveScene().name);
+        }
+
+        // the auto-action step's zombie, its fixed HP lowered
+        [Fact]
+        public void TheAutoActionStepsZombie_StartsAtItsMaximumHP()
+        {
+            Run(Play(() => TUI.CurrentState == "SAutoActionTutorial" && Nearest() != null), "Scenes/Battle/Tutorial");
+            Assert.Equal(Nearest().Data.MaxHP, Nearest().Data.CurHp);
         }
 
         // SkillManager.CheckDoSkill in the tutorial battle: each step lets through only the gesture it teaches

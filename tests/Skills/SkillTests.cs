@@ -226,6 +226,29 @@ namespace Skills.Tests
             }
         }
 
+        // the joker's slashes (Skill80) cut through the target and leave its own party standing there unhurt
+        [Fact]
+        public void Skill80_LeavesTheCastersOwnPartyUnhurt()
+        {
+            UnitController ally = null;
+            int hp = 0;
+            Play("P22", 8, Act);
+            Assert.True(Target.Data.CurHp < Hp);
+            Assert.Equal(hp, ally.Data.CurHp);
+
+            IEnumerable<string> Act()
+            {
+                ally = Battle.Party2[1];
+                Place(ally, 8);
+                hp = ally.Data.CurHp;
+                for (int i = 0; i < 8 && Target.Data.CurHp == Hp; i++)
+                {
+                    Cast("Skill80");
+                    yield return "wait 4";
+                }
+            }
+        }
+
         // the joker's passive: the first hit finds it gone elsewhere, the next one lands
         [Fact]
         public void Skill81_DodgesAHit_ThenTheNextLands()

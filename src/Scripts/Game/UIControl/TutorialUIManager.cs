@@ -131,6 +131,7 @@ namespace Game
                 _summoned1 = GameManager.BattleMgr.AddUnitToPos("unit_e1_zombie_tutorial|none", 3, GameDef.Party2Tag, _goalPos);
                 _summoned1.Data.UseFixData = true;
                 _summoned1.Data.FixData.FixData.Hp -= 700;
+                _summoned1.Data.CurHp = _summoned1.Data.MaxHP;
 
                 GameTool.ReleaseEffectAt("eft_appear_red|none", _summoned1.Visual.CenterSlot.position);
 
@@ -379,6 +380,7 @@ namespace Game
 
                 var player = GameManager.BattleMgr.Player;
                 player.Data.SkillMgr.RefreshSkills();
+                player.Data.NoTakeDamage = false;
 
             }
 

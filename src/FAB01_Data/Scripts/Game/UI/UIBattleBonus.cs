@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 namespace Game
@@ -19,9 +18,8 @@ namespace Game
     {
       gameObject.SetActive(false);
 
-      TimeSpan time;
       UnitController player = GameManager.BattleMgr.Player;
-      if (!GameManager.Instance.PlayerData.CheckBatteryAvailable(out time) || player == null || player.IsDead)
+      if (player == null || player.IsDead)
         return;
 
       player.Data.SkillMgr.RefreshSkills();

@@ -951,10 +951,10 @@ namespace Game
             {
                 //下一波
                 BattleWave++;
-                BattleUIManager.Instance.BattleOption.SetWave(BattleWave + 1, GetWaveData().Count);
                 //战斗进入下一波
                 if (BattleWave < GetWaveData().Count && mParty1.Count != 0)
                 {
+                    BattleUIManager.Instance.BattleOption.SetWave(BattleWave + 1, GetWaveData().Count);
                     foreach (UnitController unit in this.mParty1)//等待fadeout
                     {
                         unit.GoalState = "SIdle";
