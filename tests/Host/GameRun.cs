@@ -60,12 +60,12 @@ namespace Host.Tests
             public override string ReadLine() { return _lines.MoveNext() ? _lines.Current : null; }
         }
 
-        // one run over the lines; what the host printed. tolerated: a method whose exceptions the run allows
+        // one run over the lines; what the host printed. tolerated: a pattern of the methods whose exceptions the run allows
         protected string Run(IEnumerable<string> lines, string scene = null, bool debug = false, string tolerated = null)
         {
             var output = new StringWriter();
             Assert.Equal(0, Program.Run(new Lines(lines), output, Save, Log, scene, debug));
-            Assert.True(Engine.Exceptions.TrueForAll(e => tolerated != null && e.StackTrace.Contains(tolerated)), "the game threw:\n" + Log);
+            Assert.True(Engine.Exceptions.TrueForAll(e => tolerated != null && System.Text.RegularExpressions.Regex.IsMatch(e.StackTrace, tolerated)), "the game threw:\n" + Log);
             return output.ToString();
         }
 

@@ -174,7 +174,7 @@ namespace Host.Tests.Menu
                 Assert.Empty(Stages(s));
             }
 
-            // the newest row: stage 7 loads its battle, the fifth row stage 3; stage 8 needs a partner: the select list first
+            // the newest row: stage 7 loads its battle, the fifth row stage 3; stage 10 needs a partner: the select list first
             [Fact]
             public void ARow_PlaysItsStage_OneWithAPartner_AfterTheSelectList()
             {
@@ -182,7 +182,7 @@ namespace Host.Tests.Menu
                     "click PlayList", "click Row(Clone)/Play", "wait 3", SceneIs("Scenes/Battle/Desert"));
                 Menu(d => d.Player.CurStage = 8, "click PlayList", "click Row(Clone)/Play#5", "wait 3", SceneIs("Scenes/Battle/City"));
 
-                List<string> s = Menu(d => d.Player.CurStage = 9, "click Start", "click Row(Clone)/Play", "screen")[0];
+                List<string> s = Menu(d => d.Player.CurStage = 11, "click Start", "click Row(Clone)/Play", "screen")[0];
 
                 Assert.Contains(UI + "ContactsPanel/Title: Select", s);
                 Assert.Equal("Final", s[0].Split(' ')[1]);

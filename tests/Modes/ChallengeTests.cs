@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Game;
@@ -7,16 +8,18 @@ using Xunit;
 namespace Battle.Tests
 {
     // Job 5 of issue 11: from the menu's challenge panel (open from stage 6 on) "Scenes/Battle/Challenge" fights the three
-    // boss waves of ChallengeData; a win gives GetReward(), counts the success and starts the cool-down, all saved.
+    // boss waves of ChallengeData; a win gives GetReward(), counts the success and starts the cool-down, all saved. Issue 15:
+    // the hero wins it at the bosses' own level, no boss hit taking half its HP.
     public class ChallengeTests : BattleTest
     {
         static bool Cleared { get { return BattleUIManager.Instance != null && BattleUIManager.Instance.StageClear.gameObject.activeSelf; } }
 
-        // the debug console makes the hero strong enough, the menu's panel opens the challenge; win: tap the bosses
-        IEnumerable<string> Challenge(bool win)
+        static readonly string[] Go = { "click Play", "wait 8", "click Challenge", "wait 1", "click Go" };
+
+        // the debug console opens the challenge (stage 6) and sets the hero's level; lose: the hero falls to the first boss
+        IEnumerable<string> Lost()
         {
-            foreach (string line in new[] { "wait 3", "key D", "type Stage 6", "click SetStage", "type Level 99", "click SetLevel",
-                "click Close", "click Play", "wait 8", "click Challenge", "wait 1", "click Go" })
+            foreach (string line in new[] { "wait 3", "key D", "type Stage 6", "click SetStage", "type Level 99", "click SetLevel", "click Close" }.Concat(Go))
             {
                 yield return line;
             }
@@ -24,18 +27,36 @@ namespace Battle.Tests
             {
                 yield return "wait 0.5";
             }
-            if (!win)
+            Player.Data.CurHp = 1;
+            Player.Hurt(Battle.Party2[0], 100, Vector3.forward);
+            yield return "wait 8";
+        }
+
+        // as a player: the save holds the hero at level 6 when the game starts, so the bosses are built at that level; the
+        // auto-battle switch fights the three waves; the largest share of the hero's HP one frame took is kept
+        IEnumerable<string> Won(float[] biggest)
+        {
+            foreach (string line in new[] { "wait 3" }.Concat(Go))
             {
-                Player.Data.CurHp = 1;
-                Player.Hurt(Battle.Party2[0], 100, Vector3.forward);
-                yield return "wait 8";
+                yield return line;
             }
-            for (int i = 0; i < 400 && win && !Cleared; i++)
+            while (Battle == null || Battle.StateProcess.CurrentState != "SBattle")
             {
-                UnitController boss = Battle.Party2.FirstOrDefault(u => !u.IsDead);
-                yield return boss != null && CommonUIManager.Instance.InfoFinished() ? Tap(boss) : Tap(Player);
-                yield return "wait 0.2";
+                yield return "wait 0.5";
             }
+            yield return "click Switch";
+            int last = Player.Data.CurHp;
+            Action watch = () =>
+            {
+                biggest[0] = Mathf.Max(biggest[0], (last - Player.Data.CurHp) / (float)Player.Data.MaxHP);
+                last = Player.Data.CurHp;
+            };
+            Engine.BeforeFrame += watch;
+            for (int i = 0; i < 300 && !Cleared && !Player.IsDead; i++)
+            {
+                yield return "wait 1";
+            }
+            Engine.BeforeFrame -= watch;
             yield return "wait 2";
             yield return "screen";
         }
@@ -43,7 +64,11 @@ namespace Battle.Tests
         [Fact]
         public void AWonChallenge_GivesItsReward_CountsIt_AndStartsTheCoolDown()
         {
-            string output = Run(Challenge(true), null, true);
+            Run(new[] { "wait 3", "key D", "type Stage 6", "click SetStage", "type Level 6", "click SetLevel", "click Close", "wait 1" }, null, true);
+            var biggest = new float[1];
+            string output = Run(Won(biggest), null, true);
+            Assert.All(GameManager.Instance.ChallengeData.Waves, w => Assert.Equal(6, w.Units[0].Level));
+            Assert.True(biggest[0] < 0.5f, "a boss hit took " + biggest[0] + " of the hero's HP");
             Assert.Contains("BattleUI(Clone)/StageClear/ClearPanel/Challenge/Num: 30", output);
             Assert.Equal(30, Saved<int>("Gems"));
             Assert.Equal(1, Saved<int>("ChallengeSuccessCount"));
@@ -56,7 +81,7 @@ namespace Battle.Tests
         [Fact]
         public void ALostChallenge_GivesNothing_AndTheRewardAndTeamFollowTheSuccessCount()
         {
-            Run(Challenge(false), null, true);
+            Run(Lost(), null, true);
             PlayerData data = GameManager.Instance.PlayerData;
             System.TimeSpan left;
             Assert.Equal(0, (int)data.Gems);
