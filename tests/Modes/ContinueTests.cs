@@ -24,14 +24,15 @@ namespace Battle.Tests
             int stages = 0;
             try
             {
-                // a missile or buff sphere outliving a unit freed at a stage's end reads it, and Skill52 interrupted before its effect
-                // stops the missing effect (as in Unity): left alone
                 Func<bool> lastWon = () =>
                 {
                     stages = GameManager.Instance.StageCount;
                     return File.Exists(file) && File.ReadAllText(file).Contains("|Win|STAGE:" + (stages - 1) + "|");
                 };
-                Run(Until(lastWon), "Scenes/Battle/Continue", true, "(Missile|BuffSphere)Controller.Update|Skill52.SSInterruptedExit");
+                // a missile, a buff sphere or a ranged unit's KeepInDist still reading a unit that is gone, and Skill52
+                // interrupted before its effect stopping the missing effect, throw (as in Unity): left alone
+                Run(Until(lastWon), "Scenes/Battle/Continue", true,
+                    "(Missile|BuffSphere)Controller.Update|Skill52.SSInterruptedExit|UnitController.KeepInDist");
             }
             finally
             {
