@@ -16,10 +16,16 @@ namespace Battle.Tests
 
         static readonly string[] Go = { "click Play", "wait 8", "click Challenge", "wait 1", "click Go" };
 
-        // the debug console opens the challenge (stage 6) and sets the hero's level; lose: the hero falls to the first boss
+        // the debug console: the challenge open (stage 6), the hero at the level
+        static string[] ConsoleLines(int level)
+        {
+            return new[] { "wait 3", "key D", "type Stage 6", "click SetStage", "type Level " + level, "click SetLevel", "click Close" };
+        }
+
+        // the hero falls to the first boss
         IEnumerable<string> Lost()
         {
-            foreach (string line in new[] { "wait 3", "key D", "type Stage 6", "click SetStage", "type Level 99", "click SetLevel", "click Close" }.Concat(Go))
+            foreach (string line in ConsoleLines(99).Concat(Go))
             {
                 yield return line;
             }
@@ -52,11 +58,17 @@ namespace Battle.Tests
                 last = Player.Data.CurHp;
             };
             Engine.BeforeFrame += watch;
-            for (int i = 0; i < 300 && !Cleared && !Player.IsDead; i++)
+            try
             {
-                yield return "wait 1";
+                for (int i = 0; i < 300 && !Cleared && !Player.IsDead; i++)
+                {
+                    yield return "wait 1";
+                }
             }
-            Engine.BeforeFrame -= watch;
+            finally
+            {
+                Engine.BeforeFrame -= watch;
+            }
             yield return "wait 2";
             yield return "screen";
         }
@@ -64,7 +76,7 @@ namespace Battle.Tests
         [Fact]
         public void AWonChallenge_GivesItsReward_CountsIt_AndStartsTheCoolDown()
         {
-            Run(new[] { "wait 3", "key D", "type Stage 6", "click SetStage", "type Level 6", "click SetLevel", "click Close", "wait 1" }, null, true);
+            Run(ConsoleLines(6).Append("wait 1"), null, true);
             var biggest = new float[1];
             string output = Run(Won(biggest), null, true);
             Assert.All(GameManager.Instance.ChallengeData.Waves, w => Assert.Equal(6, w.Units[0].Level));

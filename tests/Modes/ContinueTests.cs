@@ -21,14 +21,10 @@ namespace Battle.Tests
             Directory.CreateDirectory(data);
             string file = Path.Combine(data, "battle_logs.txt");
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", data);
-            int stages = 0;
             try
             {
-                Func<bool> lastWon = () =>
-                {
-                    stages = GameManager.Instance.StageCount;
-                    return File.Exists(file) && File.ReadAllText(file).Contains("|Win|STAGE:" + (stages - 1) + "|");
-                };
+                Func<bool> lastWon = () => File.Exists(file)
+                    && File.ReadAllText(file).Contains("|Win|STAGE:" + (GameManager.Instance.StageCount - 1) + "|");
                 // a missile, a buff sphere or a ranged unit's KeepInDist still reading a unit that is gone, and Skill52
                 // interrupted before its effect stopping the missing effect, throw (as in Unity): left alone
                 Run(Until(lastWon), "Scenes/Battle/Continue", true,
@@ -38,6 +34,7 @@ namespace Battle.Tests
             {
                 Environment.SetEnvironmentVariable("GAME_DATA_DIR", null);
             }
+            int stages = GameManager.Instance.StageCount;
             string[] lines = File.ReadAllLines(file).Where(l => l != "").ToArray();
             string log = string.Join("\n", lines);
             Assert.All(lines, l => Assert.Matches(@"^(\|Win|\*\*\*Defeat\*\*\*)\|STAGE:\d+\|WAVE:\d\|Player:P1\|LEVEL:\d+\|REBORN:0[|-]", l));
