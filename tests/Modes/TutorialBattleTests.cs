@@ -116,6 +116,24 @@ namespace Battle.Tests
             Assert.Equal("Logo_Connect", SceneManager.GetActiveScene().name);
         }
 
+        // the attack step's second picture (the cool-down) is closed before its Next comes up
+        [Fact]
+        public void TheAttackStepsSecondPicture_ComesBeforeItsNext()
+        {
+            bool nextWithPicture = true;
+            Run(Play(() => TUI.Pics.gameObject.activeSelf && TUI.Pics.Info.text == LOCTABLE.GetString("tutorial_cd")).Concat(Close()),
+                "Scenes/Battle/Tutorial");
+            Assert.False(nextWithPicture);
+            Assert.True(TUI.Confirm.gameObject.activeSelf);
+
+            IEnumerable<string> Close()
+            {
+                nextWithPicture = TUI.Confirm.gameObject.activeSelf;
+                yield return Tap(Player);
+                yield return "wait 0.5";
+            }
+        }
+
         // the auto-action step's zombie, its fixed HP lowered
         [Fact]
         public void TheAutoActionStepsZombie_StartsAtItsMaximumHP()

@@ -356,7 +356,7 @@ namespace Game
 
         public string SGuide(StateProcess owner)
         {
-            if(Mathf.Abs(GameManager.BattleMgr.Player.transform.position.x - Barrier.transform.position.x) < 10f)
+            if(Mathf.Abs(GameManager.BattleMgr.Player.transform.position.x - Barrier.transform.position.x) < 10f && owner.Flag(2))
             {
                 GameManager.BattleMgr.Bounds.OnDisable();
                 GameManager.BattleMgr.Bounds.gameObject.SetActive(false);
@@ -499,11 +499,11 @@ namespace Game
                 UnityEngine.Analytics.Analytics.CustomEvent("tutorial.attack_finished");
                 Pics.Activate("tutorial_cd", "TutorialPics/reboot", () =>
                 {
-                    owner.Flag(1);
+                    owner.Flag(5);
                 });
             }
 
-            if(owner.CurBool[2] && owner.Flag(3))
+            if(owner.CurBool[5] && owner.Flag(3))
             {
                 Guesture.Deactivate();
                 Confirm.Activate(() => { owner.Flag(4); });
