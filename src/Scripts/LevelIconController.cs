@@ -30,6 +30,7 @@ namespace Game
 				return;
 			}
 			gameObject.SetActive(true);
+			LevelIcon right = Right, dummy = Dummy;
 			Left.transform.DOLocalMoveX(-200.0f, MoveTime);
 			Left.transform.DOScale(Vector3.zero, MoveTime);
 			DOTween.To((value) =>
@@ -57,9 +58,10 @@ namespace Game
 			Right.transform.DOScale(NormalScale, MoveTime);
 			DOTween.To((value) =>
 			{
-				Right.SetAlpha(value);
+				right.SetAlpha(value);
 			}, GreyAlpha, 1.0f, MoveTime);
 
+			Dummy.Activate(int.Parse(Right.Level.text) + 1);
 			Dummy.transform.localScale = Vector3.zero;
 			Dummy.SetAlpha(0.0f);
 			Dummy.transform.localPosition = Vector3.right * 2 * PerDist;
@@ -68,7 +70,7 @@ namespace Game
 			Dummy.transform.DOScale(GreyScale, MoveTime);
 			DOTween.To((value) =>
 			{
-				Dummy.SetAlpha(value);
+				dummy.SetAlpha(value);
 			}, 0.0f, GreyAlpha, MoveTime);
 		}
 

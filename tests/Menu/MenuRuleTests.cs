@@ -82,6 +82,22 @@ namespace Host.Tests.Menu
             }
         }
 
+        public class StageMap : MenuFixture
+        {
+            // the icons walk on a stage at each MoveNext (the menu's own, then one more): the next stage's icon comes in
+            // grey at its right
+            [Fact]
+            public void EachStep_BringsInTheNextStage_Grey()
+            {
+                var right = new List<float>();
+                Action read = () => right.Add(MenuUIManager.Instance.LevelIconC.Right.Level.color.a);
+                List<string> s = Menu(d => { }, read, (Action)(() => MenuUIManager.Instance.LevelIconC.MoveNext()), "wait 1", read, "screen")[0];
+
+                Assert.All(right, a => Assert.Equal(0.7f, a, 3));
+                Assert.Contains(UI + "Stage/Icons/Icon(Clone)/Level: 2", s);
+            }
+        }
+
         public class Reborn : MenuFixture
         {
             [Theory]
