@@ -17,6 +17,7 @@ namespace Game
 
 		public void Activate(string iconPath)
 		{
+			_elapsedTime = 0f;
 			Title.text = LOCTABLE.GetString(iconPath.ToLower() + "_name");
 
 			gameObject.SetActive(true);

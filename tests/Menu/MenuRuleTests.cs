@@ -58,6 +58,17 @@ namespace Host.Tests.Menu
                 Assert.Equal(3, Saved<UnitData>("P1").ItemMgr.ItemList.Count);
             }
 
+            // a second artifact's popup, as the first, stays up through a tap in its first second
+            [Fact]
+            public void TheSecondArtifactsPopup_StaysUpForASecond()
+            {
+                List<List<string>> s = Menu(d => d.Gems = 300, "click Artifacts", "click BuyRare", "click BuyAsk/Yes", CloseInfo, "screen",
+                    "click BuyRare", "click BuyAsk/Yes", "tap 5 5", "screen");
+
+                Assert.DoesNotContain(s[0], l => l.StartsWith(UI + "ItemPopup/NoAnim/Title: "));
+                Assert.Contains(s[1], l => l.StartsWith(UI + "ItemPopup/NoAnim/Title: "));
+            }
+
             // half of the price and of the upgrades paid: a normal artifact at level 0 (1500 EXP) -> 750 EXP,
             // a rare one at level 2 (100 + 50 + 100 gems) -> 125 gems
             [Fact]
