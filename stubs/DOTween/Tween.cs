@@ -296,6 +296,13 @@ namespace DG.Tweening
             return t;
         }
 
+        // the object that DOTween.Kill(target) finds the tween by
+        public static T SetTarget<T>(this T t, object target) where T : Tween
+        {
+            t.target = target;
+            return t;
+        }
+
         public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween
         {
             t.onComplete = action;

@@ -106,6 +106,27 @@ namespace Host.Tests
             Assert.Contains(List + "Unit_P1/TNameNormal: Volt", screen);
         }
 
+        // the HiTech panel's dots and pots blink in one loop each: each choice of a character starts them afresh
+        [Fact]
+        public void EachChoiceOfACharacter_StartsTheHiTechBlinksAfresh()
+        {
+            var blinks = new List<Color[]>();
+            Run(Steps());
+            Assert.Equal(blinks[0], blinks[1]);
+
+            IEnumerable<string> Steps()
+            {
+                yield return "wait 5";
+                foreach (string unit in new[] { "P2", "P3" })
+                {
+                    yield return "click " + unit;    // the choice and one frame of the blinks
+                    var hitech = (Game.UIHitech)UnityEngine.Object.FindObjectOfType(typeof(Game.UIHitech));
+                    blinks.Add(hitech.Dots.Concat(hitech.Pots).Select(i => i.color).ToArray());
+                    yield return "wait 1";
+                }
+            }
+        }
+
         [Fact]
         public void UnknownCommandsAndClicksOnNothing_SaySoAndTheGameGoesOn()
         {

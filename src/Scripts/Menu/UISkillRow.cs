@@ -112,8 +112,8 @@ namespace Game
                 if (Flash != null && _skillData.Level < SkillDataPref.MAX_LEVEL)
                 {
                     Flash.color = new Color(Flash.color.r, Flash.color.g, Flash.color.b, 0.0f);
-                    DOTween.Kill(Flash.gameObject, false);
-                    Sequence s = DOTween.Sequence();
+                    DOTween.Kill(Flash, false);
+                    Sequence s = DOTween.Sequence().SetTarget(Flash);
                     s.Append(Flash.DOFade(0.8f, 0.1f).SetEase(Ease.OutQuad));
                     s.Append(Flash.DOFade(0.0f, 0.1f).SetEase(Ease.InQuad));
                 }

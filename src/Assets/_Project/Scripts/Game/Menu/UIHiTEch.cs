@@ -54,13 +54,13 @@ namespace Game
 
             foreach (var dot in Dots)
             {
-                DG.Tweening.DOTween.Kill(dot.gameObject, false);
+                DG.Tweening.DOTween.Kill(dot, false);
                 dot.color = Color.clear;
             }
 
             foreach (var p in Pots)
             {
-                DG.Tweening.DOTween.Kill(p.gameObject, false);
+                DG.Tweening.DOTween.Kill(p, false);
                 p.color = Color.clear;
             }
 
@@ -69,7 +69,7 @@ namespace Game
                 var sq = DG.Tweening.DOTween.Sequence();
                 sq.Append(Dots[i].DOColor(Color.white, 0.15f));
                 sq.AppendInterval(Random.Range(0.05f, 0.15f));
-                sq.Append(Dots[i].DOColor(Color.clear, 0.2f)).SetLoops(-1);
+                sq.Append(Dots[i].DOColor(Color.clear, 0.2f)).SetLoops(-1).SetTarget(Dots[i]);
             }
 
             for (int i = 0; i < Pots.Length; i++)
@@ -77,7 +77,7 @@ namespace Game
                 var sq = DG.Tweening.DOTween.Sequence();
                 sq.Append(Pots[i].DOColor(Color.white, 0.15f));
                 sq.AppendInterval(Random.Range(0.05f, 0.1f));
-                sq.Append(Pots[i].DOColor(Color.clear, 0.15f)).SetLoops(-1);
+                sq.Append(Pots[i].DOColor(Color.clear, 0.15f)).SetLoops(-1).SetTarget(Pots[i]);
             }
         }
 

@@ -123,8 +123,8 @@ namespace Game
       if (ShineBkg != null)
       {
         ShineBkg.color = new Color(ShineBkg.color.r, ShineBkg.color.g, ShineBkg.color.b, 0f);
-        DOTween.Kill(ShineBkg.gameObject);
-        Sequence s = DOTween.Sequence();
+        DOTween.Kill(ShineBkg);
+        Sequence s = DOTween.Sequence().SetTarget(ShineBkg);
         Tweener tweener;
 				tweener = ShineBkg.DOFade(0.8f, 0.1f).SetEase(Ease.OutQuad);
         s.Append(tweener);
