@@ -127,6 +127,46 @@ namespace Host.Tests
             }
         }
 
+        // a run to the home screen that then builds there a view of the units that no scene holds, as a scene would, and starts it
+        void Build(Action build)
+        {
+            Run(Steps());
+
+            IEnumerable<string> Steps()
+            {
+                yield return "wait 5";
+                build();
+                yield return "wait 0.1";
+            }
+        }
+
+        // the deploy view's models stand in a row from the ground that the cards' screen point shows: the cards in the middle
+        // of an overlay canvas (no UI camera), the ground 50 before the model camera
+        [Fact]
+        public void TheDeployModels_StandOnTheGroundBelowTheCards()
+        {
+            Build(() =>
+            {
+                var deploy = new GameObject("Deploy");
+                deploy.SetActive(false);
+                var models = deploy.AddComponent<UIUnitDeployModels>();
+                models.ModelCamera = new GameObject("ModelCamera").AddComponent<Camera>();
+                models.ModelCamera.transform.position = new Vector3(0, 1000, -50);
+                var ground = new GameObject("Ground") { layer = Game.GameDef.GroundLayer }.AddComponent<BoxCollider>();
+                ground.transform.position = new Vector3(0, 1000, 0.5f);
+                ground.size = new Vector3(1000, 1000, 1);
+                models.CardsRect = new GameObject("Cards", typeof(RectTransform)).GetComponent<RectTransform>();
+                models.CardsRect.position = new Vector3(640, 360, 0);
+                deploy.SetActive(true);
+            });
+
+            List<Vector3> at = UnityEngine.Object.FindObjectsOfType<Game.UnitVisual>().Select(v => v.transform.position).ToList();
+            for (int i = 0; i < 6; i++)
+            {
+                Assert.Contains(new Vector3(-5 - 6 * i, 990, 30), at);
+            }
+        }
+
         [Fact]
         public void UnknownCommandsAndClicksOnNothing_SaySoAndTheGameGoesOn()
         {

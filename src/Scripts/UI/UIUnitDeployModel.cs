@@ -34,7 +34,7 @@ public class UIUnitDeployModels : MonoBehaviour
     }
     private Vector3 AdjustPosition(RectTransform rect)
     {
-        var newpos = rect.transform.TransformPoint(rect.position);
+        var newpos = rect.position;
         var screen_rel_pos = RectTransformUtility.WorldToScreenPoint(UICam, newpos);
         RaycastHit hit;
         var ray = ModelCamera.ScreenPointToRay(screen_rel_pos);

@@ -17,13 +17,13 @@ public class UIUnitModelViewer : MonoBehaviour
         _visual.transform.parent = transform;
         _visual.gameObject.SetActive(true);
         
-        var pos = RectTransformUtility.WorldToScreenPoint(UICam, ModelButtons.anchoredPosition);
+        var pos = RectTransformUtility.WorldToScreenPoint(UICam, ModelButtons.position);
         Anchor.transform.position = ModelCamera.ScreenToWorldPoint(pos);
     }
     
     void Update()
     {
-        var pos = ModelButtons.transform.TransformPoint(ModelButtons.transform.position);
+        var pos = ModelButtons.transform.position;
         var screenPos = RectTransformUtility.WorldToScreenPoint(UICam, pos);
 
         RaycastHit hit;
