@@ -140,6 +140,24 @@ namespace Host.Tests
             }
         }
 
+        [Fact]
+        public void TheCharacterSelector_HasAnItemForEachUnit()
+        {
+            Game.CharacterSelector selector = null;
+            Build(() =>
+            {
+                var go = new GameObject("Selector");
+                go.SetActive(false);
+                selector = go.AddComponent<Game.CharacterSelector>();
+                selector.Grid = new GameObject("Grid").AddComponent<UIGrid>();
+                selector.Center = selector.Grid.gameObject.AddComponent<UICenterOnChild>();
+                selector.ItemPrefab = new GameObject("Item").AddComponent<Game.CharacterItem>();
+                go.SetActive(true);
+            });
+
+            Assert.Equal(6, selector.Grid.GetComponentsInChildren<Game.CharacterItem>().Length);
+        }
+
         // the deploy view's models stand in a row from the ground that the cards' screen point shows: the cards in the middle
         // of an overlay canvas (no UI camera), the ground 50 before the model camera
         [Fact]

@@ -107,7 +107,6 @@ namespace Game
                 vi.transform.localPosition = new Vector3(0, 0, -70);
                 vi.transform.rotation = Quaternion.Euler(0, 180, 0);
                 vi.transform.localScale = Vector3.one * 30;
-                break;
             }
 
             Grid.Reposition();
