@@ -168,12 +168,11 @@ namespace Game
             }
             else
             {
-                // battle without partner
-                GameManager.Instance.PlayerData.AidUnit = -1;
-
                 // show confirm desc
                 CommonUIManager.Instance.Ask("ui_ask_partner", () => 
                 {
+                      // battle without partner
+                      GameManager.Instance.PlayerData.AidUnit = -1;
                       GameManager.Instance.LoadBattle(_battleLevel);
                 }, () =>
                 {

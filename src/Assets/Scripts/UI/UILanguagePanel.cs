@@ -17,7 +17,7 @@ namespace Game
 
         public void Activate()
         {
-            _curLanguage = LOCTABLE.Language.ToString();
+            _curLanguage = LOCTABLE.Language == LOCTABLE.ELANGUAGE.ChineseTraditional ? "Chinese_Traditional" : LOCTABLE.Language.ToString();
 
             gameObject.SetActive(true);
 

@@ -118,6 +118,7 @@ namespace Game
             if (_unit.IsLocked)
             {
                 SetState(2);
+                DOTween.Kill(transform);
                 transform.localScale = Vector3.one;
             }
             else

@@ -64,7 +64,7 @@ namespace Game
                 if (!_toLogo)
                 {
                     GameManager.Instance.LoadingMgr.LoadScene(LoadingManager.ETarget.Battle, LoadingManager.ETarget.Menu,
-                        GameManager.Instance.PlayerData.CurMenuScene, 0.3f, 0.0f);
+                        GameManager.Instance.PlayerData.CurMenuScene, _fadeIn, 0.0f);
                 }
                 else
                 {
