@@ -304,6 +304,45 @@ namespace PP.Tests
         }
 
         [Collection("PP")]
+        public class Meshes
+        {
+            // no layer: the shader's own queue
+            [Fact]
+            public void AMeshWithoutLayer_DrawsItsMaterialAtTheShadersQueue()
+            {
+                Engine.Reset();
+                var mesh = new PPMesh(new Material(), 0, new GameObject("fx").AddComponent<PhantomParticle>());
+                mesh.Initialize();
+                mesh.Update();
+                Assert.Equal(2000, Graphics.DrawCalls.Single().material.renderQueue);
+            }
+
+            // drawn by mesh objects (as on a device), each layer's mesh keeps its own depth over the material the layers share
+            [Fact]
+            public void MeshObjects_DrawEachLayerAtItsDepth()
+            {
+                PPCONST.ForceUseMeshObject = true;
+                try
+                {
+                    NewLayer(l =>
+                    {
+                        l.Manager.MergeSameMesh = false;
+                        l.Depth = 1;
+                        var second = new GameObject("layer2").AddComponent<PPLayer>();
+                        second.transform.SetParent(l.Manager.transform, false);
+                        second.Mat = l.Mat;
+                        second.Depth = 2;
+                    });
+                    Assert.Equal(new[] { 2001, 2002 }, Object.FindObjectsOfType<MeshRenderer>().Select(r => r.sharedMaterial.renderQueue).OrderBy(q => q));
+                }
+                finally
+                {
+                    PPCONST.ForceUseMeshObject = false;
+                }
+            }
+        }
+
+        [Collection("PP")]
         public class Stops
         {
             static PPLayer Running()

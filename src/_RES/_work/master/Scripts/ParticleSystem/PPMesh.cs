@@ -78,9 +78,9 @@ namespace PP {
 			this.IndiceChanged = this.ColorChanged = this.UVChanged = this.VertChanged = this.NormalChanged = this.TangentsChanged = true;
 			this._pp = pp;
 			this._layer = layer;
-			this._useAdvanceShader = this._layer.Mat.shader.name.Contains("PP/ADV");
+			this._useAdvanceShader = material.shader.name.Contains("PP/ADV");
 			this._material.renderQueue = this._material.shader.renderQueue;
-			this._material.renderQueue += layer.Depth;
+			this._material.renderQueue += layer != null ? layer.Depth : 0;
 		}
 
 		public bool UseAdvanceShader {
@@ -126,7 +126,7 @@ namespace PP {
 			MeshRenderer meshRenderer = (MeshRenderer)gameObject.GetComponent(typeof(MeshRenderer));
 			meshRenderer.shadowCastingMode = ShadowCastingMode.Off;
 			meshRenderer.receiveShadows = false;
-			meshRenderer.GetComponent<Renderer>().sharedMaterial = material;
+			meshRenderer.GetComponent<Renderer>().sharedMaterial = this._material;
 			meshRenderer.sortingLayerName = pp.SortingLayerName;
 			meshRenderer.sortingOrder = pp.SortingOrder;
 			this._meshFilter.sharedMesh = new Mesh();
