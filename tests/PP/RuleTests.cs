@@ -301,6 +301,31 @@ namespace PP.Tests
                     Assert.All(drawn, v => Assert.InRange((v - far).magnitude, 0f, 4f));
                 }
             }
+
+            // a trail's width on a curve over the node's life: each element keeps the width of its time, the newest the widest
+            [Fact]
+            public void RibbonTrail_ElementsTakeTheWidthCurveAtTheirTime()
+            {
+                var layer = NewLayer(l =>
+                {
+                    l.Manager.transform.position = new Vector3(0f, 0f, 5f);
+                    l.EmitterData.EmitType = PPEmitterData.EEmitType.Burst;
+                    l.EmitterData.BurstCount = 1;
+                    l.RendererData.Type = PPRendererData.EType.RibbonTrail;
+                    l.RendererData.RibbonTrailLen.ConstValue = 1f;
+                    l.RendererData.RibbonTrailElementWidth.Type = DFloat.ETypes.Curve;
+                    l.RendererData.RibbonTrailElementWidth.Curve.Curve = Ramp();
+                    var right = new NodeInitializerData { Type = NodeInitializerData.EType.Direction, DType = NodeInitializerData.EDirectionType.Planar };
+                    right.PlanarDir = new DVector3(Vector3.right, 1f);
+                    l.Initializers = new[] { right };
+                });
+                Frames(12);
+                PPMesh.VertexSegment seg = layer.Emitter.ActiveNodes.Single().Renderer.VertSegment;
+                Vector3[] v = seg.Pool.MyMesh.vertices;
+                var widths = Enumerable.Range(0, seg.VertCount / 2).Select(i => (v[seg.VertStart + 2 * i + 1] - v[seg.VertStart + 2 * i]).magnitude).ToList();
+                Assert.InRange(widths.Max(), 0.6f, 0.76f);//the element of the last frames, at 0.75 s of its 1 s
+                Assert.Contains(widths, w => w > 0.1f && w < 0.5f);
+            }
         }
 
         [Collection("PP")]

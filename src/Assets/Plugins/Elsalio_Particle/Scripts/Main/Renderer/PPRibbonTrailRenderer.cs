@@ -150,9 +150,9 @@ namespace PP
 
                     newElem.Position = newPos;
 
-                    newElem.Width = _data.RibbonTrailElementWidth.GetValue(_node);
-
                     AddElememt(newElem);
+
+                    newElem.Width = _data.RibbonTrailElementWidth.GetValue(_node);
 
                     // We now need one less new element
                     diff = newPos - elem.Position;
