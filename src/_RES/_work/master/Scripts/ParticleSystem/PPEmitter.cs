@@ -166,7 +166,9 @@ namespace PP {
 			this.CopyEmitterData();
 			NodeModifierData modifier2 = this._layer.GetModifier(NodeModifierData.EType.Gravity);
 			if ((this._data.Shape == PPEmitterData.EEmitShape.SkinnedMeshRenderer && this._data.SkinnedMesh != null) || (modifier2 != null && modifier2.GravityType == NodeModifierData.EGravityType.SkinnedMesh && this._data.SkinnedMesh != null)) {
-				this._emitterMesh = new Mesh();
+				if (this._emitterMesh == null) {
+					this._emitterMesh = new Mesh();
+				}
 				this._data.SkinnedMesh.BakeMesh(this._emitterMesh);
 				this._triangles = new List<PPTriangle>();
 				Vector3[] vertices = this._emitterMesh.vertices;
@@ -239,7 +241,7 @@ namespace PP {
 						this._curTriangleIndex = this._triangles.Count - 1;
 					}
 				} else {
-					int num2 = node.Index % (this._triangles.Count - 1);
+					int num2 = node.Index % this._triangles.Count;
 					zero = this._triangles[num2].GetPoint();
 				}
 				zero = this._data.SkinnedMesh.transform.position + this._data.SkinnedMesh.transform.rotation * zero - this.ClientPos;
@@ -287,7 +289,7 @@ namespace PP {
 				if (this._data.EmitType == PPEmitterData.EEmitType.Distance) {
 					return false;
 				}
-				if (this._elapsedTime < this.Data.DelayUpdate) {
+				if (this._delayCheckTime < this.Data.DelayUpdate) {
 					return false;
 				}
 				if (this._data.EmitType == PPEmitterData.EEmitType.Burst) {
@@ -327,7 +329,9 @@ namespace PP {
 			}
 			NodeModifierData modifier = this._layer.GetModifier(NodeModifierData.EType.Gravity);
 			if ((this._data.Shape == PPEmitterData.EEmitShape.SkinnedMeshRenderer && this._data.SkinnedMesh != null) || (modifier != null && modifier.GravityType == NodeModifierData.EGravityType.SkinnedMesh && this._data.SkinnedMesh != null)) {
-				this._emitterMesh = new Mesh();
+				if (this._emitterMesh == null) {
+					this._emitterMesh = new Mesh();
+				}
 				this._data.SkinnedMesh.BakeMesh(this._emitterMesh);
 				this._triangles = new List<PPTriangle>();
 				Vector3[] vertices = this._emitterMesh.vertices;
