@@ -108,9 +108,11 @@ namespace PP {
 					return;
 				}
 				UnityEngine.Object.Destroy(this._material);
+				UnityEngine.Object.Destroy(this._meshFilter.sharedMesh);
 				UnityEngine.Object.Destroy(this._meshFilter.gameObject);
 			} else {
 				UnityEngine.Object.DestroyImmediate(this._mesh);
+				UnityEngine.Object.DestroyImmediate(this._material);
 			}
 		}
 
