@@ -124,6 +124,7 @@ namespace PP
             {
                 _emitters[i].StopImmediately();
             }
+            if (EventDatas != null)
             for (int i = 0; i < EventDatas.Length; i++)
             {
                 EventDatas[i].Stop();
@@ -136,6 +137,7 @@ namespace PP
             {
                 _emitters[i].StopSmoothly(fadetime);
             }
+            if (EventDatas != null)
             for (int i = 0; i < EventDatas.Length; i++)
             {
                 EventDatas[i].Stop();
@@ -291,7 +293,7 @@ namespace PP
                 deltaTime = Time.unscaledDeltaTime;
             }
             //In case of loading scene or snapping when HighFPS(60)
-            if (Time.deltaTime > 0.1f)
+            if (deltaTime > 0.1f)
             {
                 deltaTime = 0.0333f;
             }
@@ -334,6 +336,7 @@ namespace PP
                 }
             }
 
+            int meshIndex = 0;
             for (int i = 0; i < _layers.Count; i++)
             {
                 Material mat = _layers[i].Mat;
@@ -345,15 +348,18 @@ namespace PP
                 _layers[i].Manager = this;
                 if (MergeSameMesh)
                 {
-                    _layers[i].Emitter.Initialize(
+                    if (_meshDic.ContainsKey(mat))
+                        _layers[i].Emitter.Initialize(
                         _layers[i],
                         _meshDic[mat]);
+                    else
+                        Debug.LogError("material changed since Initialize:" + mat.name, _layers[i].gameObject);
                 }
                 else
                 {
                     _layers[i].Emitter.Initialize(
                         _layers[i],
-                        _meshList[i]);
+                        _meshList[meshIndex++]);
                 }
             }
 
@@ -380,6 +386,7 @@ namespace PP
                 }
             }
 
+            int meshIndex = 0;
             for (int i = 0; i < _layers.Count; i++)
             {
                 Material mat = _layers[i].Mat;
@@ -405,7 +412,7 @@ namespace PP
                 {
                     _layers[i].Emitter.Initialize(
                         _layers[i],
-                        _meshList[i]);
+                        _meshList[meshIndex++]);
                 }
             }
         }
