@@ -20,7 +20,7 @@ namespace PP
         public Vector3 GetPoint()
         {
             //random point with probabilistic distribution in a triangle.
-            float a1 = Random.Range(0f, 1f);
+            float a1 = Mathf.Sqrt(Random.Range(0f, 1f));
             float a2 = Random.Range(0f, 1f);
 
             Vector3 ps1 = (V1) + (V3 - V1) * a1;

@@ -21,7 +21,7 @@ namespace PP
             newTurbulence.x = Random.Range(-1f, 1f);
             newTurbulence.y = Random.Range(-1f, 1f);
             newTurbulence.z = Random.Range(-1f, 1f);
-            newTurbulence *= random;
+            newTurbulence *= random * deltaTime;
             newTurbulence = Vector3.Scale(newTurbulence, node.Emitter.ClientRotAlways * _data.TurbulenceForce.GetValue(node.ElapsedTime, node));
             node.Velocity += newTurbulence;
         }
@@ -40,7 +40,7 @@ namespace PP
             newTurbulence.x = Random.Range(-1f, 1f);
             newTurbulence.y = Random.Range(-1f, 1f);
             newTurbulence.z = Random.Range(-1f, 1f);
-            newTurbulence *= random/(1f+(distance*_data.TurbulenceAttenuation));
+            newTurbulence *= random*deltaTime/(1f+(distance*_data.TurbulenceAttenuation));
             newTurbulence = Vector3.Scale(newTurbulence, node.Emitter.ClientRotAlways * _data.TurbulenceForce.GetValue(node.ElapsedTime, node));
             node.Velocity += newTurbulence;
         }

@@ -339,7 +339,7 @@ namespace PP {
 
             OriBasePos = ClientPos;
             OriPosition = Position;
-            _lastPosition = Position;
+            _lastPosition = CheckedPos;
             ClearDisModifierMask();
             
             _collisionTriggered = false;

@@ -99,7 +99,7 @@ namespace PP {
                 return transform.position;
             }
             if(index == -1) {
-                index = Random.Range(0, EmitPoints.Count - 1);
+                index = Random.Range(0, EmitPoints.Count);
             }
             if(index > EmitPoints.Count - 1) {
                 index = index % EmitPoints.Count;
