@@ -301,6 +301,70 @@ namespace PP.Tests
                     Assert.All(drawn, v => Assert.InRange((v - far).magnitude, 0f, 4f));
                 }
             }
+
+            // a trail's width on a curve over the node's life: each element keeps the width of its time, the newest the widest
+            [Fact]
+            public void RibbonTrail_ElementsTakeTheWidthCurveAtTheirTime()
+            {
+                var layer = NewLayer(l =>
+                {
+                    l.Manager.transform.position = new Vector3(0f, 0f, 5f);
+                    l.EmitterData.EmitType = PPEmitterData.EEmitType.Burst;
+                    l.EmitterData.BurstCount = 1;
+                    l.RendererData.Type = PPRendererData.EType.RibbonTrail;
+                    l.RendererData.RibbonTrailLen.ConstValue = 1f;
+                    l.RendererData.RibbonTrailElementWidth.Type = DFloat.ETypes.Curve;
+                    l.RendererData.RibbonTrailElementWidth.Curve.Curve = Ramp();
+                    var right = new NodeInitializerData { Type = NodeInitializerData.EType.Direction, DType = NodeInitializerData.EDirectionType.Planar };
+                    right.PlanarDir = new DVector3(Vector3.right, 1f);
+                    l.Initializers = new[] { right };
+                });
+                Frames(12);
+                PPMesh.VertexSegment seg = layer.Emitter.ActiveNodes.Single().Renderer.VertSegment;
+                Vector3[] v = seg.Pool.MyMesh.vertices;
+                var widths = Enumerable.Range(0, seg.VertCount / 2).Select(i => (v[seg.VertStart + 2 * i + 1] - v[seg.VertStart + 2 * i]).magnitude).ToList();
+                Assert.InRange(widths.Max(), 0.6f, 0.76f);//the element of the last frames, at 0.75 s of its 1 s
+                Assert.Contains(widths, w => w > 0.1f && w < 0.5f);
+            }
+        }
+
+        [Collection("PP")]
+        public class Meshes
+        {
+            // no layer: the shader's own queue
+            [Fact]
+            public void AMeshWithoutLayer_DrawsItsMaterialAtTheShadersQueue()
+            {
+                Engine.Reset();
+                var mesh = new PPMesh(new Material(), 0, new GameObject("fx").AddComponent<PhantomParticle>());
+                mesh.Initialize();
+                mesh.Update();
+                Assert.Equal(2000, Graphics.DrawCalls.Single().material.renderQueue);
+            }
+
+            // drawn by mesh objects (as on a device), each layer's mesh keeps its own depth over the material the layers share
+            [Fact]
+            public void MeshObjects_DrawEachLayerAtItsDepth()
+            {
+                PPCONST.ForceUseMeshObject = true;
+                try
+                {
+                    NewLayer(l =>
+                    {
+                        l.Manager.MergeSameMesh = false;
+                        l.Depth = 1;
+                        var second = new GameObject("layer2").AddComponent<PPLayer>();
+                        second.transform.SetParent(l.Manager.transform, false);
+                        second.Mat = l.Mat;
+                        second.Depth = 2;
+                    });
+                    Assert.Equal(new[] { 2001, 2002 }, Object.FindObjectsOfType<MeshRenderer>().Select(r => r.sharedMaterial.renderQueue).OrderBy(q => q));
+                }
+                finally
+                {
+                    PPCONST.ForceUseMeshObject = false;
+                }
+            }
         }
 
         [Collection("PP")]
