@@ -200,15 +200,16 @@ namespace Game
                     }
 					if (tar.IsDead)
 					{
-						return;
+						i--;    // its death took it out of targets
 					}
-                    if (!string.IsNullOrEmpty(BuffName))
+                    else if (!string.IsNullOrEmpty(BuffName))
                     {
                         targets[i].Data.BuffMgr.AddBuff(BuffName, BuffLevel, mSkill.Controller);
                     }
                     if (DestroyOnCollide)
                     {
                         Deactivate();
+                        return;
                     }
                 }
             }

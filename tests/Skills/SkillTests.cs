@@ -61,6 +61,30 @@ namespace Skills.Tests
             }
         }
 
+        // a missile that ends on its hit (P4's ice missile) hurts one enemy only: not one beside the target in the same
+        // frame, nor one behind the target it kills
+        [Theory]
+        [InlineData(12, 2, false)]
+        [InlineData(24, 0, true)]
+        public void AMissileThatEndsOnItsHit_HurtsOneEnemyOnly(float x, float z, bool kill)
+        {
+            UnitController other = null;
+            int otherHp = 0;
+            Play("P4", 12, Act, "E1 E4");
+            Assert.True(kill ? Target.IsDead : Target.Data.CurHp < Hp);
+            Assert.Equal(otherHp, other.Data.CurHp);
+
+            IEnumerable<string> Act()
+            {
+                other = Battle.Party2[1];
+                Place(other, x, z);
+                otherHp = other.Data.CurHp;
+                Target.Data.CurHp = kill ? 1 : Hp;
+                Cast("Skill14");
+                yield return "wait 1.5";
+            }
+        }
+
         [Theory]
         [InlineData("P2", "Skill2")]
         [InlineData("P6", "Skill33")]
