@@ -135,7 +135,7 @@ namespace Game
             float curSpeed = Acceleration * mElapsedTime;
             float tarSpeed = OriSpeed + curSpeed;
 
-            this.transform.position += this.transform.forward * tarSpeed;
+            this.transform.position += this.transform.forward * tarSpeed * Time.deltaTime * 60;    // the speeds are per frame at 60 fps (Application.targetFrameRate)
 
             List<UnitController> targets = (CollisionParty == GameDef.Party1Tag) ? GameManager.BattleMgr.Party1 :
                 GameManager.BattleMgr.Party2;

@@ -85,6 +85,29 @@ namespace Skills.Tests
             }
         }
 
+        // a missile flies as far in a time at 60 frames a second as at the host's 30 (a little further later, speeding up)
+        [Fact]
+        public void AMissile_FliesAsFastAtAnyFrameRate()
+        {
+            var moved = new List<float>();
+            Play("P4", 12, Act);
+            Assert.InRange(moved[1] / moved[0], 1f, 1.3f);
+
+            IEnumerable<string> Act()
+            {
+                Cast("Skill14");
+                Place(Target, -20);
+                yield return "wait 1.5";
+                Transform missile = Object.FindObjectsOfType<MissileController>().Single().transform;
+                foreach (int frames in new[] { 6, 12 })
+                {
+                    Vector3 from = missile.position;
+                    for (int i = 0; i < frames; i++) Engine.Step(0.2f / frames);
+                    moved.Add((missile.position - from).magnitude);
+                }
+            }
+        }
+
         [Theory]
         [InlineData("P2", "Skill2")]
         [InlineData("P6", "Skill33")]
