@@ -25,10 +25,10 @@ namespace Battle.Tests
             {
                 Func<bool> lastWon = () => File.Exists(file)
                     && File.ReadAllText(file).Contains("|Win|STAGE:" + (GameManager.Instance.StageCount - 1) + "|");
-                // a missile, a buff sphere or a ranged unit's KeepInDist still reading a unit that is gone, and Skill52
-                // interrupted before its effect stopping the missing effect, throw (as in Unity): left alone
+                // a missile, a buff sphere or a ranged unit's KeepInDist still reading a unit that is gone throw (as in
+                // Unity): left alone
                 Run(Until(lastWon), "Scenes/Battle/Continue", true,
-                    "(Missile|BuffSphere)Controller.Update|Skill52.SSInterruptedExit|UnitController.KeepInDist");
+                    "(Missile|BuffSphere)Controller.Update|UnitController.KeepInDist");
             }
             finally
             {

@@ -175,6 +175,22 @@ namespace Skills.Tests
             }
         }
 
+        // the ice wave (Skill52) stunned before its trigger (no effect of its own yet) is stunned all the same
+        [Fact]
+        public void Skill52_StunnedBeforeItsTrigger_IsStunned()
+        {
+            Play("E13", 15, Act);
+            Assert.Equal("SStunned", Caster.State.CurrentState);
+
+            IEnumerable<string> Act()
+            {
+                Cast("Skill52");
+                yield return "wait 0.1";
+                Caster.Stun(Target, 2, 0, Vector3.forward);
+                yield return "wait 0.5";
+            }
+        }
+
         // the auto button's ground slash (P2's only skill left) cuts along a line across the enemy, 4 above the ground
         [Fact]
         public void TheAutoButtonsGroundSlash_HitsTheEnemyOnItsLine()

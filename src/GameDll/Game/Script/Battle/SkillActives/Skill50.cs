@@ -166,7 +166,7 @@ namespace Game
 
         public override void SSInterruptedExit(string goalState)
         {
-            _effect.StopSmoothly(0.1f);
+            if (_owner.CurBool[0]) _effect.StopSmoothly(0.1f);     // this cast's effect comes at its trigger
         }
 
         public override string SStateUpdate(StateProcess owner)
