@@ -32,8 +32,6 @@ namespace Game
                 "eft_lightning_ring_warm|Skill63", mC.CurTarget.transform.position);
             _effect.PlaybackTime_RunMode = FixedAnimTime;
 
-            mC.Data.SkillMgr.ConsumeSkill(mStateName);
-
             _warmEffect = GameTool.ReleaseEffectAt(
                 "eft_lightning_ring_warm_self|Skill63", mC.transform.position);
             _warmEffect.PlaybackTime_RunMode = FixedAnimTime;

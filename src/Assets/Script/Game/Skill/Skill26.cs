@@ -47,7 +47,6 @@ namespace Game
             if (owner.CurStateElapsedTime > TRIGGER_TIME/FixedAnimTime && owner.Flag(0))
             {
                 
-                mC.Data.SkillMgr.ConsumeSkill(mStateName);
                 List<UnitController> us = GameTool.GetEnemiesInRadius(mC, mC.VisualPos, RANGE);
                 for (int ii = 0; ii < us.Count; ii++)
                 {

@@ -118,7 +118,6 @@ namespace Game
         {
             if (owner.CurStateElapsedTime > TRIGGER_TIME && owner.Flag(0))
             {
-                mC.Data.SkillMgr.ConsumeSkill(mStateName);
                 var list = GameTool.GetEnemiesInRadius(mC, mC.VisualPos, RANGE);
                 for (int i = 0; i < list.Count; i++)
                 {
