@@ -119,6 +119,22 @@ namespace Skills.Tests
             Assert.True(Target.Data.CurHp < Hp);
         }
 
+        // the lightning ring (Skill63) of a caster slowed (frozen) below 0.8 still explodes and stuns
+        [Fact]
+        public void Skill63_OfASlowedCaster_StillStuns()
+        {
+            var states = new List<string>();
+            Play("E29", 20, Act);
+            Assert.Contains("SStunned", states);
+
+            IEnumerable<string> Act()
+            {
+                Caster.Data.BuffMgr.AddBuff("BuffFreeze", 1, Target);
+                Cast("Skill63");
+                return Watch(Target, states, new[] { "wait 3" });
+            }
+        }
+
         // around the caster (or in front of it): the opponent is stunned, frozen or poisoned
         [Theory]
         [InlineData("E34", "Skill43", "SStunned")]

@@ -82,7 +82,7 @@ namespace Game
                 mC.CurTarget.WarningFlag = false;
             }
 
-            if (owner.CurStateElapsedTime > EXIT_TIME)
+            if (owner.CurStateElapsedTime > EXIT_TIME / FixedAnimTime)
             {
                 DoExit();
                 return "SIdle";
