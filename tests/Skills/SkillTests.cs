@@ -38,6 +38,25 @@ namespace Skills.Tests
             }
         }
 
+        // a combo stunned midway leaves the animator's Combo flag off, so no combo chains on afterwards
+        [Theory]
+        [InlineData("E20", "Skill69")]
+        [InlineData("P21", "Skill77")]
+        public void Combos_StunnedMidway_ChainNoMore(string caster, string skill)
+        {
+            Play(caster, 8, Act);
+            Assert.Equal("SStunned", Caster.State.CurrentState);
+            Assert.False(Caster.Visual.Animator.GetBool("Combo"));
+
+            IEnumerable<string> Act()
+            {
+                Cast(skill);
+                yield return "wait 0.3";
+                Caster.Stun(Target, 2, 0, Vector3.forward);
+                yield return "wait 0.5";
+            }
+        }
+
         // the first enemy in the missile's way is hit and gets its buff; the one behind only if the missile flies through
         [Theory]
         [InlineData("P4", "Skill14", "BuffFreeze", false)]

@@ -31,6 +31,11 @@ namespace Game
             return SState.Interruptable(goalState);
         }
 
+        public override void SSInterruptedExit(string goalState)
+        {
+            mC.Visual.Animator.SetBool("Combo", false);
+        }
+
         public override string SStateUpdate(StateProcess owner)
         {
             mC.LookAtPos(mC.CurTarget.transform.position);
