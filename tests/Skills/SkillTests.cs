@@ -258,6 +258,28 @@ namespace Skills.Tests
             Assert.True(Caster.transform.position.magnitude > 5, Caster.transform.position.ToString());
         }
 
+        // P1's lightning dash (Skill8) of a slowed (frozen) caster sets off from where it stands: no frame carries it a
+        // quarter of its way
+        [Fact]
+        public void Skill8_OfASlowedCaster_DashesFromWhereItStands()
+        {
+            var at = new List<Vector3>();
+            Play("P1", 15, Act);
+            float way = (at.Last() - at.First()).magnitude;
+            Assert.True(way > 30, way.ToString());
+            Assert.All(at.Zip(at.Skip(1), (a, b) => (b - a).magnitude), step => Assert.True(step < way / 4, step + " of " + way));
+
+            IEnumerable<string> Act()
+            {
+                Caster.Data.BuffMgr.AddBuff("BuffFreeze", 1, Target);
+                Cast("Skill8");
+                System.Action look = () => at.Add(Caster.Visual.transform.position);
+                Engine.BeforeFrame += look;
+                yield return "wait 2";
+                Engine.BeforeFrame -= look;
+            }
+        }
+
         // the caster keeps spinning (hurting the opponent) or recovering (healing itself) for seconds
         [Theory]
         [InlineData("E20", "Skill53")]

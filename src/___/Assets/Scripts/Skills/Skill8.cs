@@ -143,7 +143,7 @@ namespace Game
                 }
 
                 _effectLightning.transform.position = mC.Visual.CenterSlot.position;
-                float t = (owner.CurStateElapsedTime - WARMUP_TIME) / (_dashDuration / FixedAnimTime);
+                float t = (owner.CurStateElapsedTime - WARMUP_TIME / FixedAnimTime) / (_dashDuration / FixedAnimTime);
                 float t2 = GameManager.GameData.Curves[2].Evaluate(t);
                 mC.Visual.transform.position = Vector3.Lerp(mDashStartPos, mC.transform.position, t2);
                 if (t >= 1f)
