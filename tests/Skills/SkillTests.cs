@@ -182,6 +182,27 @@ namespace Skills.Tests
             }
         }
 
+        // P5's circle slash (Skill7) at close range: each enemy in the circle takes the damage of its own damage cut
+        [Fact]
+        public void Skill7_HurtsEachEnemyInItsCircleByItsOwnDamageCut()
+        {
+            UnitController other = null;
+            int otherHp = 0, damage = 0;
+            Play("P5", 8, Act, "E1 E4");
+            Assert.Equal(damage, otherHp - other.Data.CurHp);
+
+            IEnumerable<string> Act()
+            {
+                other = Battle.Party2[1];
+                Place(other, 0, 8);
+                other.Data.BuffMgr.AddBuff("BuffPowerupGreen", 1, other);
+                otherHp = other.Data.CurHp;
+                damage = Caster.Data.SkillMgr.GetSkillData("Skill7").CalculateDamage(other);
+                Cast("Skill7");
+                yield return "wait 1";
+            }
+        }
+
         // the opponent in the line is hurt, an enemy beside the caster is not
         [Theory]
         [InlineData("P2", "Skill3")]

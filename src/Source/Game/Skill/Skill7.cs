@@ -90,7 +90,7 @@ namespace Game
                             mC.transform.position;
 
                         targets[i].Hurt(
-                            mC, Damage(mC.CurTarget), diff, "eft_hit_blood|Battle", EHitDir.Right,
+                            mC, Damage(targets[i]), diff, "eft_hit_blood|Battle", EHitDir.Right,
                             60f, 0.2f);
                     }
                 }
