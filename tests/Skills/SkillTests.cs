@@ -247,6 +247,22 @@ namespace Skills.Tests
             }
         }
 
+        // P2's ground slash (Skill3) shows its sword at the middle of its line (Cast's line is centred on the target)
+        [Fact]
+        public void Skill3_ShowsItsSwordAtTheLinesMiddle()
+        {
+            Vector3 at = Vector3.zero;
+            Play("P2", 15, Act);
+            Assert.True((at - Target.transform.position).magnitude < 1, at.ToString());
+
+            IEnumerable<string> Act()
+            {
+                Cast("Skill3");
+                yield return "wait 0.4";
+                at = Object.FindObjectsOfType<PP.PhantomParticle>().Single(p => p.name == "eft_slash_sword").transform.position;
+            }
+        }
+
         // the auto button's ground slash (P2's only skill left) cuts along a line across the enemy, 4 above the ground
         [Fact]
         public void TheAutoButtonsGroundSlash_HitsTheEnemyOnItsLine()
