@@ -569,7 +569,7 @@ namespace Game
                         float edmg = Controller.Data.SkillMgr.GetSkillData(skillName).CalculateDamage(u, lightningSkillBuff.param1);
                         damage += edmg;
                         u.Stun(Controller, 0.5f,(int)damage, impactDir, "eft_lightning_explode|Skill31", hdir, force, time);
-                        return units;
+                        continue;
                     }
                 }
                 // normal hurt
