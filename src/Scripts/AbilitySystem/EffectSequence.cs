@@ -74,7 +74,7 @@ namespace Game
 
 		void Update ()
 		{
-			if (Input.GetKeyDown (KeyCode.X))
+			if (_owner == null && Input.GetKeyDown (KeyCode.X))     // the preview's restart, not a skill's
 			{
 				Activate (null, null);
 			}
@@ -100,7 +100,7 @@ namespace Game
 			for (int i = 0; i < Sequence.Count; i++)
 			{
 				SequenceItem item = Sequence[i];
-				if (item.Triggered && item.Effect.gameObject.activeSelf)
+				if (!item.Triggered || item.Effect.gameObject.activeSelf)
 				{
 					end = false;
 				}
