@@ -29,6 +29,7 @@ namespace Game
             mC.LookAtPos(mC.GoalPos);
             mC.Visual.Animator.Play(ANIM, 0, 0.3f);
             _isWarmingup = true;
+            mEffect = null;
         }
         public override string SStateUpdate(StateProcess owner)
         {

@@ -39,7 +39,7 @@ namespace Game
             {
                 mC.Data.SkillMgr.ConsumeSkill(mStateName);
                 PhantomParticle eft = ResourceCache.Pool.GetObject("eft_slash_sword_red|Skill34").GetComponent<PhantomParticle>();
-                eft.transform.position = StartPos + (StartPos - EndPos) * 0.5f;
+                eft.transform.position = StartPos + (EndPos - StartPos) * 0.5f;
                 eft.transform.rotation = Quaternion.LookRotation(EndPos - StartPos);
                 eft.Reset();
 

@@ -267,7 +267,7 @@ namespace Game
                         }
                         return SkillList[i].DataPref.gameObject.name;
                     }
-                    else
+                    else if (_controller.ControlType == UnitController.EType.Player)
                         BattleUIManager.Instance.UISkillBar.ShowUnAvailable(i);
                 }
             }

@@ -64,7 +64,10 @@ namespace Game
             {
                 _flag = true;
                 Effect.StopSmoothly(0.3f);
-                Deactivate();
+                for (int i = 0; i < _unitsInRange.Count; i ++)
+                {
+                    _unitsInRange[i].Data.BuffMgr.RemoveBuff (BuffName);
+                }
             }
 
             if (_flag == true)

@@ -270,11 +270,11 @@ namespace Game
 
 		void Update ()
 		{						
-			if (Input.GetKeyDown (KeyCode.X))
+			if (Debug.isDebugBuild && Input.GetKeyDown (KeyCode.X))
 			{
 				Activate ();
 			}
-			if (Input.GetKeyDown (KeyCode.C))
+			if (Debug.isDebugBuild && Input.GetKeyDown (KeyCode.C))
 			{
 				Deactivate ();
 			}

@@ -31,6 +31,7 @@ namespace Game
             //warmup.
             if (_isWarmingup)
             {
+                _warmupEft.StopEmit();
                 if (null != mEffect)
                 {
                     mEffect.StopSmoothly(TRIGGER_TIME);
@@ -48,6 +49,7 @@ namespace Game
             mC.Visual.Animator.Play(ANIM, 0, 0);
 
             _isWarmingup = true;
+            mEffect = null;
             _warmupEft = GameTool.ReleaseEffectAt("eft_warmup_flash|Skill19", mC.Visual.WeaponLeft.transform.position);
         }
 

@@ -30,6 +30,7 @@ namespace Game
             mC.LookAtPos(mC.GoalPos);
             mC.Visual.Animator.Play(ANIM, 0, 0f);
             _isWarmingup = true;
+            mEffect = null;
         }
 
         public override string SStateUpdate(StateProcess owner)

@@ -17,6 +17,14 @@ namespace Game
             _useAgi = true;
         }
 
+        public override void SSInterruptedExit(string goalState)
+        {
+            if (_isWarmingup)
+            {
+                _warmupEft.StopEmit();
+            }
+        }
+
         public override void SStateEnter(string prevState)
         {
             mC.LookAtPos(mC.GoalPos);
@@ -28,12 +36,14 @@ namespace Game
         public override string SStateUpdate(StateProcess owner)
         {
             AnimatorStateInfo animState = mC.Visual.CurStateInfo;
+            if (_isWarmingup)
             {
                 _warmupEft.transform.position = mC.Visual.WeaponSlot.transform.position;
             }
             if (owner.CurStateElapsedTime > TRIGGER_TIME / FixedAnimTime && owner.Flag(0))
             {
                 _isWarmingup = false;
+                _warmupEft.StopEmit();
 
                 mMissile = ResourceCache.Pool.GetObject("eft_missile_snow|Skill14", true).GetComponent<MissileController>();
                 mMissile.StopMove();

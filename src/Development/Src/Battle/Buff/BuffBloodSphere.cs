@@ -373,7 +373,10 @@ namespace Game
 			{
 				for (int i = 0; i < 3; ++i)
 				{
-					_sphereList[i].OnRemove();
+					if (_sphereList[i].State != Sphere.EState.Slot)
+					{
+						_sphereList[i].OnRemove();
+					}
 				}
 			}
 		}

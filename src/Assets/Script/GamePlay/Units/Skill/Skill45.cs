@@ -42,17 +42,18 @@ namespace Game
 				var effLayer = effect.GetLayer("parent");
 				var gravity = effLayer.GetModifier(PP.NodeModifierData.EType.Gravity);
 				gravity.GravityGoal = mC.CurTeamTarget.Visual.CenterSlot;
+				var target = mC.CurTeamTarget;
 				var collision = effLayer.CollisionData;
 				collision.CollisionTarget = mC.CurTeamTarget.Visual.CenterSlot;
 				collision.CollisionEvent.RemoveAllListeners();
 				collision.CollisionEvent.AddListener(
 					delegate(PP.CollideParam param)
 					{
-						if (mC.CurTeamTarget.IsDead) return;
+						if (target.IsDead) return;
 					
 						int val = (int)(mC.Data.MaxHP * Data.Param1);
-						mC.CurTeamTarget.AddHP(mC, "Skill45", val);
-						GameTool.ReleaseEffectAt("eft_bloodreturn_exp_green|Skill45", mC.CurTeamTarget.Visual.CenterSlot.position);
+						target.AddHP(mC, "Skill45", val);
+						GameTool.ReleaseEffectAt("eft_bloodreturn_exp_green|Skill45", target.Visual.CenterSlot.position);
 					});
 				mC.Data.SkillMgr.ConsumeSkill(mStateName);
 			}
