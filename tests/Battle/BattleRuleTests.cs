@@ -275,6 +275,23 @@ namespace Battle.Tests
             }
         }
 
+        // a stage whose music is also one of the battle's sounds, or whose enemy's AI level is beyond its controller's
+        // scripts (it takes the last), still loads and fights
+        [Fact]
+        public void AStageWhoseMusicIsABattleSound_StillLoads()
+        {
+            Run(Fight(0, () => GameManager.Instance.GetStage(0).BGM = "audio_title"));
+            Assert.Equal("SBattle", Battle.StateProcess.CurrentState);
+        }
+
+        [Fact]
+        public void AnEnemyWhoseAILevelIsBeyondItsScripts_StillFights()
+        {
+            Run(Fight(0, () => GameManager.Instance.GetStage(0).Waves[0].Units[0].AILevel = 5));
+            Assert.Equal("SBattle", Battle.StateProcess.CurrentState);
+            Assert.NotNull(Battle.Party2[0].GetComponent<Panda.PandaBehaviour>());
+        }
+
         // the arena's walls (GameObstacle): a run for a ground point beyond them stops at the wall
         [Fact]
         public void TheArenaWalls_KeepAUnitInside()

@@ -41,7 +41,7 @@ namespace Battle.Tests
                 setup();
             }
             GameManager.Instance.LoadBattle(stage);
-            while (Battle == null || Battle.StateProcess.CurrentState != "SBattle")
+            for (int i = 0; i < 120 && (Battle == null || Battle.StateProcess.CurrentState != "SBattle"); i++)
             {
                 yield return "wait 0.5";
                 yield return "screen";

@@ -42,7 +42,7 @@ namespace Game
 			}
 			pb = gameObject.AddComponent<PandaBehaviour> ();
 
-			pb.Compile((Resources.Load("AI/AI.LIB") as TextAsset).ToString(),AILevels[Data.AILevel].ToString());
+			pb.Compile((Resources.Load("AI/AI.LIB") as TextAsset).ToString(),AILevels[Mathf.Min(Data.AILevel, AILevels.Length - 1)].ToString());
 			return uc;
 		}
 	

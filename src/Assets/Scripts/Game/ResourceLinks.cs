@@ -350,11 +350,11 @@ namespace Game
 
                 if (!string.IsNullOrEmpty(gmgr.mBattleMgr.BGM))
                 {
-                    dic.Add(gmgr.mBattleMgr.BGM, 1);
+                    dic[gmgr.mBattleMgr.BGM] = dic.ContainsKey(gmgr.mBattleMgr.BGM) ? dic[gmgr.mBattleMgr.BGM] + 1 : 1;
                 }
                 else if (!string.IsNullOrEmpty(GameManager.Instance.GetBattleBGM()))
                 {
-                    dic.Add(GameManager.Instance.GetBattleBGM(), 1);
+                    dic[GameManager.Instance.GetBattleBGM()] = dic.ContainsKey(GameManager.Instance.GetBattleBGM()) ? dic[GameManager.Instance.GetBattleBGM()] + 1 : 1;
                 }
             }
             else if (source == ESource.Home)
