@@ -96,6 +96,32 @@ namespace Battle.Tests
             }
         }
 
+        // a fast slash across two enemies away from the origin picks the one nearest the slash's middle on the ground
+        [Fact]
+        public void ASlashAcrossTwoEnemies_PicksTheOneNearItsMiddle()
+        {
+            UnitController far = null;
+            Run(Lines());
+            Assert.Same(far, BattleInputManager.CurTouch().SlashedParty2Unit);
+
+            IEnumerable<string> Lines()
+            {
+                foreach (string line in Fight(1, calm: true))
+                {
+                    yield return line;
+                }
+                UnitController near = Battle.Party2[0];
+                far = Battle.Party2[1];
+                Place(Player, new Vector3(18, 0, -12), Vector3.forward);
+                Place(near, new Vector3(8, 0, 0), Vector3.back);
+                Place(far, new Vector3(28, 0, 0), Vector3.back);
+                yield return "wait 1";
+                Vector3 a = OnScreen(near), b = OnScreen(far);
+                float step = (b.x - a.x) / 2;                                   // the slash's five moves touch both
+                yield return Command("slash", a.x - step, a.y, b.x + 2 * step, b.y);
+            }
+        }
+
         // the offer comes when the battery is ready and the player's skills run low; taking it starts the cool-down
         [Fact]
         public void TheBatteryBonus_IsOfferedWhenSkillsRunLow_AndTakingItStartsTheCoolDown()

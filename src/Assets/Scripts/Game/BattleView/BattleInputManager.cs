@@ -314,7 +314,7 @@ namespace Game
                     // slash here
                     BattleUIManager.Instance.UISlash.Activate(mCurTouch.StartScreenPos, mCurTouch.CurScreenPos);
                     mCurTouch.Slashed = true;
-                    UnitController c = GameTool.FindNearestUnitNear(dir / 2f, mCurTouch.SlashedParty2Units);
+                    UnitController c = GameTool.FindNearestUnitNear((mCurTouch.StartGroundTouchPos + mCurTouch.EndGroundTouchPos) / 2f, mCurTouch.SlashedParty2Units);
                     if ( c != null)
                     {
                         mCurTouch.SlashedParty2Unit = c;
