@@ -34,7 +34,7 @@ namespace Game
             mC.Visual.TriggerRun(true);
             Vector3 pos = mC.GoalPos;
             Vector3 dir = pos - mC.transform.position;
-            dir.y = mC.transform.position.y;
+            dir.y = 0f;
 
             mC.Visual.Animator.SetFloat("Input Z", 1f);
 
