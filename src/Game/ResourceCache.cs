@@ -101,6 +101,12 @@ namespace Game
             {
                 _pendingCount += kvp.Value;
             }           
+            if (_pendingCount == 0)
+            {
+                _objPool.Initialize();
+                if (callback != null)
+                    callback();
+            }
             float beginTime = Time.timeSinceLevelLoad;
             Debug.Log("Begining loading resources, total count: " + _pendingCount);
             foreach (var kvp in objDic)
@@ -132,14 +138,17 @@ namespace Game
 							gameObj = GameObject.Instantiate(Resources.Load("AudioSource")) as GameObject;
 							AudioSource source = gameObj.GetComponent<AudioSource>();
 							source.clip = asset as AudioClip;
-						} else 
+						} else if(asset != null)
 						{
 							gameObj = GameObject.Instantiate(asset as GameObject);
 						}
 
-						gameObj.name = objName;
-						gameObj.transform.SetParent(this.transform);
-						gameObj.SetActive(false);
+						if(gameObj != null)
+						{
+							gameObj.name = objName;
+							gameObj.transform.SetParent(this.transform);
+							gameObj.SetActive(false);
+						}
 						_pendingCount -= 1;
 						if (_pendingCount == 0)
 						{
