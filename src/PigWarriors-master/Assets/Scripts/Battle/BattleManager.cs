@@ -476,7 +476,7 @@ namespace Game
                     }
                     BattleLog.Reset();
                 }
-                BattleUIManager.Instance.BattleOption.SetWave(BattleWave, GetWaveData().Count);
+                BattleUIManager.Instance.BattleOption.SetWave(BattleWave + 1, GetWaveData().Count);
 
                 if (GameManager.Instance.CurBattleStage > GameManager.Instance.StageCount - 1)
                 {
@@ -708,7 +708,7 @@ namespace Game
             if (owner.Flag(0))
             {
                 BattleUIManager.Instance.BattleWave.gameObject.SetActive(false);
-                List<UnitController> store = _preInitedEnemies[BattleWave];
+                List<UnitController> store = InTutorial ? new List<UnitController>() : _preInitedEnemies[BattleWave];
                 UnitController player = GameManager.BattleMgr.Player;
                 float argc = 0;
                 Vector3 dif = player.transform.position - GameManager.BattleMgr.Bounds.WorldBound.center;
