@@ -219,6 +219,8 @@ namespace Game
                 mCurTouch.TouchPhase = ETouchPhase.Began;
                 mBeginPos = BattleInputManager.TouchedPos;
                 mLastPos = BattleInputManager.TouchedPos;
+                mCurTouch.MovedPos = Vector3.zero;
+                mLastTime = Time.time;
                 mPressStartTime = Time.time;
                 mCurTouch.DeltaClickTime = Time.time - mLastClickedTime;
                 mCurDeltaTime = mCurTouch.DeltaClickTime;
@@ -233,6 +235,7 @@ namespace Game
                 mCurTouch.StartGroundTouchPos = mCurTouch.CurGroundTouchedPos = GameTool.GetCurrentGroundHitPos();
                 mLastGroundPos = mCurTouch.StartGroundTouchPos;
                 mCurTouch.StartTouchType = 0;
+                mCurTouch.LastClickedObj = mLastClickedObj;
                 if (!UpdateTouchSmall())
                 {
                     UpdateTouchBig();
@@ -357,7 +360,6 @@ namespace Game
                         mCurTouch.TouchedVisual = mCurTouch.TouchedObject.GetComponent<UnitVisual>();
                         mCurTouch.TouchedUnit = mCurTouch.TouchedVisual.Controller;
                         mCurTouch.TouchedPos = mCurTouch.TouchedObject.transform.position;
-                        mCurTouch.LastClickedObj = mLastClickedObj;
                         mLastClickedObj = ray.collider.transform.parent.gameObject;
                     }
                 }
@@ -387,7 +389,6 @@ namespace Game
                 mCurTouch.TouchedObject = ray.collider.gameObject;
                 mCurTouch.TouchType = ETouchType.Ground;
                 mCurTouch.TouchedPos = ray.point;
-                mCurTouch.LastClickedObj = mLastClickedObj;
                 mLastClickedObj = ray.collider.gameObject;
             }
 
@@ -424,7 +425,6 @@ namespace Game
                         mCurTouch.TouchedVisual = mCurTouch.TouchedObject.GetComponent<UnitVisual>();
                         mCurTouch.TouchedUnit = mCurTouch.TouchedVisual.Controller;
                         mCurTouch.TouchedPos = mCurTouch.TouchedObject.transform.position;
-                        mCurTouch.LastClickedObj = mLastClickedObj;
                         mLastClickedObj = ray.collider.transform.gameObject;
                     }
                 }
@@ -454,7 +454,6 @@ namespace Game
                 mCurTouch.TouchedObject = ray.collider.gameObject;
                 mCurTouch.TouchType = ETouchType.Ground;
                 mCurTouch.TouchedPos = ray.point;
-                mCurTouch.LastClickedObj = mLastClickedObj;
                 mLastClickedObj = ray.collider.gameObject;
             }
             else
