@@ -12,9 +12,9 @@ namespace Game
 
         public static void ShowRewardAds(System.Action adcb)
         {
-            _adcb = adcb;
             if (Advertisement.isShowing)
                 return;
+            _adcb = adcb;
             if (Advertisement.IsReady("rewardedVideo"))
             {
                 var options = new ShowOptions
@@ -27,9 +27,9 @@ namespace Game
 
         public static void ShowSkipableAds(System.Action adcb = null)
         {
-            _adcb = adcb;
             if (Advertisement.isShowing)
                 return;
+            _adcb = adcb;
             if (Advertisement.IsReady("video"))
             {
                 var options = new ShowOptions
@@ -89,9 +89,11 @@ namespace Game
             return effect;
         }
 
+        static System.Random _gen = new System.Random();
+
         public static bool CheckProbability(float p)
         {
-            var gen = new System.Random();
+            var gen = _gen;
             var prob = gen.NextDouble();
             if (prob < p)
                 return true;
@@ -159,7 +161,7 @@ namespace Game
                 Vector3 targetPos = targetUnit.VisualPos;
                 Vector3 offset = targetPos - center;
 
-                float realRadius = radius + unit.RVO.radius - 1f;
+                float realRadius = radius + targetUnit.RVO.radius - 1f;
 
                 if (offset.sqrMagnitude <= realRadius * realRadius)
                 {
@@ -200,6 +202,8 @@ namespace Game
             // check every enemy
             foreach (UnitController target in targetArr)
             {
+                if (target.IsDead)
+                    continue;
                 var localV = unit.transform.InverseTransformPoint(target.VPos);
 
                 if (localV.z > 0 && localV.z <= length + target.RVO.radius - 1f
@@ -219,6 +223,8 @@ namespace Game
 
             foreach (UnitController target in targetArr)
             {
+                if (target.IsDead)
+                    continue;
                 var localV = trans.InverseTransformPoint(target.VPos);
 
                 if (localV.z > 0 && localV.z <= length + target.RVO.radius - 1f
@@ -261,6 +267,8 @@ namespace Game
             List<UnitController> targetArr = unit.gameObject.tag == GameDef.Party1Tag ? GameManager.BattleMgr.Party2 : GameManager.BattleMgr.Party1;
             foreach (UnitController targetUnit in targetArr)
             {
+                if (targetUnit.IsDead)
+                    continue;
                 Vector3 targetPos = targetUnit.VisualPos;
                 Vector3 offset = targetPos - unit.VisualPos;
 
