@@ -213,6 +213,7 @@ namespace Game
                 if ( percent > 1f)
                 {
                     IsFadeIn = false;
+                    CalculateFieldSize();
                 }
                 return;
             }

@@ -2184,7 +2184,10 @@ namespace Game {
                 }
                 bs.Targets = list;
                 
-                this.ChangeStateImmediately(skill);
+                if (!this.ChangeStateImmediately(skill)) {
+                    t.Fail();
+                    return;
+                }
             }
 
             if (!t.isStarting && this.State.CurrentState != skill) {

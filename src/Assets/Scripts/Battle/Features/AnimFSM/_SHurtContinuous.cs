@@ -13,6 +13,7 @@ namespace Game
 
         public float ContinuousTime = 0.5f;
         protected PhantomParticle _continuousEffect;
+        protected Tweener _shake;
 
         public SHurtContinuous(UnitController controller, StateProcess owner)
             : base(owner, controller, "SHurtContinuous")
@@ -36,7 +37,7 @@ namespace Game
 
             mC.Visual.SyncToController = false;
 
-            mC.Visual.transform.DOShakePosition(ContinuousTime, new Vector3(1f, 0f, 1f),
+            _shake = mC.Visual.transform.DOShakePosition(ContinuousTime, new Vector3(1f, 0f, 1f),
                 60, 90, false, true);
 
             _continuousEffect = GameTool.ReleaseEffectAt(ContinuousEffect, mC.Visual.CenterSlot.position);
@@ -64,6 +65,7 @@ namespace Game
 
         public override void SSInterruptedExit(string goalState)
         {
+            _shake.Kill();
             DoExit();
         }
 

@@ -38,6 +38,11 @@ public class BreakGlassController : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        Destroy(_rtex);
+    }
+
     public void Deactivate()
     {
         gameObject.SetActive(false);
