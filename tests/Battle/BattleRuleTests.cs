@@ -122,6 +122,27 @@ namespace Battle.Tests
             }
         }
 
+        // a tap on one enemy after a tap on another: the touch's last clicked object is the first enemy
+        [Fact]
+        public void ATapAfterATap_KnowsTheObjectClickedBefore()
+        {
+            UnitController first = null;
+            Run(Lines());
+            Assert.Same(first.Visual.gameObject, BattleInputManager.CurTouch().LastClickedObj);
+
+            IEnumerable<string> Lines()
+            {
+                foreach (string line in Fight(1, calm: true))
+                {
+                    yield return line;
+                }
+                first = Battle.Party2[0];
+                yield return Tap(first);
+                yield return "wait 1";
+                yield return Tap(Battle.Party2[1]);
+            }
+        }
+
         // the offer comes when the battery is ready and the player's skills run low; taking it starts the cool-down
         [Fact]
         public void TheBatteryBonus_IsOfferedWhenSkillsRunLow_AndTakingItStartsTheCoolDown()
