@@ -29,8 +29,8 @@ namespace Battle.Tests
         protected static BattleManager Battle { get { return GameManager.BattleMgr; } }
         protected static UnitController Player { get { return Battle.Player; } }
 
-        // from the home screen into the stage's battle, until its first wave fights (calm: then the enemies stand still and
-        // their swings end); the scenes loaded are recorded
+        // from the home screen into the stage's battle, until its first wave fights, at most a minute (calm: then the enemies
+        // stand still and their swings end); the scenes loaded are recorded
         protected IEnumerable<string> Fight(int stage, Action setup = null, bool calm = false)
         {
             yield return "wait 2";
