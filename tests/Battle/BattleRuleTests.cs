@@ -96,6 +96,53 @@ namespace Battle.Tests
             }
         }
 
+        // a fast slash across two enemies away from the origin picks the one nearest the slash's middle on the ground
+        [Fact]
+        public void ASlashAcrossTwoEnemies_PicksTheOneNearItsMiddle()
+        {
+            UnitController far = null;
+            Run(Lines());
+            Assert.Same(far, BattleInputManager.CurTouch().SlashedParty2Unit);
+
+            IEnumerable<string> Lines()
+            {
+                foreach (string line in Fight(1, calm: true))
+                {
+                    yield return line;
+                }
+                UnitController near = Battle.Party2[0];
+                far = Battle.Party2[1];
+                Place(Player, new Vector3(18, 0, -12), Vector3.forward);
+                Place(near, new Vector3(8, 0, 0), Vector3.back);
+                Place(far, new Vector3(28, 0, 0), Vector3.back);
+                yield return "wait 1";
+                Vector3 a = OnScreen(near), b = OnScreen(far);
+                float step = (b.x - a.x) / 2;                                   // the slash's five moves touch both
+                yield return Command("slash", a.x - step, a.y, b.x + 2 * step, b.y);
+            }
+        }
+
+        // a tap on one enemy after a tap on another: the touch's last clicked object is the first enemy
+        [Fact]
+        public void ATapAfterATap_KnowsTheObjectClickedBefore()
+        {
+            UnitController first = null;
+            Run(Lines());
+            Assert.Same(first.Visual.gameObject, BattleInputManager.CurTouch().LastClickedObj);
+
+            IEnumerable<string> Lines()
+            {
+                foreach (string line in Fight(1, calm: true))
+                {
+                    yield return line;
+                }
+                first = Battle.Party2[0];
+                yield return Tap(first);
+                yield return "wait 1";
+                yield return Tap(Battle.Party2[1]);
+            }
+        }
+
         // the offer comes when the battery is ready and the player's skills run low; taking it starts the cool-down
         [Fact]
         public void TheBatteryBonus_IsOfferedWhenSkillsRunLow_AndTakingItStartsTheCoolDown()
@@ -273,6 +320,23 @@ namespace Battle.Tests
                 Assert.Equal("1/2", BattleUIManager.Instance.BattleOption.Wave.text);
                 yield return "wait 2";
             }
+        }
+
+        // a stage whose music is also one of the battle's sounds, or whose enemy's AI level is beyond its controller's
+        // scripts (it takes the last), still loads and fights
+        [Fact]
+        public void AStageWhoseMusicIsABattleSound_StillLoads()
+        {
+            Run(Fight(0, () => GameManager.Instance.GetStage(0).BGM = "audio_title"));
+            Assert.Equal("SBattle", Battle.StateProcess.CurrentState);
+        }
+
+        [Fact]
+        public void AnEnemyWhoseAILevelIsBeyondItsScripts_StillFights()
+        {
+            Run(Fight(0, () => GameManager.Instance.GetStage(0).Waves[0].Units[0].AILevel = 5));
+            Assert.Equal("SBattle", Battle.StateProcess.CurrentState);
+            Assert.NotNull(Battle.Party2[0].GetComponent<Panda.PandaBehaviour>());
         }
 
         // the arena's walls (GameObstacle): a run for a ground point beyond them stops at the wall
