@@ -34,11 +34,10 @@ namespace Game
             if (owner.CurStateElapsedTime > TRIGGER_TIME / FixedAnimTime && owner.Flag(0))
             {
                 PP.PhantomParticle effect = ResourceCache.Pool.GetObject("eft_ice_stab|Skill15", true).GetComponent<PP.PhantomParticle>();
-                var arial = effect.transform;
                 Vector3 pos = _goalPos;
                 IceStabController controller = ResourceCache.Pool.GetObject("model_ice_stab|Skill15", true).GetComponent<IceStabController>();
                 controller.transform.position = pos;
-                arial.position = pos;
+                effect.transform.position = pos;
                 var mul = Quaternion.Euler(0, 90, 0);
                 effect.transform.rotation = mul * Quaternion.LookRotation(EndPos - StartPos);
                 controller.transform.rotation = Quaternion.LookRotation(EndPos - StartPos);
