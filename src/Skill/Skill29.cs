@@ -19,8 +19,8 @@ namespace Game
         public override void SStateEnter(string prevState)
         {
             Vector3 target = GameTool.FindBehindPos(mC, mC.CurTarget);
-            float totalTime = (target - mC.transform.position).magnitude;
-            _dashDuration = totalTime / DASH_SPEED;
+            float dist = (target - mC.transform.position).magnitude;
+            _dashDuration = dist / DASH_SPEED;
             if (_dashDuration < 0.1f)
             {
                 _dashDuration = 0.1f;

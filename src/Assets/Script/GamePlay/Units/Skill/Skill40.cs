@@ -15,8 +15,8 @@ namespace Game
 		}
 		public override void SStateEnter(string prevState)
 		{
-			Vector3 myPos = mC.CurTarget.transform.position;
-			mC.LookAtPos(myPos);
+			Vector3 targetPos = mC.CurTarget.transform.position;
+			mC.LookAtPos(targetPos);
 			mC.Visual.Animator.Play(ANIM, 0, 0);
 		}
 		public override string SStateUpdate(StateProcess owner)
@@ -24,8 +24,8 @@ namespace Game
 			AnimatorStateInfo info = mC.Visual.CurStateInfo;
 			if (owner.CurStateElapsedTime > TRIGGER_TIME / FixedAnimTime && owner.Flag(0))
 			{
-				Vector3 myPos = mC.CurTarget.transform.position;
-				GameTool.ReleaseEffectAt("eft_lightning_red|Skill40", myPos);
+				Vector3 targetPos = mC.CurTarget.transform.position;
+				GameTool.ReleaseEffectAt("eft_lightning_red|Skill40", targetPos);
 				mC.CurTarget.Hurt(mC, Damage(mC.CurTarget),
 					Vector3.down, "eft_hit_blood|Battle", EHitDir.Forward, -1, 0.4f, string.Empty, false);
 				mC.Data.SkillMgr.ConsumeSkill(mStateName);
