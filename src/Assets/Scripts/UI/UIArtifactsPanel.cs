@@ -196,7 +196,7 @@ namespace Game
             for (int i = 0; i < items.Count; ++i)
             {
                 ItemData item = items[i];
-                GameObject obj = UnityEngine.Object.Instantiate(Prefab.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
+                GameObject obj = UnityEngine.Object.Instantiate(Prefab.gameObject, Vector3.zero, Quaternion.identity);
                 obj.transform.SetParent(Grid.transform);
                 obj.gameObject.SetActive(true);
                 obj.transform.localPosition = Vector3.zero;

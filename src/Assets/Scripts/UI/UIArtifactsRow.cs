@@ -103,7 +103,7 @@ namespace Game
             }
 
 
-            UnityEngine.Object obj = Resources.Load("UI/Items/" + _item.DataPref.name) as UnityEngine.Object;
+            UnityEngine.Object obj = Resources.Load("UI/Items/" + _item.DataPref.name);
             if (obj == null)
             {
                 Debug.LogError("item icon doesn't exit:" + _item.DataPref.name);
