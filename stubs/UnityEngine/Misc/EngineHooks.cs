@@ -1,11 +1,11 @@
-// Stand-in wiring (Unity engine internals): joins the ENGINE2 stand-ins to the player loop when the assembly loads -
+// Stand-in wiring (Unity engine internals): joins the other stand-ins to the player loop when the assembly loads -
 // Input and the frame's draw list are renewed at the start of every frame, RuntimeAnimatorController assets load
 // from their data files, and Engine.Reset clears what the recorders kept.
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
-    internal static class Engine2Setup
+    internal static class EngineHooks
     {
         [ModuleInitializer]
         internal static void Init()
