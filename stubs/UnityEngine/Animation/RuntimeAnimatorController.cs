@@ -74,7 +74,7 @@ namespace UnityEngine
 
         internal List<LayerData> layers = new List<LayerData>();
 
-        // Resources.Load of a RuntimeAnimatorController reads <path>.json (no file: CORE's blank controller).
+        // Resources.Load of a RuntimeAnimatorController reads <path>.json (no file: Resources' blank controller).
         internal static Object Load(string path)
         {
             string file = Engine.ResourceFile(path, ".json");
