@@ -19,7 +19,7 @@ namespace UnityEngine
             float f = explosionForce * (explosionRadius > 0f ? 1f - dist / explosionRadius : 1f);
             Vector3 v = (dist > 1e-6f ? dir / dist : Vector3.up) * f;
             if (mode == ForceMode.Force || mode == ForceMode.Impulse) v /= Mathf.Max(mass, 1e-6f);
-            if (mode == ForceMode.Force || mode == ForceMode.Acceleration) v *= 0.02f; // one default fixed step
+            if (mode == ForceMode.Force || mode == ForceMode.Acceleration) v *= Time.k_Fixed; // one default fixed step
             velocity += v;
         }
     }

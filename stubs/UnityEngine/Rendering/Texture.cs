@@ -20,7 +20,7 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y)
         {
-            if (_pixels == null || width <= 0 || height <= 0) return new Color(0f, 0f, 0f, 0f);
+            if (_pixels == null || width <= 0 || height <= 0) return Color.clear;
             x = Mathf.Clamp(x, 0, width - 1); y = Mathf.Clamp(y, 0, height - 1);
             return _pixels[y * width + x];
         }
