@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine.UI CanvasGroup, Canvas, LayoutGroup, GridLayoutGroup, HorizontalLayoutGroup (Unity UI):
+// Stand-in for UnityEngine CanvasGroup, Canvas and UnityEngine.UI LayoutGroup, GridLayoutGroup, HorizontalLayoutGroup (Unity UI):
 // SetLayout* places the active children in a grid / row (anchoredPosition, top-left start).
-namespace UnityEngine.UI
+namespace UnityEngine
 {
     public class CanvasGroup : Behaviour
     {
@@ -10,7 +10,10 @@ namespace UnityEngine.UI
     public class Canvas : Behaviour
     {
     }
+}
 
+namespace UnityEngine.UI
+{
     public abstract class LayoutGroup : MonoBehaviour
     {
         public void SetLayoutHorizontal()
