@@ -91,7 +91,7 @@ namespace Game
 
 			offset = Vector3.zero - Vector3.right * PerDist;
 
-			obj = GameObject.Instantiate(IconPrefab.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
+			obj = GameObject.Instantiate(IconPrefab.gameObject, Vector3.zero, Quaternion.identity);
 			obj.SetActive(true);
 			obj.transform.SetParent(transform);
 			obj.transform.localPosition = offset;
@@ -101,7 +101,7 @@ namespace Game
 			Left.transform.localScale = Vector3.one * GreyScale;
 			Left.Activate(curLevelIdx - 2);
 
-			obj = GameObject.Instantiate(IconPrefab.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
+			obj = GameObject.Instantiate(IconPrefab.gameObject, Vector3.zero, Quaternion.identity);
 			obj.SetActive(true);
 			obj.transform.SetParent(transform);
 			obj.transform.localPosition = Vector3.zero;
@@ -111,7 +111,7 @@ namespace Game
 			Middle.transform.localScale = Vector3.one;
 			Middle.Activate(curLevelIdx - 1);
 
-			obj = GameObject.Instantiate(IconPrefab.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
+			obj = GameObject.Instantiate(IconPrefab.gameObject, Vector3.zero, Quaternion.identity);
 			obj.SetActive(true);
 			obj.transform.SetParent(transform);
 			offset = Vector3.zero + Vector3.right * PerDist;
@@ -122,7 +122,7 @@ namespace Game
 			Right.transform.localScale = Vector3.one * GreyScale;
 			Right.Activate(curLevelIdx);
 
-			obj = GameObject.Instantiate(IconPrefab.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
+			obj = GameObject.Instantiate(IconPrefab.gameObject, Vector3.zero, Quaternion.identity);
 			obj.SetActive(true);
 			obj.transform.SetParent(transform);
 			offset = new Vector3(0, Middle.transform.localPosition.y, 0);

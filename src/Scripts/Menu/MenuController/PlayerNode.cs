@@ -65,7 +65,7 @@ namespace Game
 				if (owner.Flag(1))
 				{
 					_visuals[0].Animator.speed = 0.0f;
-					((Component)_visuals[0]).transform.DOShakePosition(3.4f, new Vector3(1, 0, 1), 40, 90, false, false);
+					_visuals[0].transform.DOShakePosition(3.4f, new Vector3(1, 0, 1), 40, 90, false, false);
 				}
 			}
 

@@ -169,7 +169,7 @@ namespace Game
 
                 #region      成就 社区记录
                 //挑战者 成就
-                var challengeNum = (float)GameManager.Instance.PlayerData.ChallengeSuccessCount / 4f;
+                var challengeNum = GameManager.Instance.PlayerData.ChallengeSuccessCount / 4f;
                 var value = Mathf.RoundToInt(challengeNum * 100);
                 if(value > 100)
                     value = 100;
