@@ -40,7 +40,7 @@ namespace Game
 
         public void RefreshRebornButton ()
         {
-            if( _unit.Level >= 60 
+            if( _unit.Level >= UnitData.REBORN_LEVEL 
                 && _unit.Reborn< 3 )
             {
                 Button.SetNoraml(LOCTABLE.GetString("ui_reborn"));
@@ -132,7 +132,7 @@ namespace Game
             else
             {
                 //check if we are allowed to reborn
-                if( _unit.Level >= 60 
+                if( _unit.Level >= UnitData.REBORN_LEVEL 
                     && _unit.Reborn<3)
                 {
                     CommonUIManager.Instance.Ask("ui_ask_reborn", () =>

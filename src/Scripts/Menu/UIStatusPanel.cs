@@ -31,7 +31,7 @@ namespace Game
         {
             int cost = GameDef.GetLevelExp(_unit.Level + 1);
             int exp = GameManager.Instance.PlayerData.Exp;
-            if (_unit.Level == 99)
+            if (_unit.Level == UnitData.MAX_LEVEL)
             {
                 Btn.SetLocked(LOCTABLE.GetString("ui_max_level"));
                
@@ -105,7 +105,7 @@ namespace Game
             _unit = unit;
             int cost = GameDef.GetLevelExp(_unit.Level + 1);
             int exp = GameManager.Instance.PlayerData.Exp;
-            if (_unit.Level == 99)
+            if (_unit.Level == UnitData.MAX_LEVEL)
             {
                 Btn.SetLocked(LOCTABLE.GetString("ui_max_level"));
 
