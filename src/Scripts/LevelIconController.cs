@@ -31,14 +31,14 @@ namespace Game
 			}
 			gameObject.SetActive(true);
 			LevelIcon right = Right, dummy = Dummy;
-			Left.transform.DOLocalMoveX(-200.0f, MoveTime);
+			Left.transform.DOLocalMoveX(-2 * PerDist, MoveTime);
 			Left.transform.DOScale(Vector3.zero, MoveTime);
 			DOTween.To((value) =>
 			{
 				Left.SetAlpha(value);
 			}, GreyAlpha, 0.0f, MoveTime);
 
-			_midlleTweener = Middle.transform.DOLocalMoveX(-100.0f, MoveTime);
+			_midlleTweener = Middle.transform.DOLocalMoveX(-PerDist, MoveTime);
 			Middle.transform.DOScale(GreyScale, MoveTime);
 			DOTween.To((value) =>
 			{
