@@ -84,7 +84,7 @@ namespace Game
 			if (GameManager.Instance == null)
 			{
 				GameObject mgr = Resources.Load("GameManager") as GameObject;
-				GameManager gameMgr = (GameObject.Instantiate(mgr)as GameObject).GetComponent<GameManager>();
+				GameManager gameMgr = GameObject.Instantiate(mgr).GetComponent<GameManager>();
 				gameMgr.gameObject.name = "GameManager";
 			}
 			if (Application.platform != RuntimePlatform.IPhonePlayer)

@@ -482,7 +482,7 @@ namespace Game {
                 }
                 else {
                     SDead state = this.GetState("SDead") as SDead;
-                    float percent = (float)damage / (float)Data.MaxHP;
+                    float percent = (float)damage / Data.MaxHP;
                     if (percent > HOLD_TIME * GameDef.DAMAGE_FIX || Data.MustExplode) {
                         state.Exlode = true;
                         Data.MustExplode = false;
