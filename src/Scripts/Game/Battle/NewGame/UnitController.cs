@@ -1450,7 +1450,7 @@ namespace Game {
                         }
                     }
 
-                    if ((!gameTouch.IsSmallTouched) && (gameTouch.MovedPos.sqrMagnitude < (140f * 140f))) {
+                    if ((!gameTouch.IsSmallTouched) && (gameTouch.MovedPos.sqrMagnitude < (SWIPE_DELTA * SWIPE_DELTA))) {
                         DoMove();
                     }
                 }
@@ -1584,7 +1584,7 @@ namespace Game {
                 holdTime = 0.28f;
             }
 
-            if (gameTouch.TouchPhase == ETouchPhase.Touching && (gameTouch.PressedTime > (holdTime)) && (gameTouch.MovedPos.sqrMagnitude < (140f * 140f))) {
+            if (gameTouch.TouchPhase == ETouchPhase.Touching && (gameTouch.PressedTime > (holdTime)) && (gameTouch.MovedPos.sqrMagnitude < (SWIPE_DELTA * SWIPE_DELTA))) {
                 string doSkill = Data.SkillMgr.CheckDoSkill(ESkillTrigger.Hold);
 
                 if (!(string.IsNullOrEmpty(doSkill)) && (!SState.Interruptable(mStateProcess.CurrentState))) {
@@ -1633,7 +1633,7 @@ namespace Game {
                 }
 
 
-                if (gameTouch.MovedPos.sqrMagnitude < (140f * 140f) && gameTouch.PressedTime < (0.4f)) {
+                if (gameTouch.MovedPos.sqrMagnitude < (SWIPE_DELTA * SWIPE_DELTA) && gameTouch.PressedTime < (0.4f)) {
                     DoMove();
                 }
 
