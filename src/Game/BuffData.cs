@@ -53,7 +53,7 @@ namespace Game
 		{
 			get
 			{
-				var value = (float)Level / (float)SkillDataPref.MAX_LEVEL;
+				var value = Level / (float)SkillDataPref.MAX_LEVEL;
 				return Mathf.Lerp(DataPref.LifeMin, DataPref.LifeMax, value);
 			}
 		}
@@ -62,7 +62,7 @@ namespace Game
 		{
 			get
 			{
-				var value = (float)Level / (float)SkillDataPref.MAX_LEVEL;
+				var value = Level / (float)SkillDataPref.MAX_LEVEL;
 				return Mathf.Lerp(DataPref.Param1Min, DataPref.Param1Max, value);
 			}
 		}
@@ -71,7 +71,7 @@ namespace Game
 		{
 			get
 			{
-				var value = (float)Level / (float)SkillDataPref.MAX_LEVEL;
+				var value = Level / (float)SkillDataPref.MAX_LEVEL;
 				return Mathf.Lerp(DataPref.Param2Min, DataPref.Param2Max, value);
 			}
 		}

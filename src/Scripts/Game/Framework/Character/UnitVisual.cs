@@ -245,7 +245,7 @@ namespace Game
             this.RotationSpeed = uv.RotationSpeed;
             if (uv.WeaponLeft != null)
             {
-                var go = GameObject.Instantiate(uv.WeaponLeft.gameObject) as GameObject;
+                var go = GameObject.Instantiate(uv.WeaponLeft.gameObject);
                 go.transform.parent = this.transform.FindDeepChild(uv.WeaponLeft.transform.parent.name);
                 go.transform.localPosition = uv.WeaponLeft.transform.localPosition;
                 go.transform.localRotation = uv.WeaponLeft.transform.localRotation;
@@ -272,7 +272,7 @@ namespace Game
 
             if (uv.WeaponRight != null)
             {
-                var go = GameObject.Instantiate(uv.WeaponRight.gameObject) as GameObject;
+                var go = GameObject.Instantiate(uv.WeaponRight.gameObject);
                 go.transform.parent = this.transform.FindDeepChild(uv.WeaponRight.transform.parent.name);
                 go.transform.localPosition = uv.WeaponRight.transform.localPosition;
                 go.transform.localRotation = uv.WeaponRight.transform.localRotation;
@@ -1085,8 +1085,8 @@ namespace Game
             Vector3 zero = new Vector3(Mathf.Cos(a0) * radius, 0f, Mathf.Sin(a0) * radius);
             for (int i = 0; i <= 40f; i++)
             {
-                Vector3 a = new Vector3(Mathf.Cos(Mathf.Lerp(a0, a1, ((float)i) / 40f)) * radius, 0f, Mathf.Sin(Mathf.Lerp(a0, a1, ((float)i) / 40f)) * radius);
-                Gizmos.DrawLine((Vector3)(p + zero), (Vector3)(p + a));
+                Vector3 a = new Vector3(Mathf.Cos(Mathf.Lerp(a0, a1, i / 40f)) * radius, 0f, Mathf.Sin(Mathf.Lerp(a0, a1, i / 40f)) * radius);
+                Gizmos.DrawLine(p + zero, p + a);
                 zero = a;
             }
         }
