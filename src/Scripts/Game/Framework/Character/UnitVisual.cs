@@ -1082,12 +1082,12 @@ namespace Game
             for (; a0 > a1; a0 -= (float)(Math.PI * 2.0f))
             {
             }
-            Vector3 zero = new Vector3(Mathf.Cos(a0) * radius, 0f, Mathf.Sin(a0) * radius);
+            Vector3 prev = new Vector3(Mathf.Cos(a0) * radius, 0f, Mathf.Sin(a0) * radius);
             for (int i = 0; i <= 40f; i++)
             {
-                Vector3 a = new Vector3(Mathf.Cos(Mathf.Lerp(a0, a1, i / 40f)) * radius, 0f, Mathf.Sin(Mathf.Lerp(a0, a1, i / 40f)) * radius);
-                Gizmos.DrawLine(p + zero, p + a);
-                zero = a;
+                Vector3 next = new Vector3(Mathf.Cos(Mathf.Lerp(a0, a1, i / 40f)) * radius, 0f, Mathf.Sin(Mathf.Lerp(a0, a1, i / 40f)) * radius);
+                Gizmos.DrawLine(p + prev, p + next);
+                prev = next;
             }
         }
 
