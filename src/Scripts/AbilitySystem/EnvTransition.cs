@@ -134,7 +134,7 @@ namespace Game
 			if (owner.CurStateElapsedTime > 3f)
 			{				
 				BrokenGlass.Broken_Small = 0f;
-				BrokenGlass.Broken_Big = 20f;
+				BrokenGlass.Broken_Big = BROKEN_STRENGTH;
 				GlassExplode.Reset ();
 				BreakGlass.Activate ();
 				GameManager.BattleMgr.CameraController.ActivateTransition (true);
@@ -167,7 +167,7 @@ namespace Game
 		    EnvCamera.fieldOfView = Mathf.Lerp(60f, 179f, 1f - normalizedTime);
 		    EnvTransCamera.fieldOfView = Mathf.Lerp(60f, 1f, 1f - normalizedTime);
 
-			BrokenGlass.Broken_Big = Mathf.Lerp (20f, 0f, normalizedTime * 1.4f);
+			BrokenGlass.Broken_Big = Mathf.Lerp (BROKEN_STRENGTH, 0f, normalizedTime * 1.4f);
 
 			if (normalizedTime >= 1.0f)
 			{
