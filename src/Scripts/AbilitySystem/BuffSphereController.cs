@@ -22,7 +22,7 @@ namespace Game
 		public UnitController Sender;
 		protected float _elapsedTime = 0f;
 		protected List<UnitController> _unitsInRange = new List<UnitController> ();
-		protected bool _flag = false;
+		protected bool _fadingOut = false;
 
 		public override void OnPreInit ()
 		{
@@ -40,7 +40,7 @@ namespace Game
 			_unitsInRange.Clear ();
 			_elapsedTime = 0;
 			Effect.Reset ();
-			_flag = false;
+			_fadingOut = false;
 		}
 
 		public void Deactivate ()
@@ -60,9 +60,9 @@ namespace Game
 			
 			_elapsedTime += Time.deltaTime;
 
-            if (_elapsedTime > Life - 0.3f && _flag == false)
+            if (_elapsedTime > Life - 0.3f && _fadingOut == false)
             {
-                _flag = true;
+                _fadingOut = true;
                 Effect.StopSmoothly(0.3f);
                 for (int i = 0; i < _unitsInRange.Count; i ++)
                 {
@@ -70,7 +70,7 @@ namespace Game
                 }
             }
 
-            if (_flag == true)
+            if (_fadingOut == true)
             {
                 return;
             }
