@@ -59,7 +59,7 @@ namespace Game
 			_skill = skill;
 			_duration = _skill.Param1;
 
-			(Emitter as PhantomParticle).Reset ();
+			Emitter.Reset ();
 
 		}
 
@@ -72,12 +72,12 @@ namespace Game
 
 		public override void OnPreview ()
 		{
-			(Emitter as PhantomParticle).Reset ();
+			Emitter.Reset ();
 		}
 
 		public override void Stop ()
 		{
-			(Emitter as PhantomParticle).Stop ();
+			Emitter.Stop ();
 		}
 
 		#endregion
@@ -90,7 +90,7 @@ namespace Game
 			CheckPoints ();
 			_elapsedTime += Time.deltaTime;
 			if (_elapsedTime > _duration) {
-				(Emitter as PhantomParticle).StopEmit ();
+				Emitter.StopEmit ();
 			}
 
 			if (!Emitter.gameObject.activeSelf) {

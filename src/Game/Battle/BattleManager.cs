@@ -178,7 +178,7 @@ namespace Game
                     //创建不同的controller
                     string controllerName = "C" + data.PrefId;
                     GameObject gControllerPref = Resources.Load("Controllers/" + controllerName) as GameObject;
-                    ControllerSlot slog = (GameObject.Instantiate(gControllerPref) as GameObject).GetComponent<ControllerSlot>();
+                    ControllerSlot slog = GameObject.Instantiate(gControllerPref).GetComponent<ControllerSlot>();
                     slog.gameObject.tag = GameDef.Party2Tag;
                     slog.Type = UnitController.EType.AI;
                     List<Transform> slots = new List<Transform>();
@@ -326,7 +326,7 @@ namespace Game
                         //创建不同的controller
                         string controllerName = "C" + data.PrefId;
                         GameObject gControllerPref = Resources.Load("Controllers/" + controllerName) as GameObject;
-                        ControllerSlot slog = (GameObject.Instantiate(gControllerPref) as GameObject).GetComponent<ControllerSlot>();
+                        ControllerSlot slog = GameObject.Instantiate(gControllerPref).GetComponent<ControllerSlot>();
                         slog.gameObject.tag = GameDef.Party1Tag;
                         if (i == 0)
                         {
@@ -376,7 +376,7 @@ namespace Game
                             UnitData data = party2[i];
                             string controllerName = "C" + data.PrefId;
                             GameObject gControllerPref = Resources.Load("Controllers/" + controllerName) as GameObject;
-                            ControllerSlot slog = (GameObject.Instantiate(gControllerPref) as GameObject).GetComponent<ControllerSlot>();
+                            ControllerSlot slog = GameObject.Instantiate(gControllerPref).GetComponent<ControllerSlot>();
                             slog.gameObject.tag = GameDef.Party2Tag;
                             slog.Type = UnitController.EType.AI;
                             Vector3 pos = slots2[i].position;
@@ -561,7 +561,7 @@ namespace Game
                         UnitData data = _nextUnits[i];
                         string controllerName = "C" + data.PrefId;
                         GameObject gControllerPref = Resources.Load("Controllers/" + controllerName) as GameObject;
-                        ControllerSlot slog = (GameObject.Instantiate(gControllerPref) as GameObject).GetComponent<ControllerSlot>();
+                        ControllerSlot slog = GameObject.Instantiate(gControllerPref).GetComponent<ControllerSlot>();
                         string tag = string.Empty;
                         if (GameManager.Instance.PlayerData.AidUnit >= 0)
                         {
@@ -639,7 +639,7 @@ namespace Game
                     //创建不同的controller
                     string controllerName = "C" + data.PrefId;
                     GameObject gControllerPref = Resources.Load("Controllers/" + controllerName) as GameObject;
-                    ControllerSlot slog = (GameObject.Instantiate(gControllerPref) as GameObject).GetComponent<ControllerSlot>();
+                    ControllerSlot slog = GameObject.Instantiate(gControllerPref).GetComponent<ControllerSlot>();
                     slog.gameObject.tag = GameDef.Party2Tag;
                     slog.Type = UnitController.EType.AI;
                     slog.transform.position = new Vector3(999, 0, 999);
@@ -1111,16 +1111,16 @@ namespace Game
 
             if (GameManager.Instance == null) //用来debug
             {
-                GameManager gm = (GameObject.Instantiate(Resources.Load("GameManager") as GameObject) as GameObject).GetComponent<GameManager>();
+                GameManager gm = GameObject.Instantiate(Resources.Load("GameManager") as GameObject).GetComponent<GameManager>();
                 gm.gameObject.name = "GameManager";
             }
             if (BattleUIManager.Instance == null)
             {
-                (GameObject.Instantiate(Resources.Load("BattleUI") as GameObject) as GameObject).GetComponent<GameManager>();
+                GameObject.Instantiate(Resources.Load("BattleUI") as GameObject).GetComponent<GameManager>();
             }
             if ((InTutorial || this.NeedDashTutorial || this.NeedSkillHelp || this.NeedAwakeTutorial) && TutorialUIManager.Instance == null)
             {
-                TutorialUIManager tui = (GameObject.Instantiate(Resources.Load("TutorialUI") as GameObject) as GameObject).GetComponent<TutorialUIManager>();
+                TutorialUIManager tui = GameObject.Instantiate(Resources.Load("TutorialUI") as GameObject).GetComponent<TutorialUIManager>();
                 tui.Guesture.gameObject.SetActive(false);//不在tutorial的时候永不释放
             }
 
@@ -1220,7 +1220,7 @@ namespace Game
                 //创建不同的controller
                 string controllerName = "C" + data.PrefId;
                 GameObject gControllerPref = Resources.Load("Controllers/" + controllerName) as GameObject;
-                ControllerSlot slog = (GameObject.Instantiate(gControllerPref) as GameObject).GetComponent<ControllerSlot>();
+                ControllerSlot slog = GameObject.Instantiate(gControllerPref).GetComponent<ControllerSlot>();
                 slog.gameObject.tag = GameDef.Party1Tag;
                 if (i == 0)
                 {

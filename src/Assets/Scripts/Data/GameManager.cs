@@ -184,7 +184,7 @@ namespace Game
                     {
                         if (UIDebugConsole.Instance == null)
                         {
-                            UnityEngine.GameObject obj = (UnityEngine.Object.Instantiate(Resources.Load("DebugConsole") as UnityEngine.GameObject) as UnityEngine.GameObject);
+                            UnityEngine.GameObject obj = UnityEngine.Object.Instantiate(Resources.Load("DebugConsole") as UnityEngine.GameObject);
                             UIDebugConsole console = obj.GetComponent<UIDebugConsole>();
                             console.Activate();
                         }
@@ -212,7 +212,7 @@ namespace Game
             }
               else
             {
-                mStringTabel = (UnityEngine.GameObject.Instantiate(locTableObj) as GameObject).GetComponent<LOCTABLE>();
+                mStringTabel = UnityEngine.GameObject.Instantiate(locTableObj).GetComponent<LOCTABLE>();
                 mStringTabel.transform.SetParent(transform);
                 mStringTabel.Init();
             }
