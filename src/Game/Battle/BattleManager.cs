@@ -363,8 +363,7 @@ namespace Game
                     }
                     foreach (UnitController unit in this.mParty1)
                     {
-                        UnitController uc = unit;
-                        uc.SetMode(UnitController.EMode.Auto);
+                        unit.SetMode(UnitController.EMode.Auto);
                     }
                     List<UnitData> party2 = this.GetWaveData()[this.BattleWave].Units;
                     {
@@ -607,9 +606,7 @@ namespace Game
                     {
                         if (unit.ControlType == UnitController.EType.AI)
                         {
-                            UnitController u = unit;
-
-                            u.SetMode(UnitController.EMode.Auto);
+                            unit.SetMode(UnitController.EMode.Auto);
                         }
                     }
                     return "SBattle";
@@ -757,8 +754,7 @@ namespace Game
                     {
                         if (unit.ControlType == UnitController.EType.AI)
                         {
-                            UnitController u = unit;
-                            u.SetMode(UnitController.EMode.Auto);
+                            unit.SetMode(UnitController.EMode.Auto);
                         }
                     }
                     return "SBattle";
@@ -1021,8 +1017,7 @@ namespace Game
                 {
                     if (member.ControlType == UnitController.EType.AI)
                     {
-                        UnitController u = member;
-                        u.SetMode(UnitController.EMode.None);
+                        member.SetMode(UnitController.EMode.None);
                         member.Data.SkillMgr.RefreshSkills();
                     }
                 }
@@ -1043,8 +1038,7 @@ namespace Game
                 {
                     if (member.ControlType == UnitController.EType.AI)
                     {
-                        UnitController u = member;
-                        u.SetMode(UnitController.EMode.None);
+                        member.SetMode(UnitController.EMode.None);
                     }
                 }
                 _battleFinished = true;

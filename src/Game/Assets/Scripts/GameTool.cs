@@ -93,8 +93,7 @@ namespace Game
 
         public static bool CheckProbability(float p)
         {
-            var gen = _gen;
-            var prob = gen.NextDouble();
+            var prob = _gen.NextDouble();
             if (prob < p)
                 return true;
             else
@@ -326,15 +325,14 @@ namespace Game
 
         public static UnitController FindNearestUnitNear(Vector3 center, List<UnitController> list)
         {
-            List<UnitController> targetArr = list;
             float minDist = Mathf.Infinity;
             UnitController minTarget = null;
-            for (int i = 0; i < targetArr.Count; ++i)
+            for (int i = 0; i < list.Count; ++i)
             {
-                float dist = (targetArr[i].transform.position - center).sqrMagnitude;
+                float dist = (list[i].transform.position - center).sqrMagnitude;
                 if (dist < minDist)
                 {
-                    minTarget = targetArr[i];
+                    minTarget = list[i];
                     minDist = dist;
                 }
             }

@@ -14,8 +14,6 @@ namespace Game
         public float AtkGrow = 4;
         public void ResetAttribute(ref UnitAttribute attr, int level)
         {
-            UnitAttribute unit = attr;
-
             float evolveMul = 1;
             if (level > 16)
                 evolveMul = 1.1f;
@@ -27,13 +25,13 @@ namespace Game
                 evolveMul = 1.8f;
 
 
-            unit.Hp = Mathf.RoundToInt(BaseHP + HpGrow * level * evolveMul);
-            unit.Atk = Mathf.RoundToInt(BaseAtk + AtkGrow * level);
-            unit.DamageAddition = 0;
-            unit.DamageCut = 0;
-            unit.AnimSpeedMultiplier = 1;
-            unit.CDReduction = 0;
-            unit.AgiSpeed = BaseAgi + AgiGrow * level;
+            attr.Hp = Mathf.RoundToInt(BaseHP + HpGrow * level * evolveMul);
+            attr.Atk = Mathf.RoundToInt(BaseAtk + AtkGrow * level);
+            attr.DamageAddition = 0;
+            attr.DamageCut = 0;
+            attr.AnimSpeedMultiplier = 1;
+            attr.CDReduction = 0;
+            attr.AgiSpeed = BaseAgi + AgiGrow * level;
         }
     }
 }
