@@ -261,7 +261,7 @@ namespace Game
 
                 if (needAid && GameManager.Instance.PlayerData.Aid.Level <= GameManager.Instance.PlayerData.Player.Level && GameManager.Instance.PlayerData.Aid.Reborn < 3)
                 {
-                    if (GameManager.Instance.PlayerData.Aid.Level >= 60)
+                    if (GameManager.Instance.PlayerData.Aid.Level >= UnitData.REBORN_LEVEL)
                     {
                         GameManager.Instance.PlayerData.Aid.Reborn++;
                         GameManager.Instance.PlayerData.Aid.RefreshDataPref();
@@ -271,7 +271,7 @@ namespace Game
                         GameManager.Instance.PlayerData.Aid.Level += 10;
                     }
                 }
-                else if (GameManager.Instance.PlayerData.Player.Level >= 60 && GameManager.Instance.PlayerData.Player.Reborn < 3)
+                else if (GameManager.Instance.PlayerData.Player.Level >= UnitData.REBORN_LEVEL && GameManager.Instance.PlayerData.Player.Reborn < 3)
                 {
                     GameManager.Instance.PlayerData.Player.Reborn++;
                     GameManager.Instance.PlayerData.Player.RefreshDataPref();

@@ -77,7 +77,7 @@ namespace Game
             Vector3 lbPoint = Vector3.zero;
             Vector3 trPoint = Vector3.zero;
             RaycastHit hit;
-            if (Physics.Raycast(lb, out hit, float.PositiveInfinity, 1 << 8))
+            if (Physics.Raycast(lb, out hit, float.PositiveInfinity, 1 << GameDef.GroundLayer))
             {
                 lbPoint = hit.point;
             }
@@ -85,7 +85,7 @@ namespace Game
             {
                 Debug.LogError("can't get the correct camera field size, please check the camera and ground!");
             }
-            if (Physics.Raycast(tr, out hit, float.PositiveInfinity, 1 << 8))
+            if (Physics.Raycast(tr, out hit, float.PositiveInfinity, 1 << GameDef.GroundLayer))
             {
                 trPoint = hit.point;
             }
