@@ -707,17 +707,17 @@ namespace Game
                 BattleUIManager.Instance.BattleWave.gameObject.SetActive(false);
                 List<UnitController> store = InTutorial ? new List<UnitController>() : _preInitedEnemies[BattleWave];
                 UnitController player = GameManager.BattleMgr.Player;
-                float argc = 0;
+                float startAngle = 0;
                 Vector3 dif = player.transform.position - GameManager.BattleMgr.Bounds.WorldBound.center;
                 if(dif.x > 0)
                 {
-                    argc = 180;
+                    startAngle = 180;
                 }
                 else
                 {
-                    argc = 0;
+                    startAngle = 0;
                 }
-                List<Vector3> posList = GameTool.GetSummonPos(this.Player, store.Count, argc, 20);
+                List<Vector3> posList = GameTool.GetSummonPos(this.Player, store.Count, startAngle, 20);
 
                 for(int i = 0;i < store.Count;i++)
                 {
