@@ -19,9 +19,9 @@ public class ES2_ItemManager : ES2Type
 
         for (int i = 0; i < c; i++)
         {
-            var buff = mgr.ItemList[i];
-            writer.writer.Write(buff.PrefId);
-            writer.writer.Write(buff.Level);
+            var item = mgr.ItemList[i];
+            writer.writer.Write(item.PrefId);
+            writer.writer.Write(item.Level);
         }
     }
 

@@ -179,9 +179,9 @@ namespace Game
 
             foreach (var res in Links)
             {
-                foreach (var skill in unit.BuffMgr.BuffList)
+                foreach (var buff in unit.BuffMgr.BuffList)
                 {
-                    if (skill.DataPref.Type == EBuffType.Born && res.Link == skill.DataPref.name)
+                    if (buff.DataPref.Type == EBuffType.Born && res.Link == buff.DataPref.name)
                     {
                         foreach (var sub in res.SubList)
                         {
