@@ -178,7 +178,7 @@ namespace Game
                     //创建不同的controller
                     string controllerName = "C" + data.PrefId;
                     GameObject gControllerPref = Resources.Load("Controllers/" + controllerName) as GameObject;
-                    ControllerSlot slog = (GameObject.Instantiate(gControllerPref) as GameObject).GetComponent<ControllerSlot>();
+                    ControllerSlot slog = GameObject.Instantiate(gControllerPref).GetComponent<ControllerSlot>();
                     slog.gameObject.tag = GameDef.Party2Tag;
                     slog.Type = UnitController.EType.AI;
                     List<Transform> slots = new List<Transform>();
@@ -261,7 +261,7 @@ namespace Game
 
                 if (needAid && GameManager.Instance.PlayerData.Aid.Level <= GameManager.Instance.PlayerData.Player.Level && GameManager.Instance.PlayerData.Aid.Reborn < 3)
                 {
-                    if (GameManager.Instance.PlayerData.Aid.Level >= 60)
+                    if (GameManager.Instance.PlayerData.Aid.Level >= UnitData.REBORN_LEVEL)
                     {
                         GameManager.Instance.PlayerData.Aid.Reborn++;
                         GameManager.Instance.PlayerData.Aid.RefreshDataPref();
@@ -271,7 +271,7 @@ namespace Game
                         GameManager.Instance.PlayerData.Aid.Level += 10;
                     }
                 }
-                else if (GameManager.Instance.PlayerData.Player.Level >= 60 && GameManager.Instance.PlayerData.Player.Reborn < 3)
+                else if (GameManager.Instance.PlayerData.Player.Level >= UnitData.REBORN_LEVEL && GameManager.Instance.PlayerData.Player.Reborn < 3)
                 {
                     GameManager.Instance.PlayerData.Player.Reborn++;
                     GameManager.Instance.PlayerData.Player.RefreshDataPref();
@@ -326,7 +326,7 @@ namespace Game
                         //创建不同的controller
                         string controllerName = "C" + data.PrefId;
                         GameObject gControllerPref = Resources.Load("Controllers/" + controllerName) as GameObject;
-                        ControllerSlot slog = (GameObject.Instantiate(gControllerPref) as GameObject).GetComponent<ControllerSlot>();
+                        ControllerSlot slog = GameObject.Instantiate(gControllerPref).GetComponent<ControllerSlot>();
                         slog.gameObject.tag = GameDef.Party1Tag;
                         if (i == 0)
                         {
@@ -363,8 +363,7 @@ namespace Game
                     }
                     foreach (UnitController unit in this.mParty1)
                     {
-                        UnitController uc = unit;
-                        uc.SetMode(UnitController.EMode.Auto);
+                        unit.SetMode(UnitController.EMode.Auto);
                     }
                     List<UnitData> party2 = this.GetWaveData()[this.BattleWave].Units;
                     {
@@ -376,7 +375,7 @@ namespace Game
                             UnitData data = party2[i];
                             string controllerName = "C" + data.PrefId;
                             GameObject gControllerPref = Resources.Load("Controllers/" + controllerName) as GameObject;
-                            ControllerSlot slog = (GameObject.Instantiate(gControllerPref) as GameObject).GetComponent<ControllerSlot>();
+                            ControllerSlot slog = GameObject.Instantiate(gControllerPref).GetComponent<ControllerSlot>();
                             slog.gameObject.tag = GameDef.Party2Tag;
                             slog.Type = UnitController.EType.AI;
                             Vector3 pos = slots2[i].position;
@@ -561,7 +560,7 @@ namespace Game
                         UnitData data = _nextUnits[i];
                         string controllerName = "C" + data.PrefId;
                         GameObject gControllerPref = Resources.Load("Controllers/" + controllerName) as GameObject;
-                        ControllerSlot slog = (GameObject.Instantiate(gControllerPref) as GameObject).GetComponent<ControllerSlot>();
+                        ControllerSlot slog = GameObject.Instantiate(gControllerPref).GetComponent<ControllerSlot>();
                         string tag = string.Empty;
                         if (GameManager.Instance.PlayerData.AidUnit >= 0)
                         {
@@ -607,9 +606,7 @@ namespace Game
                     {
                         if (unit.ControlType == UnitController.EType.AI)
                         {
-                            UnitController u = unit;
-
-                            u.SetMode(UnitController.EMode.Auto);
+                            unit.SetMode(UnitController.EMode.Auto);
                         }
                     }
                     return "SBattle";
@@ -639,7 +636,7 @@ namespace Game
                     //创建不同的controller
                     string controllerName = "C" + data.PrefId;
                     GameObject gControllerPref = Resources.Load("Controllers/" + controllerName) as GameObject;
-                    ControllerSlot slog = (GameObject.Instantiate(gControllerPref) as GameObject).GetComponent<ControllerSlot>();
+                    ControllerSlot slog = GameObject.Instantiate(gControllerPref).GetComponent<ControllerSlot>();
                     slog.gameObject.tag = GameDef.Party2Tag;
                     slog.Type = UnitController.EType.AI;
                     slog.transform.position = new Vector3(999, 0, 999);
@@ -710,17 +707,17 @@ namespace Game
                 BattleUIManager.Instance.BattleWave.gameObject.SetActive(false);
                 List<UnitController> store = InTutorial ? new List<UnitController>() : _preInitedEnemies[BattleWave];
                 UnitController player = GameManager.BattleMgr.Player;
-                float argc = 0;
+                float startAngle = 0;
                 Vector3 dif = player.transform.position - GameManager.BattleMgr.Bounds.WorldBound.center;
                 if(dif.x > 0)
                 {
-                    argc = 180;
+                    startAngle = 180;
                 }
                 else
                 {
-                    argc = 0;
+                    startAngle = 0;
                 }
-                List<Vector3> posList = GameTool.GetSummonPos(this.Player, store.Count, argc, 20);
+                List<Vector3> posList = GameTool.GetSummonPos(this.Player, store.Count, startAngle, 20);
 
                 for(int i = 0;i < store.Count;i++)
                 {
@@ -757,8 +754,7 @@ namespace Game
                     {
                         if (unit.ControlType == UnitController.EType.AI)
                         {
-                            UnitController u = unit;
-                            u.SetMode(UnitController.EMode.Auto);
+                            unit.SetMode(UnitController.EMode.Auto);
                         }
                     }
                     return "SBattle";
@@ -1021,8 +1017,7 @@ namespace Game
                 {
                     if (member.ControlType == UnitController.EType.AI)
                     {
-                        UnitController u = member;
-                        u.SetMode(UnitController.EMode.None);
+                        member.SetMode(UnitController.EMode.None);
                         member.Data.SkillMgr.RefreshSkills();
                     }
                 }
@@ -1043,8 +1038,7 @@ namespace Game
                 {
                     if (member.ControlType == UnitController.EType.AI)
                     {
-                        UnitController u = member;
-                        u.SetMode(UnitController.EMode.None);
+                        member.SetMode(UnitController.EMode.None);
                     }
                 }
                 _battleFinished = true;
@@ -1111,16 +1105,16 @@ namespace Game
 
             if (GameManager.Instance == null) //用来debug
             {
-                GameManager gm = (GameObject.Instantiate(Resources.Load("GameManager") as GameObject) as GameObject).GetComponent<GameManager>();
+                GameManager gm = GameObject.Instantiate(Resources.Load("GameManager") as GameObject).GetComponent<GameManager>();
                 gm.gameObject.name = "GameManager";
             }
             if (BattleUIManager.Instance == null)
             {
-                (GameObject.Instantiate(Resources.Load("BattleUI") as GameObject) as GameObject).GetComponent<GameManager>();
+                GameObject.Instantiate(Resources.Load("BattleUI") as GameObject).GetComponent<GameManager>();
             }
             if ((InTutorial || this.NeedDashTutorial || this.NeedSkillHelp || this.NeedAwakeTutorial) && TutorialUIManager.Instance == null)
             {
-                TutorialUIManager tui = (GameObject.Instantiate(Resources.Load("TutorialUI") as GameObject) as GameObject).GetComponent<TutorialUIManager>();
+                TutorialUIManager tui = GameObject.Instantiate(Resources.Load("TutorialUI") as GameObject).GetComponent<TutorialUIManager>();
                 tui.Guesture.gameObject.SetActive(false);//不在tutorial的时候永不释放
             }
 
@@ -1220,7 +1214,7 @@ namespace Game
                 //创建不同的controller
                 string controllerName = "C" + data.PrefId;
                 GameObject gControllerPref = Resources.Load("Controllers/" + controllerName) as GameObject;
-                ControllerSlot slog = (GameObject.Instantiate(gControllerPref) as GameObject).GetComponent<ControllerSlot>();
+                ControllerSlot slog = GameObject.Instantiate(gControllerPref).GetComponent<ControllerSlot>();
                 slog.gameObject.tag = GameDef.Party1Tag;
                 if (i == 0)
                 {
