@@ -200,17 +200,17 @@ namespace PP {
 				zero += offset;
 			} else if (this._data.Shape == PPEmitterData.EEmitShape.Sphere) {
 				Vector3 vector = Vector3.up * this._data.SphereRadius.GetValue(this.ElapsedTime, null);
-				Quaternion rotation = Quaternion.Euler((float)UnityEngine.Random.Range(0, 360), (float)UnityEngine.Random.Range(0, 360), (float)UnityEngine.Random.Range(0, 360));
+				Quaternion rotation = Quaternion.Euler(UnityEngine.Random.Range(0, 360), UnityEngine.Random.Range(0, 360), UnityEngine.Random.Range(0, 360));
 				zero = rotation * vector + offset;
 			} else if (this._data.Shape == PPEmitterData.EEmitShape.HemiSphere) {
 				Vector3 vector2 = Vector3.up * this._data.HemiSphereRadius.GetValue(this.ElapsedTime, null);
-				Quaternion quaternion = Quaternion.Euler((float)UnityEngine.Random.Range(-90, 90), (float)UnityEngine.Random.Range(0, 360), (float)UnityEngine.Random.Range(-90, 90));
+				Quaternion quaternion = Quaternion.Euler(UnityEngine.Random.Range(-90, 90), UnityEngine.Random.Range(0, 360), UnityEngine.Random.Range(-90, 90));
 				Quaternion rotation2 = Quaternion.FromToRotation(Vector3.up, this._data.HemiSphereDir.GetValue(this.ElapsedTime));
 				zero = rotation2 * quaternion * vector2 + offset;
 			} else if (this._data.Shape == PPEmitterData.EEmitShape.Circle) {
 				Quaternion quaternion2 = Quaternion.identity;
 				if (!this._data.EmitUniformly) {
-					quaternion2 = Quaternion.Euler(0f, (float)UnityEngine.Random.Range(0, 360), 0f);
+					quaternion2 = Quaternion.Euler(0f, UnityEngine.Random.Range(0, 360), 0f);
 				} else {
 					float num = node.Index / (float)this._data.MaxParticles;
 					quaternion2 = Quaternion.Euler(0f, 360f * num, 0f);

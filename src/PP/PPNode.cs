@@ -465,7 +465,7 @@ namespace PP {
                 
                 if (Layer.CollisionData.OnCollision == PPCollisionData.EOnCollision.Nothing) {
                     
-                    int mask = (int)Layer.CollisionData.DisableModifierMask; //hold mask param locally
+                    int mask = Layer.CollisionData.DisableModifierMask; //hold mask param locally
                     PPTools.DisableModifierByMask(mask, this);
 
                 } else if (Layer.CollisionData.OnCollision == PPCollisionData.EOnCollision.StopImmediately) {
@@ -485,7 +485,7 @@ namespace PP {
                     }
 
                     decayMag = Mathf.Exp(-(_collideCount - 1) / (Layer.CollisionData.BounceDecay));
-                    int mask = (int)Layer.CollisionData.DisableModifierMask;
+                    int mask = Layer.CollisionData.DisableModifierMask;
                     PPTools.DisableModifierByMask(mask, this);
 
                     SetBounceModifier(reflectDir.normalized * Layer.CollisionData.BounceStrength * decayMag, 

@@ -61,10 +61,10 @@ namespace PP
         public override void OnRebirth()
         {
             base.OnRebirth();
-            _elemWidth = _data.RopeWidth.GetValue(_node.EmitterElapsedTime, (PPNode)null);
-            _ropeLen = _data.RopeLength.GetValue(_node.EmitterElapsedTime, (PPNode)null);
+            _elemWidth = _data.RopeWidth.GetValue(_node.EmitterElapsedTime, null);
+            _ropeLen = _data.RopeLength.GetValue(_node.EmitterElapsedTime, null);
             _normal = _data.RopeNormal.GetValue(_node.EmitterElapsedTime);
-            _waveSpeed = _data.RopeWaveSpeed.GetValue(_node.EmitterElapsedTime, (PPNode)null);
+            _waveSpeed = _data.RopeWaveSpeed.GetValue(_node.EmitterElapsedTime, null);
             for (int i = 0; i < _data.RopeElementCount; i++)
             {
                 _ElementList[i].Position = _node.Position;
