@@ -145,10 +145,10 @@ namespace PP {
 			this._deadParticles = new List<PPNode>(this._data.MaxParticles);
 			this._subEmitterList.Clear();
 			for (i = 0; i < this._data.MaxParticles; i++) {
-				PPNode pPNode = new PPNode();
-				pPNode.Index = i;
-				pPNode.Initialize(layer, mesh, this);
-				this._deadParticles.Add(pPNode);
+				PPNode node = new PPNode();
+				node.Index = i;
+				node.Initialize(layer, mesh, this);
+				this._deadParticles.Add(node);
 			}
 			this._emittedNodeCount = 0;
 			this._bursted = false;
@@ -173,12 +173,12 @@ namespace PP {
 				this._triangles = new List<PPTriangle>();
 				Vector3[] vertices = this._emitterMesh.vertices;
 				int j = 0;
-				int num = this._emitterMesh.triangles.Length;
-				while (j < num) {
-					int num2 = this._emitterMesh.triangles[j];
-					int num3 = this._emitterMesh.triangles[j + 1];
-					int num4 = this._emitterMesh.triangles[j + 2];
-					PPTriangle item = new PPTriangle(vertices[num2], vertices[num3], vertices[num4]);
+				int indexCount = this._emitterMesh.triangles.Length;
+				while (j < indexCount) {
+					int i1 = this._emitterMesh.triangles[j];
+					int i2 = this._emitterMesh.triangles[j + 1];
+					int i3 = this._emitterMesh.triangles[j + 2];
+					PPTriangle item = new PPTriangle(vertices[i1], vertices[i2], vertices[i3]);
 					this._triangles.Add(item);
 					j += 3;
 				}
@@ -189,80 +189,80 @@ namespace PP {
 
 		private Vector3 GetEmitPos(PPNode node) {
 			Vector3 offset = this._data.ShapeOffset.GetValue(this.ElapsedTime);
-			Vector3 zero = Vector3.zero;
+			Vector3 pos = Vector3.zero;
 			if (this._data.Shape == PPEmitterData.EEmitShape.Box) {
-				Vector3 value = this._data.BoxSize.GetValue(this.ElapsedTime);
-				zero.x = UnityEngine.Random.Range(-value.x / 2f, value.x / 2f);
-				zero.y = UnityEngine.Random.Range(-value.y / 2f, value.y / 2f);
-				zero.z = UnityEngine.Random.Range(-value.z / 2f, value.z / 2f);
-				zero += offset;
+				Vector3 size = this._data.BoxSize.GetValue(this.ElapsedTime);
+				pos.x = UnityEngine.Random.Range(-size.x / 2f, size.x / 2f);
+				pos.y = UnityEngine.Random.Range(-size.y / 2f, size.y / 2f);
+				pos.z = UnityEngine.Random.Range(-size.z / 2f, size.z / 2f);
+				pos += offset;
 			} else if (this._data.Shape == PPEmitterData.EEmitShape.Cone) {
-				zero += offset;
+				pos += offset;
 			} else if (this._data.Shape == PPEmitterData.EEmitShape.Sphere) {
-				Vector3 vector = Vector3.up * this._data.SphereRadius.GetValue(this.ElapsedTime, null);
+				Vector3 radiusVector = Vector3.up * this._data.SphereRadius.GetValue(this.ElapsedTime, null);
 				Quaternion rotation = Quaternion.Euler(UnityEngine.Random.Range(0, 360), UnityEngine.Random.Range(0, 360), UnityEngine.Random.Range(0, 360));
-				zero = rotation * vector + offset;
+				pos = rotation * radiusVector + offset;
 			} else if (this._data.Shape == PPEmitterData.EEmitShape.HemiSphere) {
-				Vector3 vector2 = Vector3.up * this._data.HemiSphereRadius.GetValue(this.ElapsedTime, null);
-				Quaternion quaternion = Quaternion.Euler(UnityEngine.Random.Range(-90, 90), UnityEngine.Random.Range(0, 360), UnityEngine.Random.Range(-90, 90));
-				Quaternion rotation2 = Quaternion.FromToRotation(Vector3.up, this._data.HemiSphereDir.GetValue(this.ElapsedTime));
-				zero = rotation2 * quaternion * vector2 + offset;
+				Vector3 radiusVector = Vector3.up * this._data.HemiSphereRadius.GetValue(this.ElapsedTime, null);
+				Quaternion randomRotation = Quaternion.Euler(UnityEngine.Random.Range(-90, 90), UnityEngine.Random.Range(0, 360), UnityEngine.Random.Range(-90, 90));
+				Quaternion dirRotation = Quaternion.FromToRotation(Vector3.up, this._data.HemiSphereDir.GetValue(this.ElapsedTime));
+				pos = dirRotation * randomRotation * radiusVector + offset;
 			} else if (this._data.Shape == PPEmitterData.EEmitShape.Circle) {
-				Quaternion quaternion2 = Quaternion.identity;
+				Quaternion angleRotation = Quaternion.identity;
 				if (!this._data.EmitUniformly) {
-					quaternion2 = Quaternion.Euler(0f, UnityEngine.Random.Range(0, 360), 0f);
+					angleRotation = Quaternion.Euler(0f, UnityEngine.Random.Range(0, 360), 0f);
 				} else {
-					float num = node.Index / (float)this._data.MaxParticles;
-					quaternion2 = Quaternion.Euler(0f, 360f * num, 0f);
+					float fraction = node.Index / (float)this._data.MaxParticles;
+					angleRotation = Quaternion.Euler(0f, 360f * fraction, 0f);
 				}
-				Vector3 vector3 = Vector3.left * this._data.CircleRadius.GetValue(this.ElapsedTime, null);
-				Quaternion rotation3 = Quaternion.FromToRotation(Vector3.up, this._data.CircleDir.GetValue(this.ElapsedTime));
-				zero = rotation3 * quaternion2 * vector3 + offset;
+				Vector3 radiusVector = Vector3.left * this._data.CircleRadius.GetValue(this.ElapsedTime, null);
+				Quaternion dirRotation = Quaternion.FromToRotation(Vector3.up, this._data.CircleDir.GetValue(this.ElapsedTime));
+				pos = dirRotation * angleRotation * radiusVector + offset;
 			} else if (this._data.Shape == PPEmitterData.EEmitShape.Line) {
-				Vector3 value2 = this._data.LineRay.GetValue(this.ElapsedTime);
+				Vector3 ray = this._data.LineRay.GetValue(this.ElapsedTime);
 				if (!this._data.EmitUniformly) {
-					zero = value2.normalized * UnityEngine.Random.Range(0f, value2.magnitude) + offset;
+					pos = ray.normalized * UnityEngine.Random.Range(0f, ray.magnitude) + offset;
 				} else {
-					float d = node.Index / (float)this._data.MaxParticles;
-					zero = value2.normalized * value2.magnitude * d + offset;
+					float fraction = node.Index / (float)this._data.MaxParticles;
+					pos = ray.normalized * ray.magnitude * fraction + offset;
 				}
 			} else if (this._data.Shape == PPEmitterData.EEmitShape.Texture && this._data.TextureShape != null) {
 				if (!this._data.EmitUniformly) {
-					zero = this._data.TextureShape.GetEmitPos(-1) - this.ClientPos;
+					pos = this._data.TextureShape.GetEmitPos(-1) - this.ClientPos;
 				} else {
-					zero = this._data.TextureShape.GetEmitPos(node.Index) - this.ClientPos;
+					pos = this._data.TextureShape.GetEmitPos(node.Index) - this.ClientPos;
 				}
-				return zero;
+				return pos;
 			} else if (this._data.Shape == PPEmitterData.EEmitShape.SkinnedMeshRenderer && this._data.SkinnedMesh != null) {
 				if (!this._data.EmitUniformly) {
-					zero = this._triangles[UnityEngine.Random.Range(this._curTriangleIndex, this._triangles.Count)].GetPoint();
+					pos = this._triangles[UnityEngine.Random.Range(this._curTriangleIndex, this._triangles.Count)].GetPoint();
 					this._curTriangleIndex -= this._data.RandomSmooth;
 					if (this._curTriangleIndex < 0) {
 						this._curTriangleIndex = this._triangles.Count - 1;
 					}
 				} else {
-					int num2 = node.Index % this._triangles.Count;
-					zero = this._triangles[num2].GetPoint();
+					int triangleIndex = node.Index % this._triangles.Count;
+					pos = this._triangles[triangleIndex].GetPoint();
 				}
-				zero = this._data.SkinnedMesh.transform.position + this._data.SkinnedMesh.transform.rotation * zero - this.ClientPos;
+				pos = this._data.SkinnedMesh.transform.position + this._data.SkinnedMesh.transform.rotation * pos - this.ClientPos;
 			}
-			return this.ClientRotAlways * zero;
+			return this.ClientRotAlways * pos;
 		}
 
 		private void RebirthParticles(int count) {
 			for (int i = 0; i < count; i++) {
-				PPNode pPNode = this._deadParticles[i];
-				this._activeParticles.Add(pPNode);
-				pPNode.Start(this._data.ParticleLife.GetValue(this._elapsedTime, null), this.GetEmitPos(pPNode));
+				PPNode node = this._deadParticles[i];
+				this._activeParticles.Add(node);
+				node.Start(this._data.ParticleLife.GetValue(this._elapsedTime, null), this.GetEmitPos(node));
 			}
 			this._deadParticles.RemoveRange(0, count);
 		}
 
 		private void RebirthParticleFrom(Vector3 pos, ref PPNode node) {
-			PPNode pPNode = this._deadParticles[0];
-			this._activeParticles.Add(pPNode);
-			pPNode.Start(this._data.ParticleLife.GetValue(this._elapsedTime, null), pos);
-			node = pPNode;
+			PPNode particle = this._deadParticles[0];
+			this._activeParticles.Add(particle);
+			particle.Start(this._data.ParticleLife.GetValue(this._elapsedTime, null), pos);
+			node = particle;
 			this._deadParticles.RemoveRange(0, 1);
 		}
 
@@ -336,12 +336,12 @@ namespace PP {
 				this._triangles = new List<PPTriangle>();
 				Vector3[] vertices = this._emitterMesh.vertices;
 				int j = 0;
-				int num = this._emitterMesh.triangles.Length;
-				while (j < num) {
-					int num2 = this._emitterMesh.triangles[j];
-					int num3 = this._emitterMesh.triangles[j + 1];
-					int num4 = this._emitterMesh.triangles[j + 2];
-					PPTriangle item = new PPTriangle(vertices[num2], vertices[num3], vertices[num4]);
+				int indexCount = this._emitterMesh.triangles.Length;
+				while (j < indexCount) {
+					int i1 = this._emitterMesh.triangles[j];
+					int i2 = this._emitterMesh.triangles[j + 1];
+					int i3 = this._emitterMesh.triangles[j + 2];
+					PPTriangle item = new PPTriangle(vertices[i1], vertices[i2], vertices[i3]);
 					this._triangles.Add(item);
 					j += 3;
 				}
@@ -404,29 +404,29 @@ namespace PP {
 			}
 			this.UpdateBursts(this._elapsedTime);
 			if (this._data.EmitType == PPEmitterData.EEmitType.Rate) {
-				int num = (int)(this._elapsedTime * this._data.Rate.GetValue(this.ElapsedTime, null));
-				int num2 = num - this._emittedNodeCount;
-				num2 = Mathf.Clamp(num2, 0, this._deadParticles.Count);
-				this.RebirthParticles(num2);
-				this._emittedNodeCount += num2;
+				int total = (int)(this._elapsedTime * this._data.Rate.GetValue(this.ElapsedTime, null));
+				int count = total - this._emittedNodeCount;
+				count = Mathf.Clamp(count, 0, this._deadParticles.Count);
+				this.RebirthParticles(count);
+				this._emittedNodeCount += count;
 			} else if (this._data.EmitType == PPEmitterData.EEmitType.Burst && !this._bursted) {
-				int num3 = Mathf.Clamp(this._data.BurstCount, 0, this._deadParticles.Count);
-				this.RebirthParticles(num3);
+				int count = Mathf.Clamp(this._data.BurstCount, 0, this._deadParticles.Count);
+				this.RebirthParticles(count);
 				this._bursted = true;
 			} else if (this._data.EmitType == PPEmitterData.EEmitType.Distance) {
 				Vector3 clientPos = this.ClientPos;
 				float sqrMagnitude = (clientPos - this._lastClientPos).sqrMagnitude;
 				if (sqrMagnitude > this._data.Distance * this._data.Distance) {
 					this._lastClientPos = clientPos;
-					int num4 = (int)this._data.Rate.GetValue(this.ElapsedTime, null);
-					num4 = Mathf.Clamp(num4, 0, this._deadParticles.Count);
-					this.RebirthParticles(num4);
+					int count = (int)this._data.Rate.GetValue(this.ElapsedTime, null);
+					count = Mathf.Clamp(count, 0, this._deadParticles.Count);
+					this.RebirthParticles(count);
 				}
 			} else if (this._data.EmitType == PPEmitterData.EEmitType.Curve) {
-				int num5 = (int)this._data.EmitCurve.Evaluate(this.ElapsedTime, null);
-				int num6 = num5 - this._activeParticles.Count;
-				num6 = Mathf.Clamp(num6, 0, this._deadParticles.Count);
-				this.RebirthParticles(num6);
+				int total = (int)this._data.EmitCurve.Evaluate(this.ElapsedTime, null);
+				int count = total - this._activeParticles.Count;
+				count = Mathf.Clamp(count, 0, this._deadParticles.Count);
+				this.RebirthParticles(count);
 			} else if (this._data.EmitType == PPEmitterData.EEmitType.Script) {
 				this._data.EmitFunction.Invoke(deltaTime, this);
 			}
