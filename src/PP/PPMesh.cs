@@ -160,20 +160,20 @@ namespace PP {
 		}
 
 		public VertexSegment GetVertices(int vcount, int icount) {
-			int num = 0;
-			int num2 = 0;
+			int vertGrow = 0;
+			int indexGrow = 0;
 			if (this._vertexUsed + vcount > this._vertexTotal) {
-				num = (vcount / BlockSize + 1) * BlockSize;
+				vertGrow = (vcount / BlockSize + 1) * BlockSize;
 			}
 			if (this._indexUsed + icount > this._indexTotal) {
-				num2 = (icount / BlockSize + 1) * BlockSize;
+				indexGrow = (icount / BlockSize + 1) * BlockSize;
 			}
 			this._vertexUsed += vcount;
 			this._indexUsed += icount;
-			if (num != 0 || num2 != 0) {
-				this.EnlargeArrays(num, num2);
-				this._vertexTotal += num;
-				this._indexTotal += num2;
+			if (vertGrow != 0 || indexGrow != 0) {
+				this.EnlargeArrays(vertGrow, indexGrow);
+				this._vertexTotal += vertGrow;
+				this._indexTotal += indexGrow;
 			}
 			VertexSegment vertexSegment = new VertexSegment(this._vertexUsed - vcount, vcount, this._indexUsed - icount, icount, this);
 			return vertexSegment;
@@ -193,9 +193,9 @@ namespace PP {
 				tangents.CopyTo(this.Tangents, 0);
 			}
 
-			Vector2[] uVs = this.UVs;
+			Vector2[] uvs = this.UVs;
 			this.UVs = new Vector2[this.UVs.Length + count];
-			uVs.CopyTo(this.UVs, 0);
+			uvs.CopyTo(this.UVs, 0);
 			Color[] colors = this.Colors;
 			this.Colors = new Color[this.Colors.Length + count];
 			colors.CopyTo(this.Colors, 0);
