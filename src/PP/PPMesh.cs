@@ -175,8 +175,7 @@ namespace PP {
 				this._vertexTotal += vertGrow;
 				this._indexTotal += indexGrow;
 			}
-			VertexSegment vertexSegment = new VertexSegment(this._vertexUsed - vcount, vcount, this._indexUsed - icount, icount, this);
-			return vertexSegment;
+			return new VertexSegment(this._vertexUsed - vcount, vcount, this._indexUsed - icount, icount, this);
 		}
 
 		public void EnlargeArrays(int count, int icount) {
