@@ -30,8 +30,8 @@ namespace Game
         public void Activate()
         {
             gameObject.SetActive(true);
-            NormalPrize.text = ItemDataPref.NORMAL_PRIZE.ToString();
-            RarePrize.text = ItemDataPref.RARE_PRIZE.ToString();
+            NormalPrize.text = 1500.ToString();
+            RarePrize.text = 100.ToString();
         }
 
         public void OnBuyRare()
@@ -43,11 +43,11 @@ namespace Game
             }
 
             string strConfirm = LOCTABLE.GetString("ui_buy_item_rare_confirm");
-            strConfirm = strConfirm.Replace("|price|", ItemDataPref.RARE_PRIZE.ToString());
+            strConfirm = strConfirm.Replace("|price|", 100.ToString());
 
             CommonUIManager.Instance.AskBuyNoLocKey(strConfirm, () =>
             {
-                if (GameManager.Instance.PlayerData.Gems < ItemDataPref.RARE_PRIZE)
+                if (GameManager.Instance.PlayerData.Gems < 100)
                 {
                     CommonUIManager.Instance.ShowInfo("ui_gems_notenough");
                     return;
@@ -57,13 +57,13 @@ namespace Game
                 int id;
                 while (true)
                 {
-                    id = UnityEngine.Random.Range(0, ItemDataPref.RARE_ITEM_COUNT) + 1;
+                    id = UnityEngine.Random.Range(0, 12) + 1;
                     item = "Item" + id.ToString();
                     if (GameManager.Instance.PlayerData.Player.ItemMgr.HasItem(item) == false)
                         break;
                 }
                 GameManager.Instance.PlayerData.Player.ItemMgr.AddItem(item);
-                GameManager.Instance.PlayerData.Gems -= ItemDataPref.RARE_PRIZE;
+                GameManager.Instance.PlayerData.Gems -= 100;
                 GameManager.Instance.PlayerData.Save("Gems");
                 GameManager.Instance.PlayerData.SaveCurrentPlayer();
                 MenuUIManager.Instance.RefreshGemGold();
@@ -89,7 +89,7 @@ namespace Game
             }, () =>
             {
                 
-            }, ItemDataPref.RARE_PRIZE,true);
+            }, 100,true);
         }
 
         public void OnBuyNormal()
@@ -101,11 +101,11 @@ namespace Game
             }
 
             string strConfirm = LOCTABLE.GetString("ui_buy_item_normal_confirm");
-            strConfirm = strConfirm.Replace("|price|", ItemDataPref.NORMAL_PRIZE.ToString());
+            strConfirm = strConfirm.Replace("|price|", 1500.ToString());
 
             CommonUIManager.Instance.AskBuyNoLocKey(strConfirm, () =>
             {
-                if (GameManager.Instance.PlayerData.Exp < ItemDataPref.NORMAL_PRIZE)
+                if (GameManager.Instance.PlayerData.Exp < 1500)
                 {
                     CommonUIManager.Instance.ShowInfo("ui_exp_notenough");
                     return;
@@ -115,13 +115,13 @@ namespace Game
                 int id;
                 while (true)
                 {
-                    id = UnityEngine.Random.Range(ItemDataPref.RARE_ITEM_COUNT, ItemDataPref.RARE_ITEM_COUNT + ItemDataPref.NORMAL_ITEM_COUNT) + 1;
+                    id = UnityEngine.Random.Range(12, 20) + 1;
                     item = "Item" + id.ToString();
                     if (GameManager.Instance.PlayerData.Player.ItemMgr.HasItem(item) == false)
                         break;
                 }
                 GameManager.Instance.PlayerData.Player.ItemMgr.AddItem(item);
-                GameManager.Instance.PlayerData.Exp -= ItemDataPref.NORMAL_PRIZE;
+                GameManager.Instance.PlayerData.Exp -= 1500;
                 MenuUIManager.Instance.RefreshGemGold();
                 GameManager.Instance.PlayerData.SaveCurrentPlayer();
 
@@ -139,7 +139,7 @@ namespace Game
             }, () =>
             {
                 
-            }, ItemDataPref.NORMAL_PRIZE,false);
+            }, 1500,false);
         }
 
         public void RefreshButton()
